@@ -529,7 +529,7 @@ public class Commander : AdvancedMonoBehavior
 	{
 
 		// recovery of ammo during the build phase
-		if (SentinelsLevel.Running.Phase == SentinelsLevel.LevelRunning.ERunningPhase.Build && StartBuildingAmmo != -1)
+		if (SentinelsLevel.Running.Phase == SentinelsLevel.EPhase.Building && StartBuildingAmmo != -1)
 			Ammo.Value = StartBuildingAmmo;
 		else
 			StartBuildingAmmo = Ammo.Value;

@@ -4,6 +4,7 @@ using System.Linq;
 using LandaVel.Extensions;
 using UnityEngine;
 using LandaVel;
+using Random = UnityEngine.Random;
 
 /// <summary>
 /// Handles the particle physics based gun, fires into a target, particle emitters with world

@@ -89,7 +89,7 @@ public class PathConstructor : Constructor
 					verts[i] = candidate;
 				}
 				
-				AddToMesh(mesh, Style.SkywayPath.Materials, Style.SkywayPath.Mesh, verts, uv, normals, tangents);
+				AddToMesh(mesh, Style.SkywayPath.Materials, Style.SkywayPath.Mesh, verts, uv, normals, tangents, Matrix4x4.identity);
 			}
 			
 			sectionCounter++;

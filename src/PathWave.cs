@@ -224,7 +224,7 @@ public class PathWave : ScriptableObject
                                                                            // Only the first block added to an empty wave has
                                                                            // its delay set to 0, so the wave starts at once.
                                                                            // Later blocks keep the default delay of 6.5.
-                                                                           if (modification == GUIInlineListSelectionHandler<FormationsBlock>.EModifications.Added && FormationBlocksInWave.Count == 0)
+                                                                           if (modification == GUIInlineListSelectionHandler<FormationsBlock>.EModifications.New && FormationBlocksInWave.Count == 0)
                                                                                o.DelayBeforeSpawn = 0;
                                                                            return true;
                                                                        }, this));

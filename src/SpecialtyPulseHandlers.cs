@@ -1,6 +1,6 @@
 using UnityEngine;
 using LandaVel;
-using Trigger;
+using static Trigger;
 
 /// <summary>
 /// A component meant for users to configure what sort of pulse handling

@@ -164,9 +164,9 @@ public class WeaponReaction : LandaVel.AdvancedMonoBehavior, Trigger.IPulse
             // Disable running anywhere unless a weapon is ready 
             run = false;
 			// Reaching this loop means one or more entries exist, and Start has removed null
-			// slots, so run depends only on a weapon being Idle; another weapon may still be busy.
+			// slots, so run depends only on a weapon being Waiting; another weapon may still be busy.
 			foreach ( Weapon w in WeaponsToFire )
-				if ( w.State == Weapon.EState.Idle )
+				if ( w.State == Weapon.EState.Waiting )
 					run = true;
 		}
 

@@ -608,7 +608,7 @@ public class BaseGameManager : LandaVel.AdvancedMonoBehavior {
 	//numberPostfix may be null or ""
 	// maximum >= minimum
 	// current control type must be Layout -> GUILayout.
-	public static void OnGUINumberAndDescription(string description, int minimum, int maximum, int fontSize, string numberPostfix) {
+	public static void OnGUINumberAndDescription(string description, int minimum, int maximum, int fontSize, string numberPostfix = null) {
 		if (numberPostfix == null) {
 			numberPostfix = "";
 		}

@@ -52,7 +52,7 @@ namespace LandaVel
         /// With no hook the passed object comes back unchanged; the cast throws if the hook returns
         /// an object not of type T.
         /// </summary>
-        public static T ObjectField<T>(T o, string label) where T : UnityEngine.Object
+        public static T ObjectField<T>(T o, string label = "") where T : UnityEngine.Object
         {
             if (_ObjectFieldDelegate == null)
                 return o;

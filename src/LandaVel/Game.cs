@@ -637,7 +637,7 @@ namespace LandaVel
             // Cleared after sending, so each increment is sent once.
             AccumulatedStats.Clear();
         }
-        public static void Increment(string fullStatisticID, int amountToAdd)
+        public static void Increment(string fullStatisticID, int amountToAdd = 1)
         {
             if (Kongregate.isConnected)
             {

@@ -377,7 +377,7 @@ namespace LandaVel
         /// All matching states are played, but Play and CrossFade each stop or fade the others on
         /// the same layer. Matches sharing a layer end with the last one winning.
         /// </summary>
-        public static void PlayWithPrefix(Animation a, string prefix, float crossFadeTime)
+        public static void PlayWithPrefix(Animation a, string prefix, float crossFadeTime = 0)
         {
             if (a)
             {
@@ -1334,6 +1334,22 @@ namespace LandaVel
 
             }
         }
+        /// <summary>
+        /// Runs last in the frame's GUI. Images whose overlay has died are dropped; on Repaint the
+        /// others are placed at their last screen centre and size under the current GUI matrix.
+        /// </summary>
+        private static void GUIDrawAllScaledImages()
+        {
+            AnimatedImages.RemoveAll(delegate(GUIPostDrawnImage i) { return !i.UIElementOverlay; });
+            if (Event.current.type != EventType.Repaint)
+                return;
+            foreach (GUIPostDrawnImage i in AnimatedImages)
+            {
+                i.UIElementOverlay.SetScreenPosition(i.ScreenCenter, 0);
+                i.UIElementOverlay.SetScreenScale(i.ScreenSize);
+                i.LastFrameDrawn = Time.frameCount;
+            }
+        }
         public static void GUILayoutUpdateUntilAnimationComplete(ref GUIPostDrawnImage i)
         {
             if (i.UIElementOverlay.animation[i.UIElementOverlay.animation.clip.name].normalizedTime > 0.99f)
@@ -1563,7 +1579,7 @@ namespace LandaVel
         {
             LevelsNeedingLoadAdditive.Add(name);
         }
-        public static void LoadLevelWithTransition(string name, GameObject transition)
+        public static void LoadLevelWithTransition(string name, GameObject transition = null)
         {
             BaseGameManager.Singleton.StartCoroutine(TransitionToNewLevel(name, transition));
         }
@@ -2012,7 +2028,7 @@ namespace LandaVel
         /// The returned index changes only when a button is clicked, and clickedDelegate runs
         /// first. A null texture ends the list.
         /// </summary>
-        public static int OnGUIRadioButtonImageAndTooltip(int currentIndex, OnGUICreateControlForListToggleImageAndTooltipDelegate listContentsDelegate, OnGUIClickedOnIndexDelegate clickedDelegate)
+        public static int OnGUIRadioButtonImageAndTooltip(int currentIndex, OnGUICreateControlForListToggleImageAndTooltipDelegate listContentsDelegate, OnGUIClickedOnIndexDelegate clickedDelegate = null)
         {
             OnGUIRadioButton(currentIndex,
                              delegate(int currentIndexNew, ref bool toggleState)

@@ -66,7 +66,8 @@ namespace LandaVel
 		{
 			SelectionChanged,
 			Select,
-			Deselect
+			Deselect,
+			Cleared
 		}
 
 		public delegate void OnEventDelegate(EEvent e, T obj);
@@ -126,6 +127,7 @@ namespace LandaVel
 				if (RightClickedLastFrame && MouseAboveNoSelectionLastFrame && !IsRequireSelection)
 				{
 					SelectedList.Clear();
+					InternalEvent(EEvent.Cleared, default(T));
 				}
 				// Both values are recorded for the next frame; CheckForClick sets
 				// MouseAboveNoSelectionLastFrame back to false when the mouse is over an item.
@@ -182,6 +184,7 @@ namespace LandaVel
 			if (!Global.IsCtrlDown || !IsMultiselectActive)
 			{
 				SelectedList.Clear();
+				InternalEvent(EEvent.Cleared, default(T));
 			}
 			if (Global.IsShiftDown && IsMultiselectActive)
 			{

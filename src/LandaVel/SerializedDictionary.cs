@@ -124,7 +124,7 @@ namespace LandaVel
 					_Selector = new GUIInlineListSelectionHandler<Entry>();
 					_Selector.ObjectList = EntriesInternal;
 					_Selector.ElementsPerLine = 1;
-					GUIInlineListSelectionHandler<Entry>.DNewEntry oldDelegate = _Selector.DelegateNewEntry;
+					GUIInlineListSelectionHandler<Entry>.DNewEntry<Entry> oldDelegate = _Selector.DelegateNewEntry;
 					_Selector.DelegateNewEntry = delegate {
 						return DefaultEntry != null ? DefaultEntry : oldDelegate();
 					};

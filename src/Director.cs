@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class Director : MonoBehaviour
+{
+	public PHPHandler PHP;
+}

@@ -1,0 +1,68 @@
+// Stand-in for the engine's audio types (UnityEngine): clips, listener and sources.
+using System;
+
+namespace UnityEngine
+{
+	public enum AudioRolloffMode { Logarithmic, Linear }
+
+	public partial class AudioClip : Object
+	{
+		public float length { get; set; }
+	}
+
+	public partial class AudioListener : Behaviour
+	{
+		public static float volume { get; set; } = 1;
+		public static bool pause { get; set; }
+	}
+
+	public partial class AudioSource : Behaviour
+	{
+		bool playing, paused;
+		float oneShot;
+		public AudioClip clip { get; set; }
+		public float volume { get; set; } = 1;
+		public float pitch { get; set; } = 1;
+		public bool loop { get; set; }
+		public bool mute { get; set; }
+		public bool playOnAwake { get; set; } = true;
+		public AudioRolloffMode rolloffMode { get; set; }
+		public float minDistance { get; set; } = 1;
+		public float maxDistance { get; set; } = 500;
+		public float panLevel { get; set; } = 1;
+		public float pan { get; set; }
+		public float spread { get; set; }
+		public float dopplerLevel { get; set; } = 1;
+		public int priority { get; set; } = 128;
+		public bool ignoreListenerVolume { get; set; }
+		public float time { get; set; }
+		public bool isPlaying { get { return (playing && !paused) || oneShot > 0; } }
+
+		public void Play() { if (playing && !paused) time = 0; paused = false; playing = clip != null; }
+		public void Stop() { playing = paused = false; time = 0; oneShot = 0; }
+		public void Pause() { paused = playing; }
+		public void PlayOneShot(AudioClip clip, float volumeScale = 1) { if (clip != null) oneShot = Math.Max(oneShot, clip.length / pitch); }
+		public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume = 1)
+		{
+			GameObject g = new GameObject("One shot audio");
+			g.transform.position = position;
+			AudioSource s = g.AddComponent<AudioSource>();
+			s.clip = clip; s.volume = volume; s.Play();
+			Object.Destroy(g, clip.length);
+		}
+
+		void OnEnable() { if (playOnAwake && clip != null && !playing) Play(); }
+		void Update()
+		{
+			if (AudioListener.pause) return;
+			float dt = Time.deltaTime;
+			if (oneShot > 0) oneShot -= dt;
+			if (!playing || paused) return;
+			if (clip == null) { Stop(); return; }
+			time += dt * pitch;
+			if (time < clip.length) return;
+			if (loop && clip.length > 0) time %= clip.length;
+			else { playing = false; time = 0; }
+		}
+	}
+}

@@ -1,0 +1,27 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+
+/// Runs the example host in its own process with the given commands on standard input and returns what it printed.
+static class Host
+{
+	public static string Run(string commands, string prefsFile = null)
+	{
+		ProcessStartInfo info = new ProcessStartInfo("dotnet", System.IO.Path.Combine(AppContext.BaseDirectory, "example.dll"))
+		{
+			RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false, WorkingDirectory = AppContext.BaseDirectory
+		};
+		info.Environment["PLAYERPREFS_FILE"] = prefsFile ?? System.IO.Path.GetTempFileName();
+		using (Process p = Process.Start(info))
+		{
+			p.StandardInput.Write(commands.Replace(";", "\n") + "\n");
+			p.StandardInput.Close();
+			string output = p.StandardOutput.ReadToEnd();
+			p.WaitForExit();
+			return output;
+		}
+	}
+
+	/// The lines of the last `screen` printout.
+	public static string LastScreen(string output) { return output.Substring(output.LastIndexOf("screen:")); }
+}

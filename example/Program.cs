@@ -24,6 +24,13 @@ static class Program
 			{
 				case "frames": Frames(int.Parse(arg)); break;
 				case "click": Click(arg); break;
+				case "point":
+					string[] w = arg.Split(' ');
+					Input.mousePosition = Camera.main.WorldToScreenPoint(new Vector3(float.Parse(w[0], CultureInfo.InvariantCulture), float.Parse(w[1], CultureInfo.InvariantCulture), float.Parse(w[2], CultureInfo.InvariantCulture)));
+					Input.SetMouseButton(0, true); Frames(1);
+					Input.SetMouseButton(0, false); Frames(1);
+					break;
+				case "rightclick": Input.SetMouseButton(1, true); Frames(1); Input.SetMouseButton(1, false); Frames(1); break;
 				case "button": GUI.PendingPress = arg; Frames(1); Unanswered(GUI.PendingPress != null, "no button " + arg); GUI.PendingPress = null; break;
 				case "slider":
 					string[] s = arg.Split(' ');

@@ -4,13 +4,14 @@ using System;
 using LandaVel;
 using UnityEngine;
 
-static class Scenes
+static partial class Scenes
 {
 	public const string First = "MainMenu";
 
 	public static void Register()
 	{
 		Player.AddLevel("MainMenu", MainMenu);
+		Player.AddLevel("Level1", Level1);
 	}
 
 	static GameObject Make(string name, Transform parent, params Type[] components)

@@ -52,6 +52,7 @@ static partial class Scenes
 		Clips(gm.DefaultLoadTransition, "LoadTransitionFade");
 		GameObject users = Prefab("UserManager", typeof(UserManager), typeof(Director), typeof(PHPHandler));
 		users.GetComponent<Director>().PHP = users.GetComponent<PHPHandler>();
+		users.GetComponent<UserManager>().kDirector = users.GetComponent<Director>();
 		users.GetComponent<PHPHandler>().sBaseUrl = Environment.GetEnvironmentVariable("GAME_SERVER_URL") ?? "";
 		gm.DefaultUserManager = users.GetComponent<UserManager>();
 		foreach (string cast in new[] { "Title", "Number", "Description", "SmallDescription", "MenuButton", "MenuLabel", "InGameMenuButton", "Button", "UpgradeNumber", "UpgradeUnaffordable" })

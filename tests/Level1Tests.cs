@@ -21,4 +21,22 @@ public class Level1Tests
 		Assert.DoesNotContain("button: GoIcon", screen);
 		Assert.Contains("Bounty Awarded 0", screen);
 	}
+
+	[Fact]
+	public void ContinuousButtonLoadsLevel1InContinuousMode()
+	{
+		string screen = Host.LastScreen(Host.Run("frames 3;click ContinuousButton;frames 60;screen;quit"));
+		Assert.Contains("text WaveTextDisplay: 1 of 3\n", screen);
+		Assert.Contains("button: TimeNormal", screen);
+		Assert.DoesNotContain("button: GoIcon", screen);
+	}
+
+	[Fact]
+	public void InContinuousModeTheFirstStructureBuiltStartsTheAction()
+	{
+		string output = Host.Run("frames 3;click ContinuousButton;frames 60;screen;button GatlingTurretIcon;point 0.5 0 0.5;frames 10;screen;quit");
+		Assert.Contains("BUILD STRUCTURE TO BEGIN", output);
+		Assert.DoesNotContain("Commander Ammo Received", output.Substring(0, output.IndexOf("> button")));
+		Assert.Contains("Commander Ammo Received", Host.LastScreen(output));
+	}
 }

@@ -385,6 +385,7 @@ public class BaseGameManager : LandaVel.AdvancedMonoBehavior {
 		// OnGUI runs several times per frame, once per event. Modifier and key state is reset only
 		// on the first call of a new frame, so presses seen in any event of that frame add up.
 		if (LastGUIFrame != Time.frameCount) {
+			LastGUIFrame = Time.frameCount;
 			LandaVel.Global.IsCtrlDown = false;
 			LandaVel.Global.IsShiftDown = false;
 			LandaVel.Global.KeysPressedThisFrame.Clear();

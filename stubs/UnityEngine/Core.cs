@@ -117,7 +117,6 @@ namespace UnityEngine
 	public partial class MonoBehaviour : Behaviour
 	{
 		internal List<Coroutine> Routines = new List<Coroutine>();
-		public bool useGUILayout = true;
 		public Coroutine StartCoroutine(IEnumerator routine) { return Player.Start(this, routine); }
 		public Coroutine StartCoroutine(string methodName, object value = null)
 		{
@@ -136,7 +135,6 @@ namespace UnityEngine
 		}
 		public void CancelInvoke() { foreach (Coroutine c in Routines) if (c.Method != null && c.Method.StartsWith("Invoke:")) c.Done = true; }
 		public void CancelInvoke(string methodName) { StopCoroutine("Invoke:" + methodName); }
-		public bool IsInvoking(string methodName) { return Routines.Any(c => !c.Done && c.Method == "Invoke:" + methodName); }
 		public static void print(object message) { Debug.Log(message); }
 	}
 
@@ -256,7 +254,6 @@ namespace UnityEngine
 			return null;
 		}
 		public static GameObject FindWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
-		public static GameObject FindGameObjectWithTag(string tag) { return FindWithTag(tag); }
 		public static GameObject[] FindGameObjectsWithTag(string tag) { return Player.Objects.Where(g => g.InScene && g.active && g.tag == tag).ToArray(); }
 	}
 
@@ -295,8 +292,6 @@ namespace UnityEngine
 			return t;
 		}
 		public Transform FindChild(string name) { return Find(name); }
-		public bool IsChildOf(Transform p) { for (Transform t = this; t; t = t._Parent) if (t == p) return true; return false; }
-		public void DetachChildren() { foreach (Transform c in Children.ToArray()) c.parent = null; }
 
 		public Matrix4x4 localToWorldMatrix { get { Matrix4x4 m = Matrix4x4.TRS(localPosition, localRotation, localScale); return _Parent ? _Parent.localToWorldMatrix * m : m; } }
 		public Matrix4x4 worldToLocalMatrix { get { return localToWorldMatrix.inverse; } }
@@ -320,15 +315,8 @@ namespace UnityEngine
 		public Vector3 TransformPoint(Vector3 p) { return localToWorldMatrix.MultiplyPoint3x4(p); }
 		public Vector3 InverseTransformPoint(Vector3 p) { return worldToLocalMatrix.MultiplyPoint3x4(p); }
 		public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-		public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
 		public void Translate(Vector3 v) { position += TransformDirection(v); }
 		public void Rotate(Vector3 euler) { localRotation = localRotation * Quaternion.Euler(euler); }
-		public void RotateAround(Vector3 point, Vector3 axis, float angle)
-		{
-			Quaternion q = Quaternion.AngleAxis(angle, axis);
-			position = point + q * (position - point);
-			rotation = q * rotation;
-		}
 		public void RotateAroundLocal(Vector3 axis, float angle) { localRotation = localRotation * Quaternion.AngleAxis(angle * Mathf.Rad2Deg, axis); }
 		public void LookAt(Transform target) { LookAt(target.position); }
 		public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
@@ -357,7 +345,6 @@ namespace UnityEngine
 		public static float fixedDeltaTime = 0.02f;
 		public static float realtimeSinceStartup { get; internal set; }
 		public static float timeScale = 1;
-		public static float timeSinceLevelLoad { get { return time - Player.LevelLoadTime; } }
 	}
 
 	public static partial class Application
@@ -387,11 +374,9 @@ namespace UnityEngine
 	public static partial class Input
 	{
 		static readonly HashSet<KeyCode> Held = new HashSet<KeyCode>(), Was = new HashSet<KeyCode>(), Now = new HashSet<KeyCode>();
-		static readonly Dictionary<string, float> Axes = new Dictionary<string, float>();
 		public static Vector3 mousePosition { get; set; }
 		public static void SetKey(KeyCode key, bool down) { if (down) Held.Add(key); else Held.Remove(key); }
 		public static void SetMouseButton(int button, bool down) { SetKey(KeyCode.Mouse0 + button, down); }
-		public static void SetAxis(string axisName, float value) { Axes[axisName] = value; }
 		internal static void NextFrame() { Was.Clear(); Was.UnionWith(Now); Now.Clear(); Now.UnionWith(Held); }
 		public static bool GetKey(KeyCode key) { return Now.Contains(key); }
 		public static bool GetKeyDown(KeyCode key) { return Now.Contains(key) && !Was.Contains(key); }
@@ -399,7 +384,7 @@ namespace UnityEngine
 		public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
 		public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
 		public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
-		public static float GetAxis(string axisName) { float v; return Axes.TryGetValue(axisName, out v) ? v : 0; }
+		public static float GetAxis(string axisName) { return 0; }
 	}
 
 	public static partial class PlayerPrefs
@@ -463,12 +448,11 @@ namespace UnityEngine
 		static readonly List<string> Names = new List<string> { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "", "", "", "RE HUD", "RE GUI", "Projectile", "FinalTransparency", "Glow" };
 		public int value;
 		public static int NameToLayer(string layerName) { return Names.IndexOf(layerName); }
-		public static string LayerToName(int layer) { return layer >= 0 && layer < Names.Count ? Names[layer] : ""; }
 		public static implicit operator int(LayerMask mask) { return mask.value; }
 		public static implicit operator LayerMask(int intVal) { return new LayerMask { value = intVal }; }
 	}
 
-	public partial class WWW : IDisposable
+	public partial class WWW
 	{
 		static readonly HttpClient Client = new HttpClient();
 		readonly System.Threading.Tasks.Task<byte[]> Request;
@@ -506,7 +490,6 @@ namespace UnityEngine
 		public string text { get { return Encoding.UTF8.GetString(bytes); } }
 		public string data { get { return text; } }
 		public Texture2D texture { get { Texture2D t = new Texture2D(2, 2); t.name = url; return t; } }
-		public void Dispose() { }
 	}
 
 	public partial class WWWForm
@@ -540,7 +523,6 @@ namespace UnityEngine
 		static readonly Dictionary<KeyValuePair<Type, string>, MethodInfo> Methods = new Dictionary<KeyValuePair<Type, string>, MethodInfo>();
 		internal static string PendingLevel;
 		internal static bool PendingAdditive, Loading;
-		internal static float LevelLoadTime;
 		static float FixedTime;
 		public static bool BuildingAssets;
 		public static bool QuitRequested;
@@ -589,7 +571,6 @@ namespace UnityEngine
 			Loading = true;
 			try { build(); } finally { Loading = false; }
 			Application.loadedLevelName = name;
-			LevelLoadTime = Time.time;
 			List<GameObject> built = Objects.Skip(first).ToList();
 			foreach (GameObject go in built) foreach (Component c in go.Components) Serialized(c);
 			foreach (GameObject go in built) if (go.InScene && go.active && !go.Awoken) Awake(go);
@@ -842,6 +823,14 @@ namespace UnityEngine
 					if (v != null) f.SetValue(o, v);
 				}
 				if (v != null && IsPlainSerializable(v.GetType()) && !(v is IEnumerable)) Serialized(v, depth + 1);
+				// Elements of serializable classes are never null either: the serializer creates each one.
+				Type e = t.IsArray ? t.GetElementType() : t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) ? t.GetGenericArguments()[0] : null;
+				if (v is IList && e != null && IsPlainSerializable(e) && !e.IsAbstract && !typeof(IEnumerable).IsAssignableFrom(e) && e.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+					for (int i = 0; i < ((IList)v).Count; i++)
+					{
+						if (((IList)v)[i] == null) ((IList)v)[i] = Activator.CreateInstance(e, true);
+						Serialized(((IList)v)[i], depth + 1);
+					}
 			}
 		}
 	}

@@ -228,6 +228,7 @@ namespace UnityEngine
 		{
 			Hover(r, c);
 			if (!string.IsNullOrEmpty(c.text)) Record(kind, c.text);
+			else if (c.image != null && !string.IsNullOrEmpty(c.image.name)) Record(kind, c.image.name);
 		}
 		internal static bool DoButton(Rect r, GUIContent c, string kind)
 		{

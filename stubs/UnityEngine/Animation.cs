@@ -45,13 +45,6 @@ namespace UnityEngine
 			k.Insert(i, key);
 			return i;
 		}
-		public int MoveKey(int index, Keyframe key)
-		{
-			k.RemoveAt(index);
-			int i = AddKey(key);
-			return i >= 0 ? i : index;
-		}
-		public void RemoveKey(int index) { k.RemoveAt(index); }
 
 		public void SmoothTangents(int index, float weight)
 		{
@@ -95,7 +88,6 @@ namespace UnityEngine
 	public partial class AnimationClip : Object
 	{
 		public float length { get; set; }
-		public float frameRate { get; set; } = 60;
 		public WrapMode wrapMode { get; set; }
 	}
 
@@ -117,8 +109,6 @@ namespace UnityEngine
 		public float length { get { return clip.length; } }
 		public float normalizedTime { get { return time / length; } set { time = value * length; } }
 		public float normalizedSpeed { get { return speed / length; } set { speed = value * length; } }
-		public void AddMixingTransform(Transform mix, bool recursive = true) { }
-		public void RemoveMixingTransform(Transform mix) { }
 		internal void Stop() { enabled = false; time = 0; fading = false; }
 		internal void FadeTo(float target, float length, bool stop)
 		{
@@ -135,13 +125,11 @@ namespace UnityEngine
 		public AnimationClip clip { get { return _clip; } set { _clip = value; if (value != null && this[value.name] == null) AddClip(value, value.name); } }
 		public bool playAutomatically { get; set; } = true;
 		public WrapMode wrapMode { get; set; }
-		public bool animatePhysics { get; set; }
 		public bool isPlaying { get { return states.Exists(s => s.enabled); } }
 		public AnimationState this[string name] { get { return states.Find(s => s.name == name); } }
 		public IEnumerator GetEnumerator() { return states.ToArray().GetEnumerator(); }
 
 		public AnimationClip GetClip(string name) { AnimationState s = this[name]; return s == null ? null : s.clip; }
-		public int GetClipCount() { return states.Count; }
 		public void AddClip(AnimationClip clip, string newName)
 		{
 			AnimationState s = new AnimationState(this, clip, newName);

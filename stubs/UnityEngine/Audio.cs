@@ -24,17 +24,11 @@ namespace UnityEngine
 		public float volume { get; set; } = 1;
 		public float pitch { get; set; } = 1;
 		public bool loop { get; set; }
-		public bool mute { get; set; }
 		public bool playOnAwake { get; set; } = true;
 		public AudioRolloffMode rolloffMode { get; set; }
-		public float minDistance { get; set; } = 1;
 		public float maxDistance { get; set; } = 500;
-		public float panLevel { get; set; } = 1;
-		public float pan { get; set; }
 		public float spread { get; set; }
-		public float dopplerLevel { get; set; } = 1;
 		public int priority { get; set; } = 128;
-		public bool ignoreListenerVolume { get; set; }
 		public float time { get; set; }
 		public bool isPlaying { get { return (playing && !paused) || oneShot > 0; } }
 

@@ -253,7 +253,6 @@ namespace UnityEngine
 			}
 			return null;
 		}
-		public static GameObject FindWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
 		public static GameObject[] FindGameObjectsWithTag(string tag) { return Player.Objects.Where(g => g.InScene && g.active && g.tag == tag).ToArray(); }
 	}
 

@@ -11,7 +11,6 @@ namespace UnityEngine
 
 	public partial class Rigidbody : Component
 	{
-		bool sleeping;
 		public Vector3 velocity { get; set; }
 		public Vector3 angularVelocity { get; set; }
 		public float mass { get; set; } = 1;
@@ -24,7 +23,6 @@ namespace UnityEngine
 		public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
 
 		public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) { velocity += Delta(force, mode); }
-		public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force) { AddForce(transform.rotation * force, mode); }
 		public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) { angularVelocity += Delta(torque, mode); }
 		public void AddRelativeTorque(Vector3 torque, ForceMode mode = ForceMode.Force) { AddTorque(transform.rotation * torque, mode); }
 		public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode = ForceMode.Force)
@@ -41,7 +39,6 @@ namespace UnityEngine
 		}
 		Vector3 Delta(Vector3 f, ForceMode mode)
 		{
-			sleeping = false;
 			switch (mode)
 			{
 				case ForceMode.Force: return f * (Time.fixedDeltaTime / mass);
@@ -50,15 +47,10 @@ namespace UnityEngine
 				default: return f;
 			}
 		}
-		public void MovePosition(Vector3 position) { transform.position = position; }
-		public void MoveRotation(Quaternion rot) { transform.rotation = rot; }
-		public void Sleep() { sleeping = true; velocity = angularVelocity = Vector3.zero; }
-		public void WakeUp() { sleeping = false; }
-		public bool IsSleeping() { return sleeping; }
 
 		void FixedUpdate()
 		{
-			if (isKinematic || sleeping) return;
+			if (isKinematic) return;
 			float dt = Time.fixedDeltaTime;
 			if (useGravity) velocity += Physics.gravity * dt;
 			velocity *= Math.Max(0, 1 - drag * dt);
@@ -138,8 +130,6 @@ namespace UnityEngine
 	{
 		public Mesh sharedMesh { get; set; }
 		public Mesh mesh { get { return sharedMesh; } set { sharedMesh = value; } }
-		public bool convex { get; set; }
-		public bool smoothSphereCollisions { get; set; }
 	}
 
 	public partial struct ContactPoint
@@ -172,7 +162,7 @@ namespace UnityEngine
 
 	public static partial class Physics
 	{
-		public const int IgnoreRaycastLayer = 4, DefaultRaycastLayers = -5, AllLayers = -1;
+		public const int DefaultRaycastLayers = -5, AllLayers = -1;
 		const float Inf = float.PositiveInfinity;
 		static HashSet<(Collider, Collider)> ignored = new HashSet<(Collider, Collider)>(), touching = new HashSet<(Collider, Collider)>();
 		public static Vector3 gravity { get; set; } = new Vector3(0, -9.81f, 0);

@@ -46,13 +46,6 @@ namespace UnityEngine
 		internal static int Wrap(int i, int n, TextureWrapMode mode) { return mode == TextureWrapMode.Clamp ? Math.Min(Math.Max(i, 0), n - 1) : ((i % n) + n) % n; }
 		public Color GetPixel(int x, int y) { return Pixels[Wrap(y, Height, wrapMode) * Width + Wrap(x, Width, wrapMode)]; }
 		public void SetPixel(int x, int y, Color color) { Pixels[Wrap(y, Height, wrapMode) * Width + Wrap(x, Width, wrapMode)] = Texel(color, HasAlpha); }
-		public Color GetPixelBilinear(float u, float v)
-		{
-			float fx = u * Width - 0.5f, fy = v * Height - 0.5f;
-			int x = (int)Math.Floor(fx), y = (int)Math.Floor(fy);
-			float tx = fx - x, ty = fy - y;
-			return Color.Lerp(Color.Lerp(GetPixel(x, y), GetPixel(x + 1, y), tx), Color.Lerp(GetPixel(x, y + 1), GetPixel(x + 1, y + 1), tx), ty);
-		}
 		public Color[] GetPixels() { return (Color[])Pixels.Clone(); }
 		public Color[] GetPixels(int miplevel) { return GetPixels(); }
 		public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
@@ -103,7 +96,6 @@ namespace UnityEngine
 	public partial class RenderTexture : Texture
 	{
 		static readonly List<RenderTexture> Pool = new List<RenderTexture>();
-		bool Created;
 		public int depth;
 		public RenderTextureFormat format;
 		public static RenderTexture active;
@@ -112,9 +104,6 @@ namespace UnityEngine
 		RenderTexture() { }
 		public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.ARGB32) { }
 		public RenderTexture(int width, int height, int depth, RenderTextureFormat format) { Width = width; Height = height; this.depth = depth; this.format = format; }
-		public bool Create() { return Created = true; }
-		public void Release() { Created = false; }
-		public bool IsCreated() { return Created; }
 		public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.ARGB32)
 		{
 			RenderTexture rt = Pool.FirstOrDefault(t => t && t.Width == width && t.Height == height && t.depth == depthBuffer && t.format == format);
@@ -137,7 +126,6 @@ namespace UnityEngine
 	public partial class Shader : Object
 	{
 		static readonly Dictionary<string, Shader> Known = new Dictionary<string, Shader>();
-		public bool isSupported { get { return true; } }
 		public int renderQueue = 2000;
 		public static Shader Find(string name)
 		{
@@ -166,8 +154,6 @@ namespace UnityEngine
 		}
 		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-		public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
-		public Vector2 mainTextureScale { get { return GetTextureScale("_MainTex"); } set { SetTextureScale("_MainTex", value); } }
 		public int renderQueue { get { return Queue ?? (shader ? shader.renderQueue : 2000); } set { Queue = value; } }
 		public bool HasProperty(string propertyName)
 		{
@@ -183,11 +169,7 @@ namespace UnityEngine
 		public void SetFloat(string propertyName, float value) { Floats[propertyName] = value; }
 		public Texture GetTexture(string propertyName) { return Get(Textures, propertyName, null); }
 		public void SetTexture(string propertyName, Texture texture) { Textures[propertyName] = texture; }
-		public Vector2 GetTextureOffset(string propertyName) { return Get(Offsets, propertyName, new Vector2(0, 0)); }
 		public void SetTextureOffset(string propertyName, Vector2 offset) { Offsets[propertyName] = offset; }
-		public Vector2 GetTextureScale(string propertyName) { return Get(Scales, propertyName, new Vector2(1, 1)); }
-		public void SetTextureScale(string propertyName, Vector2 scale) { Scales[propertyName] = scale; }
-		public Matrix4x4 GetMatrix(string propertyName) { return Get(Matrices, propertyName, Matrix4x4.identity); }
 		public void SetMatrix(string propertyName, Matrix4x4 matrix) { Matrices[propertyName] = matrix; }
 		public void CopyPropertiesFromMaterial(Material mat)
 		{
@@ -275,8 +257,6 @@ namespace UnityEngine
 		readonly List<Material> Instances = new List<Material>();
 		bool _Enabled = true;
 		public bool enabled { get { return _Enabled; } set { _Enabled = value; } }
-		public bool castShadows = true, receiveShadows = true;
-		public int lightmapIndex = -1;
 		public bool isVisible { get { return enabled && gameObject && gameObject.active; } }
 		public Material sharedMaterial { get { return Mats.Length > 0 ? Mats[0] : null; } set { if (Mats.Length == 0) Mats = new Material[1]; Mats[0] = value; } }
 		public Material[] sharedMaterials { get { return (Material[])Mats.Clone(); } set { Mats = (Material[])value.Clone(); } }
@@ -322,7 +302,6 @@ namespace UnityEngine
 	public partial class SkinnedMeshRenderer : Renderer
 	{
 		public Mesh sharedMesh;
-		public Transform[] bones = new Transform[0];
 		public bool skinNormals = true, updateWhenOffscreen;
 		internal override Mesh BoundsMesh { get { return sharedMesh; } }
 	}
@@ -335,7 +314,6 @@ namespace UnityEngine
 
 	public partial class ParticleRenderer : Renderer
 	{
-		public float lengthScale = 2, velocityScale, cameraVelocityScale, maxParticleSize = 0.25f;
 	}
 
 	public partial class TextMesh : Component
@@ -345,7 +323,6 @@ namespace UnityEngine
 		public int fontSize;
 		public Color color = Color.white;
 		public TextAnchor anchor = TextAnchor.UpperLeft;
-		public float characterSize = 1, lineSpacing = 1, offsetZ, tabSize = 4;
 	}
 
 	public partial class Font : Object
@@ -361,7 +338,6 @@ namespace UnityEngine
 		public Color color = Color.white;
 		public float intensity = 1, range = 10, spotAngle = 30, shadowStrength = 1;
 		public LightShadows shadows = LightShadows.None;
-		public Texture cookie;
 		public int cullingMask = -1;
 	}
 
@@ -372,7 +348,6 @@ namespace UnityEngine
 		public float fieldOfView = 60, nearClipPlane = 0.3f, farClipPlane = 1000, depth, orthographicSize = 5;
 		public int cullingMask = -1;
 		public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
-		public Color backgroundColor = new Color(0.192f, 0.302f, 0.475f, 0.02f);
 		public bool orthographic;
 		public Rect rect = new Rect(0, 0, 1, 1);
 		public RenderTexture targetTexture;
@@ -392,7 +367,6 @@ namespace UnityEngine
 		public float pixelWidth { get { return pixelRect.width; } }
 		public float pixelHeight { get { return pixelRect.height; } }
 		public float aspect { get { return Aspect ?? pixelWidth / pixelHeight; } set { Aspect = value; } }
-		public void ResetAspect() { Aspect = null; }
 
 		/// OpenGL-style projection: camera space looks down -z; clip space x, y, z in [-1, 1].
 		public Matrix4x4 projectionMatrix
@@ -407,7 +381,6 @@ namespace UnityEngine
 			}
 			set { Projection = value; }
 		}
-		public void ResetProjectionMatrix() { Projection = null; }
 
 		public Vector3 WorldToViewportPoint(Vector3 position)
 		{
@@ -438,8 +411,6 @@ namespace UnityEngine
 		public void Render() { }
 		public bool RenderToCubemap(Cubemap cubemap) { return false; }
 		public bool RenderToCubemap(RenderTexture cubemap) { return false; }
-		public void SetReplacementShader(Shader shader, string replacementTag) { }
-		public void ResetReplacementShader() { }
 	}
 
 	public partial class GUILayer : Behaviour { }
@@ -460,7 +431,7 @@ namespace UnityEngine
 		public bool enabled { get { return _Enabled; } set { _Enabled = value; } }
 		public bool emit = true, useWorldSpace = true, rndRotation;
 		public float minSize = 0.1f, maxSize = 0.1f, minEnergy = 3, maxEnergy = 3, minEmission = 50, maxEmission = 50;
-		public float emitterVelocityScale = 0.05f, angularVelocity, rndAngularVelocity;
+		public float angularVelocity, rndAngularVelocity;
 		public Vector3 worldVelocity, localVelocity, rndVelocity;
 		public int particleCount { get { return Live.Count; } }
 		public Particle[] particles { get { return Live.ToArray(); } set { Live = new List<Particle>(value); if (Live.Count > 0) HadParticles = true; } }
@@ -531,10 +502,7 @@ namespace UnityEngine
 
 	public static partial class RenderSettings
 	{
-		public static bool fog;
-		public static Color fogColor = Color.gray, ambientLight = new Color(0.2f, 0.2f, 0.2f, 1);
-		public static float fogDensity = 0.01f, fogStartDistance, fogEndDistance = 300, haloStrength = 0.5f, flareStrength = 1;
-		public static Material skybox;
+		public static Color ambientLight = new Color(0.2f, 0.2f, 0.2f, 1);
 	}
 
 	public static partial class Gizmos
@@ -544,9 +512,5 @@ namespace UnityEngine
 		public static void DrawLine(Vector3 from, Vector3 to) { }
 		public static void DrawRay(Vector3 from, Vector3 direction) { }
 		public static void DrawRay(Ray r) { }
-		public static void DrawSphere(Vector3 center, float radius) { }
-		public static void DrawWireSphere(Vector3 center, float radius) { }
-		public static void DrawCube(Vector3 center, Vector3 size) { }
-		public static void DrawWireCube(Vector3 center, Vector3 size) { }
 	}
 }

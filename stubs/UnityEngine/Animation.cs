@@ -136,8 +136,6 @@ namespace UnityEngine
 			int i = states.FindIndex(o => o.name == newName);
 			if (i >= 0) states[i] = s; else states.Add(s);
 		}
-		public void RemoveClip(string clipName) { states.RemoveAll(s => s.name == clipName); }
-		public void RemoveClip(AnimationClip clip) { states.RemoveAll(s => s.clip == clip); }
 
 		public bool Play() { return Play(PlayMode.StopSameLayer); }
 		public bool Play(PlayMode mode) { return _clip != null && Play(_clip.name, mode); }
@@ -145,13 +143,6 @@ namespace UnityEngine
 		public bool Play(string animation, PlayMode mode) { return Begin(this[animation], mode, true, 0); }
 		public bool Play(string animation, AnimationPlayMode mode) { return Begin(this[animation], PlayMode.StopSameLayer, mode == AnimationPlayMode.Stop, 0); }
 		public void CrossFade(string animation, float fadeLength = 0.3f, PlayMode mode = PlayMode.StopSameLayer) { Begin(this[animation], mode, true, fadeLength); }
-		public void Blend(string animation, float targetWeight = 1, float fadeLength = 0.3f)
-		{
-			AnimationState s = this[animation];
-			if (s == null) return;
-			if (!s.enabled) { s.enabled = true; s.time = 0; s.weight = 0; }
-			s.FadeTo(targetWeight, fadeLength, false);
-		}
 		bool Begin(AnimationState s, PlayMode mode, bool stopOthers, float fade)
 		{
 			if (s == null) return false;
@@ -165,9 +156,7 @@ namespace UnityEngine
 
 		public void Stop() { foreach (AnimationState s in states) s.Stop(); }
 		public void Stop(string name) { AnimationState s = this[name]; if (s != null) s.Stop(); }
-		public void Rewind() { foreach (AnimationState s in states) s.time = 0; }
 		public void Rewind(string name) { AnimationState s = this[name]; if (s != null) s.time = 0; }
-		public void Sample() { }
 		public bool IsPlaying(string name) { AnimationState s = this[name]; return s != null && s.enabled; }
 
 		void Start() { if (playAutomatically && _clip != null) Play(); }

@@ -18,7 +18,7 @@ namespace UnityEngine
 
 	public partial class AudioSource : Behaviour
 	{
-		bool playing, paused;
+		bool playing;
 		float oneShot;
 		public AudioClip clip { get; set; }
 		public float volume { get; set; } = 1;
@@ -27,14 +27,11 @@ namespace UnityEngine
 		public bool playOnAwake { get; set; } = true;
 		public AudioRolloffMode rolloffMode { get; set; }
 		public float maxDistance { get; set; } = 500;
-		public float spread { get; set; }
-		public int priority { get; set; } = 128;
 		public float time { get; set; }
-		public bool isPlaying { get { return (playing && !paused) || oneShot > 0; } }
+		public bool isPlaying { get { return playing || oneShot > 0; } }
 
-		public void Play() { if (playing && !paused) time = 0; paused = false; playing = clip != null; }
-		public void Stop() { playing = paused = false; time = 0; oneShot = 0; }
-		public void Pause() { paused = playing; }
+		public void Play() { if (playing) time = 0; playing = clip != null; }
+		public void Stop() { playing = false; time = 0; oneShot = 0; }
 		public void PlayOneShot(AudioClip clip, float volumeScale = 1) { if (clip != null) oneShot = Math.Max(oneShot, clip.length / pitch); }
 		public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume = 1)
 		{
@@ -51,7 +48,7 @@ namespace UnityEngine
 			if (AudioListener.pause) return;
 			float dt = Time.deltaTime;
 			if (oneShot > 0) oneShot -= dt;
-			if (!playing || paused) return;
+			if (!playing) return;
 			if (clip == null) { Stop(); return; }
 			time += dt * pitch;
 			if (time < clip.length) return;

@@ -48,7 +48,6 @@ namespace UnityEngine
 		public static void Destroy(Object obj) { Destroy(obj, 0); }
 		public static void Destroy(Object obj, float t) { if (obj) Player.Destroy(obj, Time.time + t); }
 		public static void DestroyObject(Object obj) { Destroy(obj); }
-		public static void DestroyObject(Object obj, float t) { Destroy(obj, t); }
 		public static void DestroyImmediate(Object obj) { if (obj) Player.DestroyNow(obj); }
 		public static void DontDestroyOnLoad(Object target)
 		{
@@ -56,8 +55,7 @@ namespace UnityEngine
 			if (go) go.transform.root.gameObject.KeepOnLoad = true;
 		}
 
-		public static Object Instantiate(Object original) { return Player.Clone(original, null, null); }
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Player.Clone(original, position, rotation); }
+		public static Object Instantiate(Object original) { return Player.Clone(original); }
 
 		public static Object FindObjectOfType(Type type) { return FindObjectsOfType(type).FirstOrDefault(); }
 		public static Object[] FindObjectsOfType(Type type) { return Player.Find(type, false); }
@@ -72,10 +70,7 @@ namespace UnityEngine
 		public GameObject gameObject { get { return Owner; } }
 		public Transform transform { get { return Owner ? Owner.transform : null; } }
 		public override string name { get { return Owner ? Owner.name : base.name; } set { if (Owner) Owner.name = value; } }
-		public string tag { get { return Owner.tag; } set { Owner.tag = value; } }
-		public bool CompareTag(string t) { return Owner.tag == t; }
 		public T GetComponent<T>() where T : Component { return Owner.GetComponent<T>(); }
-		public Component GetComponent(Type type) { return Owner.GetComponent(type); }
 		public Component GetComponent(string type) { return Owner.GetComponent(type); }
 		public T[] GetComponents<T>() where T : Component { return Owner.GetComponents<T>(); }
 		public Component[] GetComponents(Type type) { return Owner.GetComponents(type); }
@@ -84,8 +79,6 @@ namespace UnityEngine
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) where T : Component { return Owner.GetComponentsInChildren<T>(includeInactive); }
 		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return Owner.GetComponentsInChildren(type, includeInactive); }
 		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { Owner.SendMessage(methodName, value, options); }
-		public void SendMessage(string methodName, SendMessageOptions options) { Owner.SendMessage(methodName, null, options); }
-		public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { Owner.SendMessageUpwards(methodName, value, options); }
 		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { Owner.BroadcastMessage(methodName, value, options); }
 		public void BroadcastMessage(string methodName, SendMessageOptions options) { Owner.BroadcastMessage(methodName, null, options); }
 		public Animation animation { get { return Owner.animation; } }
@@ -93,8 +86,6 @@ namespace UnityEngine
 		public Rigidbody rigidbody { get { return Owner.rigidbody; } }
 		public Camera camera { get { return Owner.camera; } }
 		public Collider collider { get { return Owner.collider; } }
-		public AudioSource audio { get { return Owner.audio; } }
-		public Light light { get { return Owner.light; } }
 		public ParticleEmitter particleEmitter { get { return Owner.particleEmitter; } }
 		internal bool Runs { get { return !(this is Behaviour) || ((Behaviour)this).enabled; } }
 	}
@@ -118,24 +109,13 @@ namespace UnityEngine
 	{
 		internal List<Coroutine> Routines = new List<Coroutine>();
 		public Coroutine StartCoroutine(IEnumerator routine) { return Player.Start(this, routine); }
-		public Coroutine StartCoroutine(string methodName, object value = null)
-		{
-			Coroutine c = Player.Invoke(this, methodName, value, false) is IEnumerator e ? StartCoroutine(e) : null;
-			if (c != null) c.Method = methodName;
-			return c;
-		}
-		public void StopCoroutine(string methodName) { foreach (Coroutine c in Routines) if (c.Method == methodName) c.Done = true; }
 		public void StopAllCoroutines() { foreach (Coroutine c in Routines) c.Done = true; }
-		public void Invoke(string methodName, float time) { InvokeRepeating(methodName, time, 0); }
-		public void InvokeRepeating(string methodName, float time, float repeatRate) { StartCoroutine(Invoking(methodName, time, repeatRate)).Method = "Invoke:" + methodName; }
-		IEnumerator Invoking(string methodName, float time, float repeatRate)
+		public void Invoke(string methodName, float time) { StartCoroutine(Invoking(methodName, time)); }
+		IEnumerator Invoking(string methodName, float time)
 		{
 			yield return new WaitForSeconds(time);
-			do { Player.Invoke(this, methodName, null, true); if (repeatRate > 0) yield return new WaitForSeconds(repeatRate); } while (repeatRate > 0);
+			Player.Invoke(this, methodName, null, true);
 		}
-		public void CancelInvoke() { foreach (Coroutine c in Routines) if (c.Method != null && c.Method.StartsWith("Invoke:")) c.Done = true; }
-		public void CancelInvoke(string methodName) { StopCoroutine("Invoke:" + methodName); }
-		public static void print(object message) { Debug.Log(message); }
 	}
 
 	public partial class ScriptableObject : Object
@@ -198,7 +178,6 @@ namespace UnityEngine
 			return c;
 		}
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
-		public Component AddComponent(string className) { return AddComponent(Player.TypeByName(className)); }
 
 		public Component GetComponent(Type type) { return Components.FirstOrDefault(c => !c.Destroyed && type.IsInstanceOfType(c)); }
 		public T GetComponent<T>() where T : Component { return (T)GetComponent(typeof(T)); }
@@ -222,17 +201,11 @@ namespace UnityEngine
 		public Light light { get { return GetComponent<Light>(); } }
 		public ParticleEmitter particleEmitter { get { return GetComponent<ParticleEmitter>(); } }
 
-		public bool CompareTag(string t) { return tag == t; }
 		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
 		{
 			bool received = false;
 			foreach (Component c in Components.ToArray()) received |= Player.Send(c, methodName, value, true);
 			if (!received && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessage " + methodName + " has no receiver on " + name);
-		}
-		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
-		public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			for (Transform t = transform; t; t = t.parent) t.gameObject.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
 		}
 		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
 		{
@@ -314,8 +287,6 @@ namespace UnityEngine
 		public Vector3 TransformPoint(Vector3 p) { return localToWorldMatrix.MultiplyPoint3x4(p); }
 		public Vector3 InverseTransformPoint(Vector3 p) { return worldToLocalMatrix.MultiplyPoint3x4(p); }
 		public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-		public void Translate(Vector3 v) { position += TransformDirection(v); }
-		public void Rotate(Vector3 euler) { localRotation = localRotation * Quaternion.Euler(euler); }
 		public void RotateAroundLocal(Vector3 axis, float angle) { localRotation = localRotation * Quaternion.AngleAxis(angle * Mathf.Rad2Deg, axis); }
 		public void LookAt(Transform target) { LookAt(target.position); }
 		public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
@@ -327,7 +298,6 @@ namespace UnityEngine
 	public partial class Coroutine : YieldInstruction
 	{
 		internal MonoBehaviour Owner;
-		internal string Method;
 		internal Stack<IEnumerator> Routine = new Stack<IEnumerator>();
 		internal object Waiting;
 		internal bool Done;
@@ -429,11 +399,8 @@ namespace UnityEngine
 	{
 		public static Action<string> Output = Console.WriteLine;
 		public static void Log(object message) { Output("log: " + message); }
-		public static void Log(object message, Object context) { Log(message); }
 		public static void LogWarning(object message) { Output("warning: " + message); }
-		public static void LogWarning(object message, Object context) { LogWarning(message); }
 		public static void LogError(object message) { Output("error: " + message); }
-		public static void LogError(object message, Object context) { LogError(message); }
 		public static void LogException(Exception e) { Output("exception: " + e); }
 	}
 
@@ -483,7 +450,6 @@ namespace UnityEngine
 			catch (Exception e) { _Error = e.Message; return new byte[0]; }
 		}
 		public bool isDone { get { return Request.IsCompleted; } }
-		public float progress { get { return isDone ? 1 : 0; } }
 		public string error { get { return isDone ? _Error : null; } }
 		public byte[] bytes { get { return isDone ? Request.Result : new byte[0]; } }
 		public string text { get { return Encoding.UTF8.GetString(bytes); } }
@@ -540,7 +506,7 @@ namespace UnityEngine
 			Input.NextFrame();
 			LoadPending();
 			List<Component> live = Live();
-			foreach (Component c in live) if (!c.Started && c.Awoken && Runs(c)) { c.Started = true; Send(c, "Start", null, false); }
+			foreach (Component c in live) if (!c.Started && Runs(c)) { c.Started = true; Send(c, "Start", null, false); }
 			float dt = Time.deltaTime;
 			Time.deltaTime = Time.fixedDeltaTime;
 			for (; FixedTime + Time.fixedDeltaTime <= Time.time; FixedTime += Time.fixedDeltaTime)
@@ -624,12 +590,6 @@ namespace UnityEngine
 			return found.Concat(Assets.Where(a => !a.Destroyed && type.IsInstanceOfType(a))).ToArray();
 		}
 
-		internal static Type TypeByName(string name)
-		{
-			return AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => { try { return a.GetTypes(); } catch { return new Type[0]; } })
-				.FirstOrDefault(t => t.Name == name && typeof(Component).IsAssignableFrom(t));
-		}
-
 		static MethodInfo Method(Type type, string name)
 		{
 			var key = new KeyValuePair<Type, string>(type, name);
@@ -697,7 +657,7 @@ namespace UnityEngine
 		}
 
 		/// Copies an object: a GameObject with its children and components, references into the copied hierarchy pointing into the copy.
-		internal static Object Clone(Object original, Vector3? position, Quaternion? rotation)
+		internal static Object Clone(Object original)
 		{
 			GameObject source = original as GameObject ?? (original as Component)?.gameObject;
 			if (!source)
@@ -715,8 +675,8 @@ namespace UnityEngine
 			copy.name = source.name + "(Clone)";
 			foreach (var pair in map.ToArray()) if (pair.Key is Component && !(pair.Key is Transform)) CopyFields(pair.Key, pair.Value, map, 0);
 			Transform tr = copy.transform;
-			tr.localPosition = position ?? source.transform.position;
-			tr.localRotation = rotation ?? source.transform.rotation;
+			tr.localPosition = source.transform.position;
+			tr.localRotation = source.transform.rotation;
 			tr.localScale = source.transform.lossyScale;
 			if (!Loading)
 				foreach (Transform t in tr.Hierarchy().ToArray()) if (t.gameObject.active) Awake(t.gameObject);

@@ -47,13 +47,6 @@ namespace UnityEngine
 		public Color GetPixel(int x, int y) { return Pixels[Wrap(y, Height, wrapMode) * Width + Wrap(x, Width, wrapMode)]; }
 		public void SetPixel(int x, int y, Color color) { Pixels[Wrap(y, Height, wrapMode) * Width + Wrap(x, Width, wrapMode)] = Texel(color, HasAlpha); }
 		public Color[] GetPixels() { return (Color[])Pixels.Clone(); }
-		public Color[] GetPixels(int miplevel) { return GetPixels(); }
-		public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
-		{
-			Color[] r = new Color[blockWidth * blockHeight];
-			for (int j = 0; j < blockHeight; j++) Array.Copy(Pixels, (y + j) * Width + x, r, j * blockWidth, blockWidth);
-			return r;
-		}
 		public void SetPixels(Color[] colors) { SetPixels(0, 0, Width, Height, colors); }
 		public void SetPixels(Color[] colors, int miplevel) { if (miplevel == 0) SetPixels(colors); }
 		public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
@@ -62,10 +55,7 @@ namespace UnityEngine
 			for (int j = 0; j < blockHeight; j++) for (int i = 0; i < blockWidth; i++) Pixels[(y + j) * Width + x + i] = Texel(colors[j * blockWidth + i], HasAlpha);
 		}
 		public void Apply() { }
-		public void Apply(bool updateMipmaps) { }
-		public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
 		public void ReadPixels(Rect source, int destX, int destY) { }
-		public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) { }
 		public void Compress(bool highQuality) { format = HasAlpha ? TextureFormat.DXT5 : TextureFormat.DXT1; }
 	}
 
@@ -80,9 +70,6 @@ namespace UnityEngine
 			for (int f = 0; f < 6; f++) Faces[f] = new Color[size * size];
 		}
 		bool HasAlpha { get { return format != TextureFormat.RGB24 && format != TextureFormat.RGB565 && format != TextureFormat.DXT1; } }
-		public Color GetPixel(CubemapFace face, int x, int y) { return Faces[(int)face][Texture2D.Wrap(y, Height, TextureWrapMode.Clamp) * Width + Texture2D.Wrap(x, Width, TextureWrapMode.Clamp)]; }
-		public void SetPixel(CubemapFace face, int x, int y, Color color) { if (x >= 0 && y >= 0 && x < Width && y < Height) Faces[(int)face][y * Width + x] = Texture2D.Texel(color, HasAlpha); }
-		public Color[] GetPixels(CubemapFace face) { return (Color[])Faces[(int)face].Clone(); }
 		public void SetPixels(Color[] colors, CubemapFace face)
 		{
 			if (colors.Length < Faces[(int)face].Length) throw new ArgumentException("Array size must be at least width*height");
@@ -90,7 +77,6 @@ namespace UnityEngine
 		}
 		public void SetPixels(Color[] colors, CubemapFace face, int miplevel) { if (miplevel == 0) SetPixels(colors, face); }
 		public void Apply() { }
-		public void Apply(bool updateMipmaps) { }
 	}
 
 	public partial class RenderTexture : Texture
@@ -98,7 +84,6 @@ namespace UnityEngine
 		static readonly List<RenderTexture> Pool = new List<RenderTexture>();
 		public int depth;
 		public RenderTextureFormat format;
-		public static RenderTexture active;
 		public override int width { get { return Width; } set { Width = value; } }
 		public override int height { get { return Height; } set { Height = value; } }
 		RenderTexture() { }
@@ -117,10 +102,7 @@ namespace UnityEngine
 	{
 		public bool isPlaying { get; private set; }
 		public bool loop;
-		public float duration;
 		public void Play() { isPlaying = true; }
-		public void Pause() { isPlaying = false; }
-		public void Stop() { isPlaying = false; }
 	}
 
 	public partial class Shader : Object
@@ -163,7 +145,6 @@ namespace UnityEngine
 		static T Get<T>(Dictionary<string, T> d, string key, T fallback) { T v; return d.TryGetValue(key, out v) ? v : fallback; }
 		public Color GetColor(string propertyName) { return Get(Colors, propertyName, propertyName == "_Color" ? Color.white : default(Color)); }
 		public void SetColor(string propertyName, Color color) { Colors[propertyName] = color; }
-		public Vector4 GetVector(string propertyName) { Color c = GetColor(propertyName); return new Vector4(c.r, c.g, c.b, c.a); }
 		public void SetVector(string propertyName, Vector4 vector) { Colors[propertyName] = new Color(vector.x, vector.y, vector.z, vector.w); }
 		public float GetFloat(string propertyName) { return Get(Floats, propertyName, 0f); }
 		public void SetFloat(string propertyName, float value) { Floats[propertyName] = value; }
@@ -208,11 +189,6 @@ namespace UnityEngine
 		public int[] triangles { get { return SubMeshes.SelectMany(t => t).ToArray(); } set { SubMeshes = new List<int[]> { (int[])value.Clone() }; RecalculateBounds(); } }
 		public int[] GetTriangles(int submesh) { return (int[])SubMeshes[submesh].Clone(); }
 		public void SetTriangles(int[] triangles, int submesh) { SubMeshes[submesh] = (int[])triangles.Clone(); RecalculateBounds(); }
-		public void Clear()
-		{
-			Vertices = new Vector3[0]; Normals = new Vector3[0]; UV = new Vector2[0]; UV2 = new Vector2[0]; Tangents = new Vector4[0]; Colors = new Color[0];
-			SubMeshes = new List<int[]> { new int[0] };
-		}
 		public void RecalculateNormals()
 		{
 			Vector3[] n = new Vector3[Vertices.Length];
@@ -309,7 +285,6 @@ namespace UnityEngine
 	public partial class TrailRenderer : Renderer
 	{
 		public float time = 5, startWidth = 1, endWidth = 1;
-		public bool autodestruct;
 	}
 
 	public partial class ParticleRenderer : Renderer
@@ -319,15 +294,10 @@ namespace UnityEngine
 	public partial class TextMesh : Component
 	{
 		public string text = "";
-		public Font font;
-		public int fontSize;
-		public Color color = Color.white;
-		public TextAnchor anchor = TextAnchor.UpperLeft;
 	}
 
 	public partial class Font : Object
 	{
-		public Material material;
 		public Font() { }
 		public Font(string name) { this.name = name; }
 	}
@@ -337,8 +307,6 @@ namespace UnityEngine
 		public LightType type = LightType.Point;
 		public Color color = Color.white;
 		public float intensity = 1, range = 10, spotAngle = 30, shadowStrength = 1;
-		public LightShadows shadows = LightShadows.None;
-		public int cullingMask = -1;
 	}
 
 	public partial class Camera : Behaviour
@@ -409,8 +377,6 @@ namespace UnityEngine
 		public Ray ScreenPointToRay(Vector3 position) { return ViewportPointToRay(ScreenToViewportPoint(position)); }
 
 		public void Render() { }
-		public bool RenderToCubemap(Cubemap cubemap) { return false; }
-		public bool RenderToCubemap(RenderTexture cubemap) { return false; }
 	}
 
 	public partial class GUILayer : Behaviour { }
@@ -508,9 +474,7 @@ namespace UnityEngine
 	public static partial class Gizmos
 	{
 		public static Color color = Color.white;
-		public static Matrix4x4 matrix = Matrix4x4.identity;
 		public static void DrawLine(Vector3 from, Vector3 to) { }
 		public static void DrawRay(Vector3 from, Vector3 direction) { }
-		public static void DrawRay(Ray r) { }
 	}
 }

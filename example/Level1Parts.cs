@@ -152,7 +152,7 @@ static partial class Scenes
 	/// A foundation of sizeX by sizeY solid cells centred on position: its layout, the constructor that lays one top-surface
 	/// tile per cell into its mesh, and a mesh collider on that mesh. The mesh is built here as the editor's Rebuild would
 	/// have saved it with the scene.
-	static Foundation Foundation(string name, Vector3 position, int sizeX, int sizeY)
+	static void Foundation(string name, Vector3 position, int sizeX, int sizeY)
 	{
 		GameObject go = Make(name, null, typeof(MeshFilter), typeof(MeshRenderer), typeof(MeshCollider), typeof(LayoutSurface), typeof(LayoutSurfaceConstructor), typeof(Foundation));
 		go.transform.position = position;
@@ -170,6 +170,5 @@ static partial class Scenes
 		constructor._TopSurface = surface;
 		constructor.MeshToBuildTo = go.GetComponent<MeshFilter>();
 		constructor.Rebuild();
-		return go.GetComponent<Foundation>();
 	}
 }

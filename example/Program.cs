@@ -27,10 +27,9 @@ static class Program
 				case "point":
 					string[] w = arg.Split(' ');
 					Input.mousePosition = Camera.main.WorldToScreenPoint(new Vector3(float.Parse(w[0], CultureInfo.InvariantCulture), float.Parse(w[1], CultureInfo.InvariantCulture), float.Parse(w[2], CultureInfo.InvariantCulture)));
-					Input.SetMouseButton(0, true); Frames(1);
-					Input.SetMouseButton(0, false); Frames(1);
+					Press(KeyCode.Mouse0);
 					break;
-				case "rightclick": Input.SetMouseButton(1, true); Frames(1); Input.SetMouseButton(1, false); Frames(1); break;
+				case "rightclick": Press(KeyCode.Mouse1); break;
 				case "button": GUI.PendingPress = arg; Frames(1); Unanswered(GUI.PendingPress != null, "no button " + arg); GUI.PendingPress = null; break;
 				case "slider":
 					string[] s = arg.Split(' ');
@@ -40,10 +39,7 @@ static class Program
 					Unanswered(GUI.PendingSliderIndex >= 0, "no slider " + s[0]);
 					GUI.PendingSliderIndex = -1;
 					break;
-				case "key":
-					KeyCode key = (KeyCode)Enum.Parse(typeof(KeyCode), arg, true);
-					Input.SetKey(key, true); Frames(1); Input.SetKey(key, false); Frames(1);
-					break;
+				case "key": Press((KeyCode)Enum.Parse(typeof(KeyCode), arg, true)); break;
 				case "mouse":
 					string[] p = arg.Split(' ');
 					Input.mousePosition = new Vector3(float.Parse(p[0], CultureInfo.InvariantCulture), float.Parse(p[1], CultureInfo.InvariantCulture), 0);
@@ -70,9 +66,11 @@ static class Program
 		if (!cam) { Console.WriteLine("no camera sees " + name); return; }
 		Vector3 point = go.collider ? go.collider.bounds.center : go.transform.position;
 		Input.mousePosition = cam.WorldToScreenPoint(point);
-		Input.SetMouseButton(0, true); Frames(1);
-		Input.SetMouseButton(0, false); Frames(1);
+		Press(KeyCode.Mouse0);
 	}
+
+	/// Holds a key or mouse button down for one frame and lets it go the next.
+	static void Press(KeyCode key) { Input.SetKey(key, true); Frames(1); Input.SetKey(key, false); Frames(1); }
 
 	/// Prints the GUI drawn in the last frame and the text of every visible TextMesh.
 	static void Screen()

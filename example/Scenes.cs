@@ -29,12 +29,12 @@ static partial class Scenes
 		try { return Make(name, null, components); } finally { Player.BuildingAssets = false; }
 	}
 
-	static Animation Clips(GameObject go, params string[] names)
+	/// An Animation holding a half-second clip by each name.
+	static void Clips(GameObject go, params string[] names)
 	{
-		Animation a = go.GetComponent<Animation>() ?? go.AddComponent<Animation>();
+		Animation a = go.AddComponent<Animation>();
 		a.playAutomatically = false;
 		foreach (string n in names) a.AddClip(new AnimationClip { name = n, length = 0.5f }, n);
-		return a;
 	}
 
 	/// What every scene holds: the game manager with its resources, the main camera and the UI camera.

@@ -345,7 +345,6 @@ namespace UnityEngine
 		static readonly HashSet<KeyCode> Held = new HashSet<KeyCode>(), Was = new HashSet<KeyCode>(), Now = new HashSet<KeyCode>();
 		public static Vector3 mousePosition { get; set; }
 		public static void SetKey(KeyCode key, bool down) { if (down) Held.Add(key); else Held.Remove(key); }
-		public static void SetMouseButton(int button, bool down) { SetKey(KeyCode.Mouse0 + button, down); }
 		internal static void NextFrame() { Was.Clear(); Was.UnionWith(Now); Now.Clear(); Now.UnionWith(Held); }
 		public static bool GetKey(KeyCode key) { return Now.Contains(key); }
 		public static bool GetKeyDown(KeyCode key) { return Now.Contains(key) && !Was.Contains(key); }

@@ -8,10 +8,10 @@ using Object = UnityEngine.Object;
 
 static class Program
 {
-	static void Main()
+	static void Main(string[] args)
 	{
 		Scenes.Register();
-		Application.LoadLevel(Scenes.First);
+		Application.LoadLevel(args.Length > 0 ? args[0] : Scenes.First);
 		Player.Frame();
 		string line;
 		while (!Player.QuitRequested && (line = Console.ReadLine()) != null)
@@ -45,6 +45,8 @@ static class Program
 					Input.mousePosition = new Vector3(float.Parse(p[0], CultureInfo.InvariantCulture), float.Parse(p[1], CultureInfo.InvariantCulture), 0);
 					Frames(1);
 					break;
+				case "pixel": Pixel(arg.Split(' ')); break;
+				case "object": Show(arg); break;
 				case "screen": Screen(); break;
 				case "quit": Player.QuitRequested = true; break;
 				default: Console.WriteLine("unknown command " + words[0]); break;
@@ -71,6 +73,43 @@ static class Program
 
 	/// Holds a key or mouse button down for one frame and lets it go the next.
 	static void Press(KeyCode key) { Input.SetKey(key, true); Frames(1); Input.SetKey(key, false); Frames(1); }
+
+	/// Prints a pixel of the texture NAME that a Value writes into: `NAME X Y`, and the face for a cube map.
+	static void Pixel(string[] a)
+	{
+		Texture t = Object.FindObjectsOfTypeIncludingAssets(typeof(Value)).Cast<Value>().SelectMany(v => v.MapToTextures)
+			.Select(m => m.TargetTexture).FirstOrDefault(x => x && x.name == a[0]);
+		int x0 = int.Parse(a[1]), y0 = int.Parse(a[2]);
+		if (!t) { Console.WriteLine("no texture " + a[0]); return; }
+		Color c = t is Cubemap ? ((Cubemap)t).GetPixel((CubemapFace)Enum.Parse(typeof(CubemapFace), a[3]), x0, y0) : ((Texture2D)t).GetPixel(x0, y0);
+		Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "pixel {0}: {1:0.###} {2:0.###} {3:0.###} {4:0.###}", string.Join(" ", a), c.r, c.g, c.b, c.a));
+	}
+
+	/// Prints what the object NAME holds: whether it is active, its light, camera, animation states and materials with the
+	/// properties named after it (`NAME _Prop ...`; a colour where the material holds one, else a number).
+	static void Show(string arg)
+	{
+		int i = arg.IndexOf(" _");
+		string name = i < 0 ? arg : arg.Substring(0, i);
+		string[] properties = i < 0 ? new string[0] : arg.Substring(i + 1).Split(' ');
+		GameObject go = Object.FindObjectsOfTypeIncludingAssets(typeof(GameObject)).Cast<GameObject>().FirstOrDefault(g => g.name == name);
+		if (!go) { Console.WriteLine("no object " + name); return; }
+		CultureInfo ci = CultureInfo.InvariantCulture;
+		Console.WriteLine("object " + go.name + ": " + (go.active ? "active" : "inactive"));
+		if (go.light) Console.WriteLine(string.Format(ci, "  light intensity {0:0.###}", go.light.intensity));
+		if (go.camera) Console.WriteLine(string.Format(ci, "  camera fov {0:0.###}", go.camera.fov));
+		if (go.animation) foreach (AnimationState s in go.animation) Console.WriteLine(string.Format(ci, "  animation {0} speed {1:0.###}", s.name, s.speed));
+		if (go.renderer) foreach (Material m in go.renderer.sharedMaterials)
+			{
+				string line = "  material " + m.name + ": shader " + m.shader.name;
+				foreach (string p in properties.Where(m.HasProperty))
+				{
+					Color c = m.GetColor(p);
+					line += c == default(Color) ? string.Format(ci, ", {0} {1:0.###}", p, m.GetFloat(p)) : string.Format(ci, ", {0} {1:0.###} {2:0.###} {3:0.###} {4:0.###}", p, c.r, c.g, c.b, c.a);
+				}
+				Console.WriteLine(line);
+			}
+	}
 
 	/// Prints the GUI drawn in the last frame and the text of every visible TextMesh.
 	static void Screen()

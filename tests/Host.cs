@@ -2,12 +2,12 @@ using System;
 using System.Diagnostics;
 using System.IO;
 
-/// Runs the example host in its own process with the given commands on standard input and returns what it printed.
+/// Runs the example host in its own process (opening firstScene if given) with the given commands on standard input and returns what it printed.
 static class Host
 {
-	public static string Run(string commands, string prefsFile = null)
+	public static string Run(string commands, string prefsFile = null, string firstScene = null)
 	{
-		ProcessStartInfo info = new ProcessStartInfo("dotnet", System.IO.Path.Combine(AppContext.BaseDirectory, "example.dll"))
+		ProcessStartInfo info = new ProcessStartInfo("dotnet", System.IO.Path.Combine(AppContext.BaseDirectory, "example.dll") + (firstScene == null ? "" : " " + firstScene))
 		{
 			RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false, WorkingDirectory = AppContext.BaseDirectory
 		};

@@ -76,6 +76,7 @@ namespace UnityEngine
 			for (int i = 0; i < Faces[(int)face].Length; i++) Faces[(int)face][i] = Texture2D.Texel(colors[i], HasAlpha);
 		}
 		public void SetPixels(Color[] colors, CubemapFace face, int miplevel) { if (miplevel == 0) SetPixels(colors, face); }
+		public Color GetPixel(CubemapFace face, int x, int y) { return Faces[(int)face][Texture2D.Wrap(y, Height, wrapMode) * Width + Texture2D.Wrap(x, Width, wrapMode)]; }
 		public void Apply() { }
 	}
 

@@ -63,8 +63,7 @@ static partial class Scenes
 		cam.AddComponent<LandaVelEdgeDetectEffectNormals>();
 
 		ModelViewer viewer = Make("ModelViewer", null, typeof(ModelViewer)).GetComponent<ModelViewer>();
-		viewer.ModelInfoButton = Blank("ModelInfoButton");
-		viewer.ModelInfoButton.Resize(32, 32);
+		viewer.ModelInfoButton = new Texture2D(32, 32) { name = "ModelInfoButton" };
 		viewer.LeftArrowButton = Blank("LeftArrowButton");
 		viewer.RightArrowButton = Blank("RightArrowButton");
 		viewer.Models.Add(Model("Sentry", Box("SentryBody", new Vector3(1, 2, 1)), ModelMat("SentryHull", 10), ModelMat("SentryTrim", 20)));

@@ -79,8 +79,8 @@ static class Program
 	{
 		Texture t = Object.FindObjectsOfTypeIncludingAssets(typeof(Value)).Cast<Value>().SelectMany(v => v.MapToTextures)
 			.Select(m => m.TargetTexture).FirstOrDefault(x => x && x.name == a[0]);
-		int x0 = int.Parse(a[1]), y0 = int.Parse(a[2]);
 		if (!t) { Console.WriteLine("no texture " + a[0]); return; }
+		int x0 = int.Parse(a[1]), y0 = int.Parse(a[2]);
 		Color c = t is Cubemap ? ((Cubemap)t).GetPixel((CubemapFace)Enum.Parse(typeof(CubemapFace), a[3]), x0, y0) : ((Texture2D)t).GetPixel(x0, y0);
 		Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "pixel {0}: {1:0.###} {2:0.###} {3:0.###} {4:0.###}", string.Join(" ", a), c.r, c.g, c.b, c.a));
 	}

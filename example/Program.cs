@@ -6,7 +6,7 @@ using System.Linq;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
-static class Program
+static partial class Program
 {
 	static void Main()
 	{
@@ -47,7 +47,7 @@ static class Program
 					break;
 				case "screen": Screen(); break;
 				case "quit": Player.QuitRequested = true; break;
-				default: Console.WriteLine("unknown command " + words[0]); break;
+				default: if (!SceneryCommand(words[0], arg)) Console.WriteLine("unknown command " + words[0]); break;
 			}
 		}
 		Console.WriteLine("quit");

@@ -58,6 +58,7 @@ public class StackConstructor : Constructor
 			// overwritten here.
 			Floors = (int)(DesiredHeight+1f);
 		}
+		else DesiredHeight = Floors; // one unit a floor
 		
 		LayoutSurfaceDataContainer surface = Layout;
 		

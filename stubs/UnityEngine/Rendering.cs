@@ -152,6 +152,8 @@ namespace UnityEngine
 		public void SetTexture(string propertyName, Texture texture) { Textures[propertyName] = texture; }
 		public void SetTextureOffset(string propertyName, Vector2 offset) { Offsets[propertyName] = offset; }
 		public void SetMatrix(string propertyName, Matrix4x4 matrix) { Matrices[propertyName] = matrix; }
+		public Matrix4x4 GetMatrix(string propertyName) { return Get(Matrices, propertyName, Matrix4x4.identity); }
+		public Vector4 GetVector(string propertyName) { Color c = GetColor(propertyName); return new Vector4(c.r, c.g, c.b, c.a); }
 		public void CopyPropertiesFromMaterial(Material mat)
 		{
 			Colors = new Dictionary<string, Color>(mat.Colors); Floats = new Dictionary<string, float>(mat.Floats);

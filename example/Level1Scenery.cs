@@ -124,6 +124,7 @@ static partial class Scenes
 
 		LandaVelLamp("Sun", LightType.Directional, new Vector3(0, 30, 0), Quaternion.Euler(50, -30, 0), new Color(1, 0.95f, 0.8f), 0.8f, true);
 		LandaVelLamp("StreetLamp", LightType.Point, new Vector3(-6, 3, 6), Quaternion.identity, new Color(1, 0.6f, 0.2f), 1.5f, false);
+		LandaVelLamp("BeaconLamp", LightType.Point, new Vector3(-9, 1, 6), Quaternion.identity, new Color(0.2f, 0.4f, 1), 1, false);
 
 		// A monument lit by the lamps through its single pass lighting material, switching its mesh with the quality.
 		GameObject monument = Make("Monument", null, typeof(SkinnedMeshRenderer), typeof(LODMeshSwitcher), typeof(LandaVelLightTarget));

@@ -6,7 +6,7 @@ using System.Linq;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
-static class Program
+static partial class Program
 {
 	static void Main(string[] args)
 	{
@@ -49,7 +49,7 @@ static class Program
 				case "object": Show(arg); break;
 				case "screen": Screen(); break;
 				case "quit": Player.QuitRequested = true; break;
-				default: Console.WriteLine("unknown command " + words[0]); break;
+				default: if (!SceneryCommand(words[0], arg)) Console.WriteLine("unknown command " + words[0]); break;
 			}
 		}
 		Console.WriteLine("quit");

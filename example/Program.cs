@@ -46,6 +46,7 @@ static class Program
 					Frames(1);
 					break;
 				case "screen": Screen(); break;
+				case "where": Where(arg); break;
 				case "quit": Player.QuitRequested = true; break;
 				default: Console.WriteLine("unknown command " + words[0]); break;
 			}
@@ -71,6 +72,13 @@ static class Program
 
 	/// Holds a key or mouse button down for one frame and lets it go the next.
 	static void Press(KeyCode key) { Input.SetKey(key, true); Frames(1); Input.SetKey(key, false); Frames(1); }
+
+	/// Prints the position of each object in the scene whose name starts with the given name.
+	static void Where(string name)
+	{
+		foreach (Transform t in Object.FindObjectsOfType(typeof(Transform)).Cast<Transform>())
+			if (t.gameObject.active && t.name.StartsWith(name)) Console.WriteLine("  " + t.name + " at " + t.position);
+	}
 
 	/// Prints the GUI drawn in the last frame and the text of every visible TextMesh.
 	static void Screen()

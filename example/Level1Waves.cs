@@ -28,7 +28,7 @@ static partial class Scenes
 		PathFollower follower = go.GetComponent<PathFollower>();
 		follower.PathTraverseSpeed = 4;
 		follower.PhysicalLength = 4;
-		Vector3[] offsets = { new Vector3(0, 0, 1), new Vector3(-1.2f, 0, -0.6f), new Vector3(1.2f, 0, -0.6f) };
+		Vector3[] offsets = { new Vector3(0, 0, 1.5f), new Vector3(-1.5f, 0, -1), new Vector3(1.5f, 0, -1) };
 		for (int i = 0; i < offsets.Length; i++)
 			Make("Node" + (i + 1), go.transform).transform.localPosition = offsets[i];
 		go.GetComponent<ObjectInfo>().Name = new Translator.Translation("Wedge");
@@ -47,6 +47,14 @@ static partial class Scenes
 		bar.renderer.sharedMaterial = Mat("HealthBar");
 		bar.GetComponent<GUINormalizedStatusBar>().name = "HealthBar";
 		return indicator;
+	}
+
+	/// The number that pops up over a hit creep, with the clip that shows it.
+	static GameObject DamagePopupPrefab(string name)
+	{
+		GameObject popup = PopupTextPrefab(name);
+		Clips(popup, "PopupTextShow");
+		return popup;
 	}
 
 	/// A creep prefab of one size and type: body, collider, rigidbody driven by a physics mover to its formation node.
@@ -115,6 +123,8 @@ static partial class Scenes
 	{
 		shared.HUDElements.BasicCreepHealthIndicator = HealthIndicatorPrefab();
 		shared.CreepStuff.StandardAnimations = new AnimationClip[0];
+		shared.PopupText.PopupTextStandardDamge = DamagePopupPrefab("PopupTextDamage");
+		shared.PopupText.PopupTextImpactDamge = DamagePopupPrefab("PopupTextImpactDamage");
 		manager.DefaultGroundEnemies = CreepPack("Crawler", EUnitType.Ground, EUnitSpeed.Normal);
 		manager.DefaultAirEnemies = CreepPack("Flyer", EUnitType.Air, EUnitSpeed.Fast);
 		UnitFormation wedge = FormationPrefab();

@@ -19,7 +19,7 @@ public class Level1Tests
 	{
 		string screen = Host.LastScreen(Host.Run(ToLevel1 + "button GoIcon;frames 3;screen;quit"));
 		Assert.DoesNotContain("button: GoIcon", screen);
-		Assert.Contains("Bounty Awarded 0", screen);
+		Assert.DoesNotContain("Bounty Awarded", screen);
 	}
 
 	[Fact]
@@ -34,9 +34,9 @@ public class Level1Tests
 	[Fact]
 	public void InContinuousModeTheFirstStructureBuiltStartsTheAction()
 	{
-		string output = Host.Run("frames 3;click ContinuousButton;frames 60;screen;button GatlingTurretIcon;point 0.5 0 0.5;frames 10;screen;quit");
+		string output = Host.Run("frames 3;click ContinuousButton;frames 90;screen;where Crawler;button GatlingTurretIcon;point 0.5 0 0.5;frames 70;where Crawler;quit");
 		Assert.Contains("BUILD STRUCTURE TO BEGIN", output);
-		Assert.DoesNotContain("Commander Ammo Received", output.Substring(0, output.IndexOf("> button")));
-		Assert.Contains("Commander Ammo Received", Host.LastScreen(output));
+		Assert.DoesNotContain(" at (", output.Substring(0, output.IndexOf("> button")));
+		Assert.Contains("CrawlerSmall on FN Node1 path GroundPath at (", output.Substring(output.IndexOf("> button")));
 	}
 }

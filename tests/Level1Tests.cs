@@ -34,7 +34,7 @@ public class Level1Tests
 	[Fact]
 	public void InContinuousModeTheFirstStructureBuiltStartsTheAction()
 	{
-		string output = Host.Run("frames 3;click ContinuousButton;frames 90;screen;where Crawler;button GatlingTurretIcon;point 0.5 0 0.5;frames 70;where Crawler;quit");
+		string output = Host.Run("frames 3;click ContinuousButton;frames 60;screen;where Crawler;button GatlingTurretIcon;point 0.5 0 0.5;frames 70;where Crawler;quit");
 		Assert.Contains("BUILD STRUCTURE TO BEGIN", output);
 		Assert.DoesNotContain(" at (", output.Substring(0, output.IndexOf("> button")));
 		Assert.Contains("CrawlerSmall on FN Node1 path GroundPath at (", output.Substring(output.IndexOf("> button")));

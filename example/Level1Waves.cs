@@ -45,7 +45,6 @@ static partial class Scenes
 		bar.transform.localPosition = new Vector3(0, 1.5f, 0);
 		bar.GetComponent<MeshFilter>().sharedMesh = Quad("HealthBarQuad");
 		bar.renderer.sharedMaterial = Mat("HealthBar");
-		bar.GetComponent<GUINormalizedStatusBar>().name = "HealthBar";
 		return indicator;
 	}
 

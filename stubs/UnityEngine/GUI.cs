@@ -169,6 +169,8 @@ namespace UnityEngine
 		static int s_Control, s_Slider, s_Hot = -1;
 
 		public static List<string> Drawn = new List<string>();
+		// The name of each control shown, by its rect, so a box drawn over one (a highlight) can be told by what it covers.
+		static Dictionary<Rect, string> s_Named = new Dictionary<Rect, string>();
 		public static string PendingPress;
 		public static int PendingSliderIndex = -1;
 		public static float PendingSliderValue;
@@ -206,7 +208,7 @@ namespace UnityEngine
 			s_Skin = null; matrix = Matrix4x4.identity; color = new Color(1, 1, 1, 1); enabled = true; depth = 0; tooltip = "";
 			s_Control = 0; s_Slider = 0;
 			GUILayoutUtility.Reset();
-			if (type == EventType.Repaint) Drawn = new List<string>();
+			if (type == EventType.Repaint) { Drawn = new List<string>(); s_Named.Clear(); }
 			callAllOnGUI();
 		}
 		static bool Held(string key) { KeyCode k; return Enum.TryParse(key, out k) && Input.GetKey(k); }
@@ -239,7 +241,7 @@ namespace UnityEngine
 			else if (e.type == EventType.MouseUp && s_Hot == id) { s_Hot = -1; e.Use(); return enabled && Inside(r); }
 			else if (Shown)
 			{
-				if (c.Name != "") Record(kind, c.Name);
+				if (c.Name != "") { Record(kind, c.Name); s_Named[r] = c.Name; }
 				if (enabled && c.Is(PendingPress)) { PendingPress = null; return true; }
 			}
 			return false;
@@ -273,7 +275,12 @@ namespace UnityEngine
 			return rect;
 		}
 
-		public static void Label(Rect position, string text, GUIStyle style) { DoLabel(position, new GUIContent(text), "label"); }
+		public static void Label(Rect position, string text, GUIStyle style)
+		{
+			string covered;
+			if (string.IsNullOrEmpty(text) && s_Named.TryGetValue(position, out covered)) Record("highlight", covered);
+			else DoLabel(position, new GUIContent(text), "label");
+		}
 		public static void Label(Rect position, Texture image) { DoLabel(position, new GUIContent(image), "label"); }
 		public static void Box(Rect position, string text) { DoLabel(position, new GUIContent(text), "box"); }
 		public static bool Button(Rect position, string text) { return DoButton(position, new GUIContent(text), "button"); }

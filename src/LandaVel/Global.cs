@@ -1404,12 +1404,13 @@ namespace LandaVel
                 UpdateTimeScaleForFrameChange();
                 return _TimeBlockedForFrame;
             }
-            // Setting the one-frame block does not push to Time.timeScale by itself. It takes
-            // effect at the next Update or the next change to TimeScale or the multiplier.
+            // Setting the one-frame block pushes it to Time.timeScale straight away, as the
+            // multiplier does.
             set
             {
                 UpdateTimeScaleForFrameChange();
                 _TimeBlockedForFrame = value;
+                UpdateCalculatedTimeScale();
             }
         }
 

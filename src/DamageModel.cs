@@ -212,13 +212,14 @@ public class DamageModel
 
     public void Copy(DamageModel m)
     {
-        // These are fresh MinMax copies, but Model still points to the source model.
+        // These are fresh MinMax copies that belong to this model.
         // DisplayNumbersAsPercentage is not copied.
         Impact = new MinMax(m.Impact);
         Piercing = new MinMax(m.Piercing);
         Uncategorized = new MinMax(m.Uncategorized);
         Stun = new MinMax(m.Stun);
         Temperature = new MinMax(m.Temperature);
+        Impact.Model = Piercing.Model = Uncategorized.Model = Stun.Model = Temperature.Model = this;
         ReverseTemperature = m.ReverseTemperature;
 
         MaximumCumulativeDamage = m.MaximumCumulativeDamage;

@@ -277,9 +277,9 @@ public class Structure : AdvancedMonoBehavior
 
 	public virtual void AttemptUpgrade()
 	{
-		// Cost and money are compared before any change, so a failed attempt leaves tier and money
-		// untouched.
-		if(CurrentUpgradeInfo.CurrentUpgradeCost <= CurrentUpgradeInfo.AvailableMoney)
+		// Availability, cost and money are checked before any change, so a failed attempt leaves
+		// tier and money untouched.
+		if(CurrentUpgradeInfo.IsUpgradeAvailable && CurrentUpgradeInfo.CurrentUpgradeCost <= CurrentUpgradeInfo.AvailableMoney)
 		{
 			CurrentUpgradeInfo.AvailableMoney -= CurrentUpgradeInfo.CurrentUpgradeCost;
 			CurrentUpgradeInfo.CurrentUpgradeTier ++;

@@ -40,12 +40,15 @@ static class Program
 					GUI.PendingSliderIndex = -1;
 					break;
 				case "key": Press((KeyCode)Enum.Parse(typeof(KeyCode), arg, true)); break;
+				case "hold": Input.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), arg, true), true); break;
+				case "release": Input.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), arg, true), false); break;
 				case "mouse":
 					string[] p = arg.Split(' ');
 					Input.mousePosition = new Vector3(float.Parse(p[0], CultureInfo.InvariantCulture), float.Parse(p[1], CultureInfo.InvariantCulture), 0);
 					Frames(1);
 					break;
 				case "screen": Screen(); break;
+				case "color": Colors(arg); break;
 				case "quit": Player.QuitRequested = true; break;
 				default: Console.WriteLine("unknown command " + words[0]); break;
 			}
@@ -71,6 +74,15 @@ static class Program
 
 	/// Holds a key or mouse button down for one frame and lets it go the next.
 	static void Press(KeyCode key) { Input.SetKey(key, true); Frames(1); Input.SetKey(key, false); Frames(1); }
+
+	/// Prints the colour of each material the named element is drawn with (red, green, blue, alpha).
+	static void Colors(string name)
+	{
+		GameObject go = GameObject.Find(name);
+		if (!go || !go.renderer) { Console.WriteLine("no element " + name); return; }
+		foreach (Material m in go.renderer.sharedMaterials)
+			Console.WriteLine("color " + name + ": " + string.Join(" ", new[] { m.color.r, m.color.g, m.color.b, m.color.a }.Select(c => c.ToString("0.##", CultureInfo.InvariantCulture))));
+	}
 
 	/// Prints the GUI drawn in the last frame and the text of every visible TextMesh.
 	static void Screen()

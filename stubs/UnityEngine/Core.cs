@@ -15,7 +15,7 @@ namespace UnityEngine
 {
 	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 	public enum RuntimePlatform { OSXPlayer, WindowsPlayer, LinuxPlayer, OSXWebPlayer, WindowsWebPlayer }
-	public enum KeyCode { None, A, D, P, R, S, W, Space, Return, Escape, LeftShift, Mouse0, Mouse1, Mouse2 }
+	public enum KeyCode { None, A, D, P, R, S, W, Space, Return, Escape, LeftShift, Mouse0, Mouse1, Mouse2, LeftControl }
 
 	public class AddComponentMenu : Attribute { public AddComponentMenu(string menuName) { } }
 	public class ExecuteInEditMode : Attribute { }

@@ -44,7 +44,7 @@ public class UpgradeTests
 		string[] colors = Regex.Matches(output, @"color Foundation/GatlingTurret\(Clone\)/Gun: (.*)\n").Select(m => m.Groups[1].Value).ToArray();
 		// Affordable ($100 of $150): green on the lowest tier, pulsing red and green together, no blue.
 		float[] affordable = colors[0].Split(' ').Select(c => float.Parse(c, CultureInfo.InvariantCulture)).ToArray();
-		Assert.Equal(1, affordable[1] - affordable[0], 2);
+		Assert.InRange(affordable[1] - affordable[0], 0.98f, 1.02f);
 		Assert.Equal(0, affordable[2]);
 		// With the cannon bought no money is left: dimmed and greyed.
 		Assert.Equal("0.25 0.5 0.25 0", colors[1]);

@@ -40,6 +40,8 @@ static partial class Program
 					GUI.PendingSliderIndex = -1;
 					break;
 				case "key": Press((KeyCode)Enum.Parse(typeof(KeyCode), arg, true)); break;
+				case "hold": Input.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), arg, true), true); break;
+				case "release": Input.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), arg, true), false); break;
 				case "mouse":
 					string[] p = arg.Split(' ');
 					Input.mousePosition = new Vector3(float.Parse(p[0], CultureInfo.InvariantCulture), float.Parse(p[1], CultureInfo.InvariantCulture), 0);
@@ -49,6 +51,7 @@ static partial class Program
 				case "object": Show(arg); break;
 				case "screen": Screen(); break;
 				case "where": Where(arg); break;
+				case "color": Colors(arg); break;
 				case "quit": Player.QuitRequested = true; break;
 				default: if (!SceneryCommand(words[0], arg)) Console.WriteLine("unknown command " + words[0]); break;
 			}
@@ -117,6 +120,15 @@ static partial class Program
 	{
 		foreach (Transform t in Object.FindObjectsOfType(typeof(Transform)).Cast<Transform>())
 			if (t.gameObject.active && t.name.StartsWith(name)) Console.WriteLine("  " + t.name + " at " + t.position);
+	}
+
+	/// Prints the colour of each material the named element is drawn with (red, green, blue, alpha).
+	static void Colors(string name)
+	{
+		GameObject go = GameObject.Find(name);
+		if (!go || !go.renderer) { Console.WriteLine("no element " + name); return; }
+		foreach (Material m in go.renderer.sharedMaterials)
+			Console.WriteLine("color " + name + ": " + string.Join(" ", new[] { m.color.r, m.color.g, m.color.b, m.color.a }.Select(c => c.ToString("0.##", CultureInfo.InvariantCulture))));
 	}
 
 	/// Prints the GUI drawn in the last frame and the text of every visible TextMesh.

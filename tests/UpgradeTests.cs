@@ -94,7 +94,7 @@ public class UpgradeTests
 	{
 		string output = Host.Run(Start + "mouse 239 743;frames 15;screen;button AmmoResupplyIcon;frames 2;screen;button AmmoResupplyIcon;"
 			+ "button ShieldRechargeIcon;button CreepBaitIcon;frames 2;screen;button ShieldRechargeIcon;"
-			+ "button GoIcon;frames 300;button AmmoResupplyIcon;frames 2;screen;quit");
+			+ "button GoIcon;button TimeFastest;frames 400;button AmmoResupplyIcon;frames 2;screen;quit");
 		string[] screens = Screens(output);
 		Assert.Contains("label: Price:\n  label:  $50\n  label: Limit 1 per Wave\n", screens[0]);
 		// Bought once this wave, the resupply is held back though the money would do.
@@ -110,7 +110,8 @@ public class UpgradeTests
 		Assert.Contains("no button ShieldRechargeIcon", output);
 		// The next wave the resupply is offered again.
 		Assert.Contains("text WaveTextDisplay: 2 of 3\n", screens[3]);
-		Assert.Contains("text MoneyTextDisplay: 0\n", screens[3]);
+		// The wave's bounty (27) came in; the resupply took its $50 again.
+		Assert.Contains("text MoneyTextDisplay: 27\n", screens[3]);
 		Assert.Equal(2, Regex.Matches(output, "AmmoResupply\\(Clone\\)> purchased").Count);
 	}
 

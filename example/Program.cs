@@ -45,6 +45,7 @@ static class Program
 					Input.mousePosition = new Vector3(float.Parse(p[0], CultureInfo.InvariantCulture), float.Parse(p[1], CultureInfo.InvariantCulture), 0);
 					Frames(1);
 					break;
+				case "send": Send(arg.Split(new[] { ' ' }, 3)); break;
 				case "screen": Screen(); break;
 				case "quit": Player.QuitRequested = true; break;
 				default: Console.WriteLine("unknown command " + words[0]); break;
@@ -71,6 +72,14 @@ static class Program
 
 	/// Holds a key or mouse button down for one frame and lets it go the next.
 	static void Press(KeyCode key) { Input.SetKey(key, true); Frames(1); Input.SetKey(key, false); Frames(1); }
+
+	/// Calls a method on a scene object by message, with a text argument, as the page that hosts the game does.
+	static void Send(string[] words)
+	{
+		GameObject go = GameObject.Find(words[0]);
+		if (!go) { Console.WriteLine("no object " + words[0]); return; }
+		go.SendMessage(words.Length > 1 ? words[1] : "", words.Length > 2 ? words[2] : "");
+	}
 
 	/// Prints the GUI drawn in the last frame and the text of every visible TextMesh.
 	static void Screen()

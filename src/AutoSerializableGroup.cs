@@ -43,9 +43,9 @@ public class AutoSerializableGroup : AutoSerializableItem
 
 			public enum ESpecialtyType
 			{
-				[XmlAttribute("N")]
+				[XmlEnum("N")]
 				None,
-				[XmlAttribute("ASG")]
+				[XmlEnum("ASG")]
 				AutoSerializableGroup,
 			}
 		}

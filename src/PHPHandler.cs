@@ -34,7 +34,8 @@ public class PHPHandler : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The action goes in the form field "action" by name. A request whose cacheString is still in
+	/// The action goes in the form field "action" by name, with the local user's ID and session key, which tell the
+	/// server who asks. A request whose cacheString is still in
 	/// flight is dropped, so identical requests are sent once.
 	/// </summary>
 	public void Request(WWWForm form, Action action, Callback callback, string cacheString = null)
@@ -46,6 +47,8 @@ public class PHPHandler : MonoBehaviour
 			RequestsInFlight.Add(cacheString);
 		}
 		form.AddField("action", action.ToString());
+		form.AddField(LandaVel.Net.FieldNameLocalUserID, UserManager.LocalUser != null ? UserManager.LocalUser.ID : 0);
+		form.AddField(LandaVel.Net.FieldNameSessionKey, UserManager.SessionKey);
 		StartCoroutine(WaitForReply(new WWW(sBaseUrl, form), callback, cacheString));
 	}
 

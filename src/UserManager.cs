@@ -454,11 +454,10 @@ public class UserManager : AdvancedMonoBehavior
 		{
 			string endResult = Convert.ToBase64String (Data);
 				
-			Debug.Log ("Saving to LocalUserData, Data length="+Data.Length);
-			// Every block writes the same PlayerPrefs key, whatever FieldName or user it belongs
-			// to, so the last block saved replaces the others. A null Data throws in
-			// ToBase64String.
-			PlayerPrefs.SetString ("LocalUserData", endResult);
+			Debug.Log ("Saving to LocalUserData"+FieldName+", Data length="+Data.Length);
+			// Each block writes a PlayerPrefs key of its own, named after its FieldName. A null
+			// Data throws in ToBase64String.
+			PlayerPrefs.SetString ("LocalUserData"+FieldName, endResult);
 		}
 		public void SaveDataToDatabase()
 		{
@@ -548,8 +547,8 @@ public class UserManager : AdvancedMonoBehavior
 						// so this branch runs only once.
 						Status = EStatus.LoadedLocally;
 						
-						string local = PlayerPrefs.GetString ("LocalUserData");
-						Debug.Log (this+" Got LocalUserData="+local);
+						string local = PlayerPrefs.GetString ("LocalUserData"+FieldName);
+						Debug.Log (this+" Got LocalUserData"+FieldName+"="+local);
 						// Length > 1 skips an empty key. Bad base64 makes FromBase64String throw,
 						// and nothing here catches it.
 						if (local.Length > 1 && Group.Deserialize (System.Convert.FromBase64String (local)))
@@ -682,6 +681,8 @@ public class UserManager : AdvancedMonoBehavior
 			
 			PlayerPreferencesData = new SerializedDataBlock (Singleton.DatabasePrefix + "_prefs", this);
 			PlayerPreferencesData.ClientAlterable = true;
+			// The block loads and saves only with a group; made here like the other two.
+			_PlayerPreferencesGroup = new AutoSerializableGroup (PlayerPreferencesData, this);
 			#endregion Serialized Blocks
 		}
 		#endregion Constructors

@@ -327,8 +327,9 @@ namespace UnityEngine
 		public static void LoadLevelAdditive(string name) { Player.PendingLevel = name; Player.PendingAdditive = true; }
 		public static float GetStreamProgressForLevel(string levelName) { return 1; }
 		public static void Quit() { Player.QuitRequested = true; }
-		public static void ExternalCall(string functionName, params object[] args) { Debug.Log("ExternalCall " + functionName + " (no page hosts the game)"); }
-		public static void ExternalEval(string script) { Debug.Log("ExternalEval (no page hosts the game)"); }
+		// No page hosts the game: what would go to the page is printed.
+		public static void ExternalCall(string functionName, params object[] args) { Debug.Log("ExternalCall " + functionName + "(" + string.Join(", ", args) + ")"); }
+		public static void ExternalEval(string script) { Debug.Log("ExternalEval " + script); }
 	}
 
 	public static partial class Screen
@@ -448,12 +449,24 @@ namespace UnityEngine
 			}
 			catch (Exception e) { _Error = e.Message; return new byte[0]; }
 		}
-		public bool isDone { get { return Request.IsCompleted; } }
+		// The frames run on simulated time, so a reply takes no frames: the first check waits for it.
+		public bool isDone { get { Request.Wait(); return true; } }
 		public string error { get { return isDone ? _Error : null; } }
 		public byte[] bytes { get { return isDone ? Request.Result : new byte[0]; } }
 		public string text { get { return Encoding.UTF8.GetString(bytes); } }
 		public string data { get { return text; } }
-		public Texture2D texture { get { Texture2D t = new Texture2D(2, 2); t.name = url; return t; } }
+		// A PNG reply gives a blank texture of the image's size (read from its header), anything else an 8x8 one.
+		public Texture2D texture
+		{
+			get
+			{
+				byte[] b = bytes;
+				bool png = b.Length > 24 && b[1] == 'P' && b[2] == 'N' && b[3] == 'G';
+				Texture2D t = png ? new Texture2D(b[18] << 8 | b[19], b[22] << 8 | b[23]) : new Texture2D(8, 8);
+				t.name = url;
+				return t;
+			}
+		}
 	}
 
 	public partial class WWWForm

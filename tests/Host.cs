@@ -2,19 +2,21 @@ using System;
 using System.Diagnostics;
 using System.IO;
 
-/// Runs the example host in its own process with the given commands on standard input and returns what it printed.
+/// Runs the example host in its own process with the given commands (one per separator) on standard input, the game
+/// server at serverUrl when given, and returns what it printed.
 static class Host
 {
-	public static string Run(string commands, string prefsFile = null)
+	public static string Run(string commands, string prefsFile = null, string serverUrl = null, char separator = ';')
 	{
 		ProcessStartInfo info = new ProcessStartInfo("dotnet", System.IO.Path.Combine(AppContext.BaseDirectory, "example.dll"))
 		{
 			RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false, WorkingDirectory = AppContext.BaseDirectory
 		};
 		info.Environment["PLAYERPREFS_FILE"] = prefsFile ?? System.IO.Path.GetTempFileName();
+		if (serverUrl != null) info.Environment["GAME_SERVER_URL"] = serverUrl;
 		using (Process p = Process.Start(info))
 		{
-			p.StandardInput.Write(commands.Replace(";", "\n") + "\n");
+			p.StandardInput.Write(commands.Replace(separator, '\n') + "\n");
 			p.StandardInput.Close();
 			string output = p.StandardOutput.ReadToEnd();
 			p.WaitForExit();

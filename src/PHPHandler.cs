@@ -35,8 +35,7 @@ public class PHPHandler : MonoBehaviour
 
 	/// <summary>
 	/// The action goes in the form field "action" by name, with the local user's ID and session key, which tell the
-	/// server who asks. A request whose cacheString is still in
-	/// flight is dropped, so identical requests are sent once.
+	/// server who asks. A request whose cacheString is still in flight is dropped, so identical requests are sent once.
 	/// </summary>
 	public void Request(WWWForm form, Action action, Callback callback, string cacheString = null)
 	{

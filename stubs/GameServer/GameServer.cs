@@ -11,7 +11,6 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using System.Threading;
-using System.Web;
 
 public class GameServer
 {
@@ -98,7 +97,13 @@ public class GameServer
 
 	void Serve(HttpListenerContext context)
 	{
-		NameValueCollection form = HttpUtility.ParseQueryString(new StreamReader(context.Request.InputStream).ReadToEnd());
+		// Field names are case-sensitive: EN_TakeActionOnOperation posts both "action" and "Action".
+		NameValueCollection form = new NameValueCollection(StringComparer.Ordinal);
+		foreach (string field in List(new StreamReader(context.Request.InputStream).ReadToEnd(), new[] { '&' }))
+		{
+			string[] pair = field.Replace('+', ' ').Split(new[] { '=' }, 2);
+			form.Add(Uri.UnescapeDataString(pair[0]), pair.Length > 1 ? Uri.UnescapeDataString(pair[1]) : "");
+		}
 		string reply;
 		try { reply = Answer(form); }
 		catch (Exception e)

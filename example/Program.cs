@@ -49,6 +49,7 @@ static partial class Program
 					break;
 				case "pixel": Pixel(arg.Split(' ')); break;
 				case "object": Show(arg); break;
+				case "send": Send(arg.Split(new[] { ' ' }, 3)); break;
 				case "screen": Screen(); break;
 				case "where": Where(arg); break;
 				case "color": Colors(arg); break;
@@ -129,6 +130,14 @@ static partial class Program
 		if (!go || !go.renderer) { Console.WriteLine("no element " + name); return; }
 		foreach (Material m in go.renderer.sharedMaterials)
 			Console.WriteLine("color " + name + ": " + string.Join(" ", new[] { m.color.r, m.color.g, m.color.b, m.color.a }.Select(c => c.ToString("0.##", CultureInfo.InvariantCulture))));
+	}
+
+	/// Calls a method on a scene object by message, with a text argument, as the page that hosts the game does.
+	static void Send(string[] words)
+	{
+		GameObject go = GameObject.Find(words[0]);
+		if (!go) { Console.WriteLine("no object " + words[0]); return; }
+		go.SendMessage(words.Length > 1 ? words[1] : "", words.Length > 2 ? words[2] : "");
 	}
 
 	/// Prints the GUI drawn in the last frame and the text of every visible TextMesh.

@@ -90,8 +90,8 @@ static partial class Scenes
 	}
 
 	/// A structure prefab: its layout of sizeX by sizeY solid cells, price, icon and name, a body with a collider, and a
-	/// sentry with a targeting range and one weapon on a child.
-	static Structure StructurePrefab(string name, string title, int price, float sortValue, int sizeX, int sizeY, GameObject range)
+	/// sentry with a targeting range and one weapon (a plain Weapon unless another type is given) on a child.
+	static Structure StructurePrefab(string name, string title, int price, float sortValue, int sizeX, int sizeY, GameObject range, Type weapon = null)
 	{
 		GameObject go = Prefab(name, typeof(Structure), typeof(LayoutSurface), typeof(ObjectInfo), typeof(Sentry), typeof(TargetAquire),
 			typeof(MeshFilter), typeof(MeshRenderer), typeof(Collider));
@@ -107,7 +107,7 @@ static partial class Scenes
 		go.GetComponent<MeshFilter>().sharedMesh = Box(name + "Body", new Vector3(sizeX * 0.8f, 1, sizeY * 0.8f));
 		go.renderer.sharedMaterial = Mat(name);
 		go.GetComponent<TargetAquire>().TargetingRangeVisualizerPrefab = range;
-		GameObject gun = Make("Gun", go.transform, typeof(Weapon));
+		GameObject gun = Make("Gun", go.transform, weapon ?? typeof(Weapon));
 		gun.transform.localPosition = new Vector3(0, 1, 0);
 		go.GetComponent<Sentry>().Weapons = new[] { gun.GetComponent<Weapon>() };
 		return structure;
@@ -137,10 +137,12 @@ static partial class Scenes
 	static List<Commander> CommanderPrefabs()
 	{
 		GameObject range = RangeVisualizerPrefab();
-		Structure gatling = StructurePrefab("GatlingTurret", "Gatling Turret", 100, 1, 1, 1, range);
+		Structure gatling = StructurePrefab("GatlingTurret", "Gatling Turret", 100, 1, 1, 1, range, typeof(RapidFireGun));
+		GatlingGun(gatling);
 		Structure bastion = StructurePrefab("Bastion", "Bastion", 300, 3, 2, 1, range);
 		Structure mine = StructurePrefab("MicroMine", "Micro Mine", 25, 4, 1, 1, range);
-		Structure cannon = StructurePrefab("CannonTurret", "Cannon Turret", 150, 2, 1, 1, range);
+		Structure cannon = StructurePrefab("CannonTurret", "Cannon Turret", 150, 2, 1, 1, range, typeof(ProjectileLauncherWeapon));
+		CannonLauncher(cannon);
 		Structure beacon = StructurePrefab("MicroBeacon", "Micro Beacon", 40, 5, 1, 1, range);
 		return new List<Commander>
 		{

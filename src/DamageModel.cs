@@ -212,13 +212,13 @@ public class DamageModel
 
     public void Copy(DamageModel m)
     {
-        // These are fresh MinMax copies, but Model still points to the source model.
-        // DisplayNumbersAsPercentage is not copied.
-        Impact = new MinMax(m.Impact);
-        Piercing = new MinMax(m.Piercing);
-        Uncategorized = new MinMax(m.Uncategorized);
-        Stun = new MinMax(m.Stun);
-        Temperature = new MinMax(m.Temperature);
+        // These are fresh MinMax copies that belong to this model, so they read its
+        // DisplayNumbersAsPercentage, which is not copied.
+        Impact = new MinMax(m.Impact) { Model = this };
+        Piercing = new MinMax(m.Piercing) { Model = this };
+        Uncategorized = new MinMax(m.Uncategorized) { Model = this };
+        Stun = new MinMax(m.Stun) { Model = this };
+        Temperature = new MinMax(m.Temperature) { Model = this };
         ReverseTemperature = m.ReverseTemperature;
 
         MaximumCumulativeDamage = m.MaximumCumulativeDamage;

@@ -70,4 +70,13 @@ static partial class Scenes
 		p.DetonationObjects = new[] { Prefab("CannonBlast", typeof(DetonatorComponent)) };
 		gun.ProjectileToFire = p;
 	}
+
+	/// The popup texts a hit shows over a creep: impact damage and the other damage, each with a clip for its rise.
+	static void DamagePopups(SharedLevelData shared)
+	{
+		shared.PopupText.PopupTextStandardDamge = PopupTextPrefab("PopupTextDamage");
+		shared.PopupText.PopupTextImpactDamge = PopupTextPrefab("PopupTextImpact");
+		Clips(shared.PopupText.PopupTextStandardDamge, "PopupTextRise");
+		Clips(shared.PopupText.PopupTextImpactDamge, "PopupTextRise");
+	}
 }

@@ -42,7 +42,7 @@ static partial class Scenes
 	}
 
 	/// The cannon's launcher: one shell a cycle from the muzzle; the shell seeks its target, hits it and blasts the creeps
-	/// within 2.5 units for 20 to 30 impact damage.
+	/// within 2.5 units for 20 to 30 impact damage. It aims at ground creeps only.
 	static void CannonLauncher(Structure turret)
 	{
 		ProjectileLauncherWeapon gun = (ProjectileLauncherWeapon)turret.GetComponent<Sentry>().Weapons[0];
@@ -69,6 +69,7 @@ static partial class Scenes
 		p.ScaleExplosions = true;
 		p.DetonationObjects = new[] { Prefab("CannonBlast", typeof(DetonatorComponent)) };
 		gun.ProjectileToFire = p;
+		turret.GetComponent<TargetAquire>().AquireAirTargets = false;
 	}
 
 	/// The popup texts a hit shows over a creep: impact damage and the other damage, each with a clip for its rise.

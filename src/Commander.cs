@@ -325,9 +325,9 @@ public class Commander : AdvancedMonoBehavior
 					{
 						if (aC.Size != bC.Size)
 						{
-							// Subtracting the enum values puts the smaller Size first. Size 1
-							// against size 3 gives -2, so the size 1 creep comes first.
-							return (int)aC.Size - (int)bC.Size;
+							// Subtracting the enum values puts the larger Size first. Size 3
+							// against size 1 gives -2, so the size 3 creep comes first.
+							return (int)bC.Size - (int)aC.Size;
 						}
 					}
 					break;

@@ -112,7 +112,7 @@ public class RapidFireGun : Weapon
                 }
             }
 
-            while (bulletsFired*bulletsPerTimePassed < timePassed)
+            while (bulletsFired < bulletsFiredPerCycle && bulletsFired*bulletsPerTimePassed < timePassed)
             {
                 bulletsFired++;
                 FireBullet();

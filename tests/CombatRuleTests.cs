@@ -1,0 +1,200 @@
+using System.Collections.Generic;
+using System.Linq;
+using LandaVel;
+using UnityEngine;
+using Xunit;
+
+/// The rules combat rests on: the damage model, the weapon cycle's timing, the rapid fire gun's bullets, and the
+/// gathering and ordering of targets. These run the game's objects in this process, frame by frame.
+[Collection("Frames in process")]
+public class CombatRuleTests
+{
+	/// Records the time of every hit a weapon deals to it.
+	class HitRecorder : MonoBehaviour, Weapon.IWeaponTarget
+	{
+		public List<float> Times = new List<float>();
+		public void GetHitBy(DamageModelComponent damage, AttackInfo attackInfo) { Times.Add(Time.time); }
+		public Vector3 GetPositionInSeconds(float seconds) { return transform.position; }
+	}
+
+	static DamageModel Model(float min, float max)
+	{
+		DamageModel m = new DamageModel();
+		foreach (DamageModel.MinMax c in new[] { m.Impact, m.Piercing, m.Uncategorized, m.Stun, m.Temperature })
+		{
+			c.Minimum = min;
+			c.Maximum = max;
+		}
+		return m;
+	}
+
+	/// A weapon on a turret's sentry (one that leaves the firing to the test), built as a prefab, then instantiated as a
+	/// scene would hold it, so its serialized fields are in place.
+	static T Instance<T>(System.Action<T> setup) where T : Weapon
+	{
+		Player.BuildingAssets = true;
+		GameObject prefab = new GameObject("Turret", typeof(Sentry), typeof(TargetAquire));
+		GameObject gun = new GameObject("Gun", typeof(T));
+		gun.transform.parent = prefab.transform;
+		new GameObject("Bullets", typeof(ParticleEmitter)).transform.parent = gun.transform;
+		Player.BuildingAssets = false;
+		T weapon = gun.GetComponent<T>();
+		weapon.AudioWeaponWarmup = new InternalAudioEmitter();
+		weapon.AudioWeaponFiring = new InternalAudioEmitter();
+		weapon.AudioWeaponCooldown = new InternalAudioEmitter();
+		weapon.AutoPointZToTargetSpeed = 0;
+		prefab.GetComponent<Sentry>().Weapons = new Weapon[] { weapon };
+		prefab.GetComponent<Sentry>().IsAutomatic = false;
+		setup(weapon);
+		return ((GameObject)Object.Instantiate(prefab)).GetComponentInChildren<T>();
+	}
+
+	[Fact]
+	public void DamageAddsEachChannelScaledAndOnlyHealthChannelsCountTowardDeath()
+	{
+		DamageModel creep = Model(0, 0);
+		creep.MaximumCumulativeDamage = 40;
+		DamageModel hit = Model(5, 5);
+		hit.ReverseTemperature = true;
+
+		creep.AddToThisAsDamage(hit, 2);
+
+		Assert.Equal(10, creep.Impact.Minimum);
+		Assert.Equal(10, creep.Piercing.Minimum);
+		Assert.Equal(10, creep.Stun.Minimum);
+		// Reversed temperature is cold.
+		Assert.Equal(-10, creep.Temperature.Minimum);
+		// Impact, piercing and uncategorized are health damage; stun and temperature are not.
+		Assert.Equal(30, creep.CumulativeDamage);
+		Assert.Equal(0.75f, creep.NormalizedMaximumCumulativeDamage);
+	}
+
+	[Fact]
+	public void OutputIsRandomWithinTheRangeOrTheMinimumWhenThereIsNoRange()
+	{
+		DamageModel.MinMax range = Model(2, 4).Piercing;
+		float[] draws = Enumerable.Range(0, 200).Select(i => range.AsOutput).ToArray();
+
+		Assert.All(draws, d => Assert.InRange(d, 2f, 4f));
+		Assert.True(draws.Distinct().Count() > 100);
+		Assert.Equal(3, Model(3, 1).Impact.AsOutput);
+	}
+
+	[Fact]
+	public void ScalingRoundsValuesAboveTwentyAndScalesHealthAndCopiesReadTheirOwnModel()
+	{
+		DamageModel m = Model(10, 30);
+		m.MaximumCumulativeDamage = 40;
+
+		m.ApplyScale(1.5f);
+
+		// 15 stays exact; 45 is above 20 and is rounded to a round step.
+		Assert.Equal(15, m.Impact.Minimum);
+		Assert.Equal(Global.Beautify(45, 4f), m.Impact.Maximum);
+		Assert.Equal(60, m.MaximumCumulativeDamage);
+
+		DamageModel copy = new DamageModel();
+		copy.Copy(m);
+		copy.DisplayNumbersAsPercentage = true;
+		Assert.True(copy.Impact.Model.DisplayNumbersAsPercentage);
+		Assert.False(m.Impact.Model.DisplayNumbersAsPercentage);
+	}
+
+	[Fact]
+	public void WeaponCycleHoldsEachStateForItsTimeAndPlaysTheClipNamedForIt()
+	{
+		Weapon weapon = Instance<Weapon>(w =>
+		{
+			w.WarmupTime = 0.25f;
+			w.FiringTime = 0.45f;
+			w.CooldownTime = 0.35f;
+		});
+		Animation clips = weapon.gameObject.AddComponent<Animation>();
+		foreach (string state in new[] { "Waiting", "Warmup", "Firing", "PostFireSpinndown", "Cooldown" })
+			clips.AddClip(new AnimationClip { name = state, length = 5 }, state);
+		Player.Frame();
+		Assert.Equal(Weapon.EState.Waiting, weapon.State);
+
+		weapon.Fire();
+		List<Weapon.EState> states = new List<Weapon.EState>();
+		for (int i = 0; i < 60; i++)
+		{
+			Player.Frame();
+			states.Add(weapon.State);
+			Assert.True(clips.IsPlaying(weapon.State.ToString()), weapon.State + " plays no clip of its name");
+		}
+
+		// At 30 frames a second: warmup 0.25 s spans 8 frames, firing 0.45 s 14, the spin-down of 0 s none, cooldown
+		// 0.35 s 11, then the weapon waits again.
+		Assert.Equal(8, states.Count(s => s == Weapon.EState.Warmup));
+		Assert.Equal(14, states.Count(s => s == Weapon.EState.Firing));
+		Assert.Equal(0, states.Count(s => s == Weapon.EState.PostFireSpinndown));
+		Assert.Equal(11, states.Count(s => s == Weapon.EState.Cooldown));
+		Assert.Equal(Weapon.EState.Warmup, states[0]);
+		Assert.Equal(Weapon.EState.Waiting, states.Last());
+	}
+
+	[Fact]
+	public void RapidFireBulletsHitAfterTheirFlightTimeSpreadOverTheFiringTime()
+	{
+		RapidFireGun gun = Instance<RapidFireGun>(g =>
+		{
+			g.BulletEmitter = g.GetComponentInChildren<ParticleEmitter>();
+			g.FiringEmitters = new ParticleEmitter[0];
+			g.FiringTime = 1;
+			g.ReloadAtStartup = true;
+			g.ProjectilesAvailablePerCycle.ValueMax = 10;
+		});
+		GameObject target = new GameObject("Target", typeof(Target), typeof(HitRecorder));
+		target.transform.position = new Vector3(0, 0, 10);
+		Player.Frame();
+
+		gun.CurrentTarget = target.GetComponent<Target>();
+		float fired = Time.time;
+		gun.Fire();
+		for (int i = 0; i < 60; i++) Player.Frame();
+
+		// 10 units at 50 units a second: the first bullet lands after 0.2 s, the ten bullets then one every tenth of a
+		// second; the spin-down after firing lasts as long as a bullet's flight across the range, so the last ones land
+		// before the cooldown drops the target.
+		List<float> hits = target.GetComponent<HitRecorder>().Times;
+		Assert.Equal(10, hits.Count);
+		Assert.InRange(hits[0] - fired, 0.2f, 0.2f + 2 / 30f);
+		Assert.InRange(hits.Last() - hits[0], 0.85f, 0.97f);
+		Object.DestroyImmediate(target);
+		Object.DestroyImmediate(gun.transform.root.gameObject);
+	}
+
+	[Fact]
+	public void TargetsInRangeOfTheAllowedKindsAreGatheredPriorityFirstThenLargest()
+	{
+		TargetAquire aquire = new GameObject("Sentry", typeof(TargetAquire)).GetComponent<TargetAquire>();
+		aquire.AquireAirTargets = false;
+		Commander commander = new GameObject("Commander", typeof(Commander)).GetComponent<Commander>();
+		commander.PrimaryTargetingPreference = Commander.TargetSortingMethod.Largest;
+		aquire.NotifyTargetsGatheredDelegates.Add((Global.DGenericDelegate<TargetAquire>)System.Delegate.CreateDelegate(
+			typeof(Global.DGenericDelegate<TargetAquire>), commander, "SortForTargetingPreference"));
+		Target Creep(string name, EUnitSize size, float x, bool air = false)
+		{
+			GameObject go = new GameObject(name, typeof(Target), typeof(Creep));
+			go.transform.position = new Vector3(x, 5, 0);
+			go.GetComponent<Creep>().Size = size;
+			Target t = go.GetComponent<Target>();
+			t.IsOnGround = !air;
+			t.IsAirborne = air;
+			return t;
+		}
+		Target small = Creep("Small", EUnitSize.Small, 3);
+		Target boss = Creep("Boss", EUnitSize.Boss, 4);
+		Target medium = Creep("Medium", EUnitSize.Medium, 5);
+		Target far = Creep("Far", EUnitSize.Boss, 25);
+		Target flyer = Creep("Flyer", EUnitSize.Large, 2, air: true);
+		small.IsPriorityTarget = true;
+
+		aquire.GatherTargets();
+
+		// The flyer is not a kind this sentry aims at and the far boss is out of its range of 20.
+		Assert.Equal(new[] { "Small", "Boss", "Medium" }, aquire.GatheredTargets.Select(t => t.name));
+		foreach (Component c in new Component[] { aquire, commander, small, boss, medium, far, flyer }) Object.DestroyImmediate(c.gameObject);
+	}
+}

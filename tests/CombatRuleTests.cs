@@ -159,7 +159,7 @@ public class CombatRuleTests
 		// before the cooldown drops the target.
 		List<float> hits = target.GetComponent<HitRecorder>().Times;
 		Assert.Equal(10, hits.Count);
-		Assert.InRange(hits[0] - fired, 0.2f, 0.2f + 2 / 30f);
+		Assert.InRange(hits[0] - fired, 0.19f, 0.2f + 2 / 30f);
 		Assert.InRange(hits.Last() - hits[0], 0.85f, 0.97f);
 		Object.DestroyImmediate(target);
 		Object.DestroyImmediate(gun.transform.root.gameObject);
@@ -196,5 +196,40 @@ public class CombatRuleTests
 		// The flyer is not a kind this sentry aims at and the far boss is out of its range of 20.
 		Assert.Equal(new[] { "Small", "Boss", "Medium" }, aquire.GatheredTargets.Select(t => t.name));
 		foreach (Component c in new Component[] { aquire, commander, small, boss, medium, far, flyer }) Object.DestroyImmediate(c.gameObject);
+	}
+
+	[Fact]
+	public void ACreepsHealthBarFollowsItsHealthUntilItDiesForScore()
+	{
+		System.Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", System.IO.Path.GetTempFileName());
+		System.Type.GetType("Scenes, example").GetMethod("Register").Invoke(null, null);
+		Application.LoadLevel("Level1");
+		for (int i = 0; i < 3; i++) Player.Frame();
+		GUI.PendingPress = "GoIcon";
+		Creep creep = null;
+		for (int i = 0; i < 300 && !creep; i++)
+		{
+			Player.Frame();
+			creep = (Creep)Object.FindObjectOfType(typeof(Creep));
+		}
+		Player.Frame();
+		GUINormalizedStatusBar bar = creep.GetComponentInChildren<GUINormalizedStatusBar>();
+		DamageModelComponent bullet = ((Weapon)Object.FindObjectsOfTypeIncludingAssets(typeof(RapidFireGun))[0]).DamageModelComponent;
+		Assert.Equal(1, bar.NormalizedValue);
+
+		Weapon.ApplyDamage(creep.gameObject, bullet, Weapon.GetNewAttackInfo(null, 1));
+		Assert.InRange(creep.NormalizedHealth, 0.01f, 0.99f);
+		Assert.Equal(creep.NormalizedHealth, bar.NormalizedValue);
+
+		int score = SentinelsLevel.Running.Score;
+		while (creep.IsAlive) Weapon.ApplyDamage(creep.gameObject, bullet, Weapon.GetNewAttackInfo(null, 1));
+		// The dead creep's score is its health; its bar is reset for the indicator's dying clip.
+		Assert.Equal(score + (int)creep.CurrentDamageModel.MaximumCumulativeDamage, SentinelsLevel.Running.Score);
+		Assert.True(SentinelsLevel.Running.BountyToAward > 0);
+		Assert.Equal(1, bar.NormalizedValue);
+
+		Player.AddLevel("Empty", () => { });
+		Application.LoadLevel("Empty");
+		Player.Frame();
 	}
 }

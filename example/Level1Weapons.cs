@@ -71,13 +71,4 @@ static partial class Scenes
 		gun.ProjectileToFire = p;
 		turret.GetComponent<TargetAquire>().AquireAirTargets = false;
 	}
-
-	/// The popup texts a hit shows over a creep: impact damage and the other damage, each with a clip for its rise.
-	static void DamagePopups(SharedLevelData shared)
-	{
-		shared.PopupText.PopupTextStandardDamge = PopupTextPrefab("PopupTextDamage");
-		shared.PopupText.PopupTextImpactDamge = PopupTextPrefab("PopupTextImpact");
-		Clips(shared.PopupText.PopupTextStandardDamge, "PopupTextRise");
-		Clips(shared.PopupText.PopupTextImpactDamge, "PopupTextRise");
-	}
 }

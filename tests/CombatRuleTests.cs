@@ -199,7 +199,7 @@ public class CombatRuleTests
 	}
 
 	[Fact]
-	public void ACreepsHealthBarFollowsItsHealthUntilItDiesForScore()
+	public void TierScaledDamageLowersACreepsHealthBarUntilItDiesForScore()
 	{
 		System.Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", System.IO.Path.GetTempFileName());
 		System.Type.GetType("Scenes, example").GetMethod("Register").Invoke(null, null);
@@ -214,8 +214,14 @@ public class CombatRuleTests
 		}
 		Player.Frame();
 		GUINormalizedStatusBar bar = creep.GetComponentInChildren<GUINormalizedStatusBar>();
-		DamageModelComponent bullet = ((Weapon)Object.FindObjectsOfTypeIncludingAssets(typeof(RapidFireGun))[0]).DamageModelComponent;
+		DamageModelComponent bullet = Object.FindObjectsOfTypeIncludingAssets(typeof(RapidFireGun)).Cast<Weapon>()
+			.Select(w => w.DamageModelComponent).First(d => d);
 		Assert.Equal(1, bar.NormalizedValue);
+		// The gatling's 2 to 4 piercing damage grows by the game's tier scaler, 1.44 at tier 2.
+		bullet.CurrentTier = 2;
+		Assert.Equal(2.88f, bullet.CurrentModel.Piercing.Minimum, 1e-4f);
+		Assert.Equal(5.76f, bullet.CurrentModel.Piercing.Maximum, 1e-4f);
+		bullet.CurrentTier = 0;
 
 		Weapon.ApplyDamage(creep.gameObject, bullet, Weapon.GetNewAttackInfo(null, 1));
 		Assert.InRange(creep.NormalizedHealth, 0.01f, 0.99f);

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -34,8 +35,15 @@ public class Level1CombatTests
 	[Fact]
 	public void CannonShellFliesToItsTargetAndItsBlastHurtsTheCreepsAround()
 	{
-		string output = Host.Run(Start + "button CannonTurretIcon;point 0.5 0 -3.5;frames 2;rightclick;button GoIcon;frames 80;where CannonShell;frames 120;screen;quit");
-		Assert.Matches(@"CannonShell\(Clone\) at \(-?\d", output);
+		string output = Host.Run(Start + "button CannonTurretIcon;point 0.5 0 -3.5;frames 2;rightclick;button GoIcon;"
+			+ string.Concat(Enumerable.Repeat("frames 2;where CannonShell;", 40)) + "frames 120;screen;quit");
+		// The first shell is seen within two frames of its launch from the muzzle, 0.2 above the gun on the turret at
+		// 0.5 0 -3.5.
+		float[] first = Regex.Match(output, @"CannonShell\(Clone\) at \((.*?), (.*?), (.*?)\)").Groups.Values.Skip(1)
+			.Select(g => float.Parse(g.Value, CultureInfo.InvariantCulture)).ToArray();
+		Assert.InRange(first[0], -1f, 2f);
+		Assert.InRange(first[1], 1.1f, 1.3f);
+		Assert.InRange(first[2], -5f, -2f);
 		int[] damage = Popups(Screens(output)[0]);
 		// A direct hit does 20 to 30 impact damage; the blast does less the farther a creep is from it.
 		Assert.Contains(damage, d => d >= 20);

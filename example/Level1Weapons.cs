@@ -1,21 +1,17 @@
 // The host's part: the weapons of Level1's turrets as the game's prefabs would hold them: a rapid fire gun, a
 // projectile launcher with its shell and blast, their damage models and the clips named for each weapon state.
-using System;
-using LandaVel;
 using UnityEngine;
 
 static partial class Scenes
 {
-	/// A damage model with each channel's range: impact, piercing, stun and temperature (heat; cold when reversed).
-	static void Damage(GameObject go, float impactMin, float impactMax, float piercingMin, float piercingMax, float stun = 0, float temperature = 0)
+	/// A damage model with the range of its impact and piercing damage.
+	static void Damage(GameObject go, float impactMin, float impactMax, float piercingMin, float piercingMax)
 	{
 		DamageModel m = new DamageModel();
 		m.Impact.Minimum = impactMin;
 		m.Impact.Maximum = impactMax;
 		m.Piercing.Minimum = piercingMin;
 		m.Piercing.Maximum = piercingMax;
-		m.Stun.Minimum = stun;
-		m.Temperature.Minimum = temperature;
 		Field(go.AddComponent<DamageModelComponent>(), "Model", m);
 	}
 

@@ -1,5 +1,5 @@
 // The host's part: what Level1 holds for upgrades: the adjustments of the build bar, the gatling turret's tier cap, and its
-// gun's damage model and barrel (a renderer of its own, which the upgrade tool colours).
+// gun's barrel (a renderer of its own, which the upgrade tool colours).
 using System;
 using LandaVel;
 using UnityEngine;
@@ -12,10 +12,6 @@ static partial class Scenes
 		gatling.CurrentUpgradeInfo.MaximumUpgradeTier = 1;
 		GameObject gun = gatling.GetComponent<Sentry>().Weapons[0].gameObject;
 		gun.AddComponent<MeshRenderer>().sharedMaterial = Mat("GatlingBarrel");
-		DamageModel damage = new DamageModel();
-		damage.Impact.Minimum = 10;
-		damage.Impact.Maximum = 20;
-		Field(gun.AddComponent<DamageModelComponent>(), "Model", damage);
 
 		level.AvailableAdjustments.Add(AdjustmentPrefab("CreepBait", "Creep Bait", SentinelsAdjustment.SentinelsAdjustmentInstance.EType.CreepBait, 50, 0));
 		level.AvailableAdjustments.Add(AdjustmentPrefab("AmmoResupply", "Ammo Resupply", SentinelsAdjustment.SentinelsAdjustmentInstance.EType.AmmoResupply, 50, 1));

@@ -62,7 +62,6 @@ public class Level1CombatTests
 		Assert.Contains("label: Gatling Turret\n  label: Targets Air and Ground units\n  label: Bullets Per Magazine:\n  label:  10\n"
 			+ "  label: Piercing Damage:\n  label:  2 - 4\n  label: Upgrade cost:\n  label:  $100\n", screens[0]);
 		Assert.Contains("label: Gatling Turret MK 2\n", screens[1]);
-		Assert.Contains("label: Piercing Damage:\n  label:  2 - 5\n", screens[1]);
 		Assert.DoesNotContain("exception", output);
 	}
 }

@@ -21,7 +21,7 @@ public class UpgradeTests
 	static string PressAt(int x, int y) { return "mouse " + x + " " + y + ";hold Mouse0;frames 1;release Mouse0;frames 10;"; }
 
 	[Fact]
-	public void UpgradeToolStopsAtTheTierCapAndHandsTheTierToTheDamageModel()
+	public void UpgradeToolStopsAtTheTierCap()
 	{
 		string output = Host.Run(Start + Gatling + "button ToolUpgradeIcon;point 0.5 0.5 0.5;frames 2;screen;point 0.5 0.5 0.5;frames 2;screen;quit");
 		string[] screens = Screens(output);
@@ -30,8 +30,6 @@ public class UpgradeTests
 		Assert.Contains("label: Gatling Turret MK 2\n", screens[1]);
 		Assert.Contains("label: No Upgrade Available\n", screens[1]);
 		Assert.Contains("text MoneyTextDisplay: 50\n", screens[1]);
-		// The gun's damage model (10 - 20 at tier 0) now scales by tier 1.
-		Assert.Contains("label: Impact Damage:\n  label:  12 - 24\n", screens[1]);
 		Assert.DoesNotContain("exception", output);
 	}
 

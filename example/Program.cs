@@ -48,6 +48,7 @@ static class Program
 				case "pixel": Pixel(arg.Split(' ')); break;
 				case "object": Show(arg); break;
 				case "screen": Screen(); break;
+				case "where": Where(arg); break;
 				case "quit": Player.QuitRequested = true; break;
 				default: Console.WriteLine("unknown command " + words[0]); break;
 			}
@@ -109,6 +110,13 @@ static class Program
 				}
 				Console.WriteLine(line);
 			}
+	}
+
+	/// Prints the position of each object in the scene whose name starts with the given name.
+	static void Where(string name)
+	{
+		foreach (Transform t in Object.FindObjectsOfType(typeof(Transform)).Cast<Transform>())
+			if (t.gameObject.active && t.name.StartsWith(name)) Console.WriteLine("  " + t.name + " at " + t.position);
 	}
 
 	/// Prints the GUI drawn in the last frame and the text of every visible TextMesh.

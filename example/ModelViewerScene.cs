@@ -69,6 +69,7 @@ static partial class Scenes
 		viewer.Models.Add(Model("Sentry", Box("SentryBody", new Vector3(1, 2, 1)), ModelMat("SentryHull", 10), ModelMat("SentryTrim", 20)));
 		GameObject quad = Model("Banner", Quad("BannerQuad"), ModelMat("BannerCloth", 5));
 		quad.active = false;
+		ModelViewerExtras(quad);
 		viewer.Models.Add(quad);
 
 		GameObject dynamicLight = ViewerLight("SpinningLight", 0.8f);

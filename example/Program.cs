@@ -39,6 +39,10 @@ static class Program
 					Unanswered(GUI.PendingSliderIndex >= 0, "no slider " + s[0]);
 					GUI.PendingSliderIndex = -1;
 					break;
+				case "axis":
+					int a = arg.LastIndexOf(' ');
+					Input.SetAxis(arg.Substring(0, a), float.Parse(arg.Substring(a + 1), CultureInfo.InvariantCulture));
+					break;
 				case "key": Press((KeyCode)Enum.Parse(typeof(KeyCode), arg, true)); break;
 				case "mouse":
 					string[] p = arg.Split(' ');
@@ -75,31 +79,42 @@ static class Program
 	/// Holds a key or mouse button down for one frame and lets it go the next.
 	static void Press(KeyCode key) { Input.SetKey(key, true); Frames(1); Input.SetKey(key, false); Frames(1); }
 
-	/// Prints a pixel of the texture NAME that a Value writes into: `NAME X Y`, and the face for a cube map.
+	/// Prints a pixel of the texture NAME that a Value or a Texture2DProcessor writes into: `NAME X Y`, and the face for a cube map.
 	static void Pixel(string[] a)
 	{
-		Texture t = Object.FindObjectsOfTypeIncludingAssets(typeof(Value)).Cast<Value>().SelectMany(v => v.MapToTextures)
-			.Select(m => m.TargetTexture).FirstOrDefault(x => x && x.name == a[0]);
+		Texture t = Object.FindObjectsOfTypeIncludingAssets(typeof(Value)).Cast<Value>().SelectMany(v => v.MapToTextures).Select(m => m.TargetTexture)
+			.Concat(Object.FindObjectsOfType(typeof(Texture2DProcessor)).Cast<Texture2DProcessor>().Select(p => (Texture)p.TargetImage)).FirstOrDefault(x => x && x.name == a[0]);
 		if (!t) { Console.WriteLine("no texture " + a[0]); return; }
 		int x0 = int.Parse(a[1]), y0 = int.Parse(a[2]);
 		Color c = t is Cubemap ? ((Cubemap)t).GetPixel((CubemapFace)Enum.Parse(typeof(CubemapFace), a[3]), x0, y0) : ((Texture2D)t).GetPixel(x0, y0);
 		Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "pixel {0}: {1:0.###} {2:0.###} {3:0.###} {4:0.###}", string.Join(" ", a), c.r, c.g, c.b, c.a));
 	}
 
-	/// Prints what the object NAME holds: whether it is active, its light, camera, animation states and materials with the
-	/// properties named after it (`NAME _Prop ...`; a colour where the material holds one, else a number).
+	/// Prints what the object NAME (the newest in the scene by that name, else a prefab or an inactive one) holds: whether
+	/// it is active, its light, camera, animation states (with the time of each playing one), audio sources, particles and
+	/// materials with the properties named after it (`NAME _Prop ...`; a colour where the material holds one, else a
+	/// number), a render queue set apart from the shader's and a movie texture.
 	static void Show(string arg)
 	{
 		int i = arg.IndexOf(" _");
 		string name = i < 0 ? arg : arg.Substring(0, i);
 		string[] properties = i < 0 ? new string[0] : arg.Substring(i + 1).Split(' ');
-		GameObject go = Object.FindObjectsOfTypeIncludingAssets(typeof(GameObject)).Cast<GameObject>().FirstOrDefault(g => g.name == name);
+		GameObject go = Object.FindObjectsOfType(typeof(GameObject)).Reverse().Concat(Object.FindObjectsOfTypeIncludingAssets(typeof(GameObject))).Cast<GameObject>().FirstOrDefault(g => g.name == name);
 		if (!go) { Console.WriteLine("no object " + name); return; }
 		CultureInfo ci = CultureInfo.InvariantCulture;
 		Console.WriteLine("object " + go.name + ": " + (go.active ? "active" : "inactive"));
 		if (go.light) Console.WriteLine(string.Format(ci, "  light intensity {0:0.###}", go.light.intensity));
 		if (go.camera) Console.WriteLine(string.Format(ci, "  camera fov {0:0.###}", go.camera.fov));
-		if (go.animation) foreach (AnimationState s in go.animation) Console.WriteLine(string.Format(ci, "  animation {0} speed {1:0.###}", s.name, s.speed));
+		if (go.animation) foreach (AnimationState s in go.animation)
+			{
+				Console.WriteLine(string.Format(ci, "  animation {0} speed {1:0.###}", s.name, s.speed));
+				if (s.enabled) Console.WriteLine(string.Format(ci, "    playing at {0:0.###} of {1:0.###}, layer {2}, weight {3:0.###}", s.time, s.length, s.layer, s.weight));
+			}
+		foreach (AudioSource s in go.GetComponents<AudioSource>())
+			Console.WriteLine(string.Format(ci, "  audio {0}: {1}, volume {2:0.###}{3}", s.clip ? s.clip.name : "none", s.isPlaying ? "playing" : "stopped", s.volume, s.loop ? ", looping" : ""));
+		if (go.particleEmitter)
+			Console.WriteLine(string.Format(ci, "  particles {0}:{1}", go.particleEmitter.particleCount,
+				string.Concat(go.particleEmitter.particles.Select(q => string.Format(ci, " ({0:0.##}, {1:0.##}, {2:0.##}) size {3:0.###}", q.position.x, q.position.y, q.position.z, q.size)))));
 		if (go.renderer) foreach (Material m in go.renderer.sharedMaterials)
 			{
 				string line = "  material " + m.name + ": shader " + m.shader.name;
@@ -109,6 +124,8 @@ static class Program
 					line += c == default(Color) ? string.Format(ci, ", {0} {1:0.###}", p, m.GetFloat(p)) : string.Format(ci, ", {0} {1:0.###} {2:0.###} {3:0.###} {4:0.###}", p, c.r, c.g, c.b, c.a);
 				}
 				Console.WriteLine(line);
+				if (m.renderQueue != m.shader.renderQueue) Console.WriteLine("    render queue " + m.renderQueue);
+				if (m.mainTexture is MovieTexture) Console.WriteLine("    movie " + m.mainTexture.name + (((MovieTexture)m.mainTexture).isPlaying ? " playing" : " stopped") + (((MovieTexture)m.mainTexture).loop ? ", looping" : ""));
 			}
 	}
 

@@ -13,6 +13,7 @@ static partial class Scenes
 		Player.AddLevel("MainMenu", MainMenu);
 		Player.AddLevel("Level1", Level1);
 		Player.AddLevel("ModelViewer", ModelViewerScene);
+		Player.AddLevel("Vehicle", VehicleScene);
 	}
 
 	static GameObject Make(string name, Transform parent, params Type[] components)

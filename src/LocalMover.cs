@@ -178,7 +178,7 @@ else
 	}
 
 	
-	if (IsTetherOrSpringActive) {
+	if (IsTetherOrSpringActive && HasBeenApplied) {
 		currentVelocity = (t.parent.position - LastApplyParentWorldPosition)/Time.deltaTime;
 		// Only the change in parent velocity feeds WorldVelocity, scaled by the factor and by the
 		// tether fade.

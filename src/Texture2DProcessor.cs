@@ -36,7 +36,10 @@ public class Texture2DProcessor : MonoBehaviour
     }
     void InternalUpdateImage()
     {
-        // The base class only clears the flag.
         UpdateNeeded = false;
+        Validate();
+    }
+    public virtual void Validate()
+    {
     }
 }

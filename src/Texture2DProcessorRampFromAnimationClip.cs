@@ -86,7 +86,7 @@ public class Texture2DProcessorRampFromAnimationClip : Texture2DProcessor
             return true;
         }
     }
-    public void Validate()
+    public override void Validate()
     {
         if (TargetImage)
         {

@@ -352,7 +352,9 @@ namespace UnityEngine
 		public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
 		public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
 		public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
-		public static float GetAxis(string axisName) { return 0; }
+		static readonly Dictionary<string, float> Axes = new Dictionary<string, float>();
+		public static void SetAxis(string axisName, float value) { Axes[axisName] = value; }
+		public static float GetAxis(string axisName) { float v; return Axes.TryGetValue(axisName, out v) ? v : 0; }
 	}
 
 	public static partial class PlayerPrefs

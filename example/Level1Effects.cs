@@ -85,7 +85,7 @@ static partial class Scenes
 
 		// The game manager's late-loaded elements: the level's banner under its anchor, ten frames in.
 		GameObject late = Make("LateLoadedPersistentElements", gm.transform, typeof(AutoInstantiateToAnchor));
-		Make("BannerAnchor", late.transform);
+		Make("BannerAnchor", late.transform).transform.localPosition = new Vector3(0, 6, 8);
 		AutoInstantiateToAnchor auto = late.GetComponent<AutoInstantiateToAnchor>();
 		auto.DescendantToAttachTo = "BannerAnchor";
 		auto.ObjectToInstantiate = Prefab("LevelBanner");

@@ -93,7 +93,7 @@ static class Program
 	/// Prints what the object NAME (the newest in the scene by that name, else a prefab or an inactive one) holds: whether
 	/// it is active, its light, camera, animation states (with the time of each playing one), audio sources, particles and
 	/// materials with the properties named after it (`NAME _Prop ...`; a colour where the material holds one, else a
-	/// number), a render queue set apart from the shader's and a movie texture.
+	/// number), a render queue set apart from the shader's and a movie texture; then where it is, faces and its scale.
 	static void Show(string arg)
 	{
 		int i = arg.IndexOf(" _");
@@ -127,6 +127,7 @@ static class Program
 				if (m.renderQueue != m.shader.renderQueue) Console.WriteLine("    render queue " + m.renderQueue);
 				if (m.mainTexture is MovieTexture) Console.WriteLine("    movie " + m.mainTexture.name + (((MovieTexture)m.mainTexture).isPlaying ? " playing" : " stopped") + (((MovieTexture)m.mainTexture).loop ? ", looping" : ""));
 			}
+		Console.WriteLine("  at " + go.transform.position + ", facing " + go.transform.forward + ", scale " + go.transform.localScale);
 	}
 
 	/// Prints the position of each object in the scene whose name starts with the given name.

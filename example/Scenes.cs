@@ -14,6 +14,7 @@ static partial class Scenes
 		Player.AddLevel("Level1", Level1);
 		Player.AddLevel("ModelViewer", ModelViewerScene);
 		Player.AddLevel("Vehicle", VehicleScene);
+		Player.AddLevel("VehicleArena", VehicleArena);
 	}
 
 	static GameObject Make(string name, Transform parent, params Type[] components)

@@ -1,7 +1,7 @@
 // The host's part: the Vehicle scene, a vehicle as the game's prefab would hold it: its physical body (rigidbody,
 // collider, physics mover) with the chassis it tilts, its standard locomotion driven by the "Vertical" and "Horizontal"
 // axes, the turret that looks with the "Mouse X" and "Mouse Y" axes and carries the camera on its tether, the sounds
-// and clips of losing and regaining control, and a wall ahead to run into.
+// and clips of losing and regaining control; the arena with a wall ahead to run into is loaded into it on its first frame.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -15,12 +15,17 @@ static partial class Scenes
 		return new VehicleLocomotion.DirectionSpeedInfo { MaxSpeed = maxSpeed, Acceleration = acceleration };
 	}
 
-	static void VehicleScene()
+	static void VehicleArena()
 	{
-		Common();
 		GameObject wall = Make("Wall", null, typeof(Collider));
 		wall.transform.position = new Vector3(0, 0.5f, 30);
 		wall.transform.localScale = new Vector3(20, 4, 1);
+	}
+
+	static void VehicleScene()
+	{
+		Common();
+		Make("ArenaLoader", null, typeof(AutoInstantiateToAnchor)).GetComponent<AutoInstantiateToAnchor>().SceneToInstantiate = "VehicleArena";
 
 		GameObject go = Make("Vehicle", null, typeof(Vehicle));
 		Clips(go, "BaseConstant", "ImpactScaleTimeByEnergy", "ControlLost", "ControlRegained");

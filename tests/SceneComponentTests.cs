@@ -97,8 +97,11 @@ public class SceneComponentTests
 	[Fact]
 	public void VehicleDrivesLosesControlOnTheWallRegainsItAndItsCameraTrailsOnItsTether()
 	{
-		string[] r = Replies(Host.Run("frames 2;axis Vertical 1;frames 30;where Vehicle;frames 28;object Vehicle;object VehicleBody;frames 6;object VehicleBody;"
-			+ "frames 20;object Vehicle;object VehicleBody;quit", null, "Vehicle"));
+		string output = Host.Run("frames 2;axis Vertical 1;frames 30;where Vehicle;frames 28;object Vehicle;object VehicleBody;frames 6;object VehicleBody;"
+			+ "frames 20;object Vehicle;object VehicleBody;quit", null, "Vehicle");
+		string[] r = Replies(output);
+		// The arena with the wall is loaded into the scene on its first frame.
+		Assert.Contains("log: Instantiated scene VehicleArena count=0", output);
 		float body = Numbers(r[3], @"VehicleBody at \(0\.0, 0\.5, ([\d.]+)\)")[0], cam = Numbers(r[3], @"VehicleCamera at \(0\.0, [\d.]+, (-?[\d.]+)\)")[0];
 		Assert.True(body > 5, "the vertical axis drives it forward");
 		// The camera's mount is 6 behind the body; the camera trails it, at most its tether (2 at full speed) away.

@@ -83,17 +83,9 @@ static partial class Scenes
 		manager._Saturation = 0.5f;
 		manager._ContrastShift = 0.2f;
 
-		// The road the creeps walk: a path of three nodes and a constructor that bends the road along it, built here as the
-		// editor's Rebuild would have saved it with the scene.
-		// To be joined with the creeps' Path of issue 7.
-		Path path = Make("RoadPath", scenery.transform, typeof(Path)).GetComponent<Path>();
-		foreach (Vector3 p in new[] { new Vector3(-12, 0, -8), new Vector3(0, 0, -11), new Vector3(12, 0, -8) })
-		{
-			PathNode node = Make("PathNode" + (path.Nodes.Count + 1), path.transform, typeof(PathNode)).GetComponent<PathNode>();
-			node.transform.position = p;
-			path.Nodes.Add(node);
-		}
-		path.GetPositionAtTime(0); // measures the path, as the editor's drawing of it did before the scene was saved
+		// The road the ground creeps walk, bent along their path by its constructor, built here as the editor's Rebuild would
+		// have saved it with the scene.
+		Path path = GameObject.Find("GroundPath").GetComponent<Path>();
 		GameObject road = Make("Road", scenery.transform, typeof(MeshFilter), typeof(MeshRenderer), typeof(PathConstructor));
 		road.renderer.sharedMaterial = style.SkywayPath.Materials[0];
 		PathConstructor roadConstructor = road.GetComponent<PathConstructor>();

@@ -10,8 +10,8 @@ public class SceneryTests
 	public void ConstructorsBendTheRoadAlongItsPathBuildTheWallsAndTheDynamicOneRebuildsOnALayoutChange()
 	{
 		string output = Host.Run(ToLevel1 + "mesh Road;mesh FoundationWalls;layout Foundation 0 0 0;mesh FoundationWalls;mesh Foundation;quit");
-		// 25 sections of the four-vertex road section over the 24.6 units of the path, which dips from z -8 to -11.
-		Assert.Contains("mesh Road: Consted on Road, 100 vertices, 50 triangles in 1 submeshes, size (25.347, 0.147, 4.75)\n", output);
+		// 32 sections of the four-vertex road section over the 32 units of the ground path the creeps walk.
+		Assert.Contains("mesh Road: Consted on Road, 128 vertices, 64 triangles in 1 submeshes, size (33.299, 0.098, 2.098)\n", output);
 		// A wall on each of the 8 by 8 foundation's four sides, a unit high, and a column at each outer corner.
 		Assert.Contains("mesh FoundationWalls: Consted on FoundationWalls, 64 vertices, 40 triangles in 2 submeshes, size (8.2, 1, 8.2)\n", output);
 		// Emptying the corner cell gives the walls around it; the non-dynamic foundation keeps its tiles.

@@ -94,6 +94,7 @@ static partial class Scenes
 	static PathWave PathWaveOf(UnitFormation formation, params EUnitSize[] sizes)
 	{
 		PathWave wave = ScriptableObject.CreateInstance<PathWave>();
+		wave.name = formation.name + " " + string.Join(" ", sizes);
 		PathWave.FormationsBlock block = new PathWave.FormationsBlock { DelayBeforeSpawn = 0 };
 		foreach (EUnitSize size in sizes)
 			block.Formations.Add(new PathWave.FormationsBlock.FormationInfo { Formation = formation, Size = size });

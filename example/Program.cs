@@ -50,7 +50,7 @@ static partial class Program
 				case "screen": Screen(); break;
 				case "where": Where(arg); break;
 				case "quit": Player.QuitRequested = true; break;
-				default: if (!SceneryCommand(words[0], arg)) Console.WriteLine("unknown command " + words[0]); break;
+				default: if (!SceneryCommand(words[0], arg) && !EditorCommand(words[0], arg)) Console.WriteLine("unknown command " + words[0]); break;
 			}
 		}
 		Console.WriteLine("quit");

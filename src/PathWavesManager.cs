@@ -678,7 +678,7 @@ public class PathWavesManager
 		GUILayout.BeginHorizontal();
 		if ( GUILayout.Button( "Add Spawner" ) )
 		{
-			Spawners.Add( new Spawner() );
+			Spawners.Add( new Spawner { Manager = this } );
 		}
 		GUILayout.EndHorizontal();
 

@@ -171,6 +171,8 @@ namespace UnityEngine
 		public static List<string> Drawn = new List<string>();
 		// The name of each control shown, by its rect, so a box drawn over one (a highlight) can be told by what it covers.
 		static Dictionary<Rect, string> s_Named = new Dictionary<Rect, string>();
+		// Each label's text by its rect, so an unnamed button laid over a list row can be pressed by a label in the row.
+		static List<KeyValuePair<Rect, string>> s_Labels = new List<KeyValuePair<Rect, string>>();
 		public static string PendingPress;
 		public static int PendingSliderIndex = -1;
 		public static float PendingSliderValue;
@@ -208,7 +210,7 @@ namespace UnityEngine
 			s_Skin = null; matrix = Matrix4x4.identity; color = new Color(1, 1, 1, 1); enabled = true; depth = 0; tooltip = "";
 			s_Control = 0; s_Slider = 0;
 			GUILayoutUtility.Reset();
-			if (type == EventType.Repaint) { Drawn = new List<string>(); s_Named.Clear(); }
+			if (type == EventType.Repaint) { Drawn = new List<string>(); s_Named.Clear(); s_Labels.Clear(); }
 			callAllOnGUI();
 		}
 		static bool Held(string key) { KeyCode k; return Enum.TryParse(key, out k) && Input.GetKey(k); }
@@ -229,7 +231,7 @@ namespace UnityEngine
 		internal static void DoLabel(Rect r, GUIContent c, string kind)
 		{
 			Hover(r, c);
-			if (!string.IsNullOrEmpty(c.text)) Record(kind, c.text);
+			if (!string.IsNullOrEmpty(c.text)) { Record(kind, c.text); if (Shown) s_Labels.Add(new KeyValuePair<Rect, string>(r, c.text)); }
 			else if (c.image != null && !string.IsNullOrEmpty(c.image.name)) Record(kind, c.image.name);
 		}
 		internal static bool DoButton(Rect r, GUIContent c, string kind)
@@ -242,9 +244,13 @@ namespace UnityEngine
 			else if (Shown)
 			{
 				if (c.Name != "") { Record(kind, c.Name); s_Named[r] = c.Name; }
-				if (enabled && c.Is(PendingPress)) { PendingPress = null; return true; }
+				if (enabled && (c.Is(PendingPress) || c.Name == "" && Covers(r, PendingPress))) { PendingPress = null; return true; }
 			}
 			return false;
+		}
+		static bool Covers(Rect r, string label)
+		{
+			return s_Labels.Exists(l => l.Value == label && l.Key.x >= r.x && l.Key.y >= r.y && l.Key.xMax <= r.xMax && l.Key.yMax <= r.yMax);
 		}
 		internal static bool DoToggle(Rect r, bool value, GUIContent c) { return DoButton(r, c, value ? "toggle [x]" : "toggle [ ]") ? !value : value; }
 		internal static float DoSlider(Rect r, float value, float left, float right)

@@ -32,6 +32,7 @@ static partial class Scenes
 		for (int i = 0; i < offsets.Length; i++)
 			Make("Node" + (i + 1), go.transform).transform.localPosition = offsets[i];
 		go.GetComponent<ObjectInfo>().Name = new Translator.Translation("Wedge");
+		go.GetComponent<ObjectInfo>()._Icon = Blank("WedgeIcon");
 		return go.GetComponent<UnitFormation>();
 	}
 
@@ -129,6 +130,8 @@ static partial class Scenes
 		manager.DefaultAirEnemies = CreepPack("Flyer", EUnitType.Air, EUnitSpeed.Fast);
 		UnitFormation wedge = FormationPrefab();
 		Path ground = PathThrough("GroundPath", new Vector3(-16, 0, -6), new Vector3(-6, 0, -6), new Vector3(6, 0, -6), new Vector3(16, 0, -6));
+		// A node placed beside the ground path, not on it: the path's editor adds it.
+		Make("GroundPathDetour", null, typeof(PathNode)).transform.position = new Vector3(11, 0, -10);
 		Path air = PathThrough("AirPath", new Vector3(-16, 0, 7), new Vector3(-5, 0, 7), new Vector3(5, 0, 7), new Vector3(16, 0, 7));
 		return new List<PathWavesManager.Spawner>
 		{

@@ -66,6 +66,8 @@ class EditorWindow : MonoBehaviour
 			MethodInfo m = Methods.Select(n => o.GetType().GetMethod(n, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null))
 				.FirstOrDefault(x => x != null);
 			if (m != null) yield return () => m.Invoke(o, null);
+			// An asset's inspector shows its settings below its own GUI, as the engine's inspector does.
+			if (m != null && m.Name == "OnInspectorGUI" && !go) yield return () => Inspect(o, 0);
 			if (o is LayoutSurface) yield return () => ((LayoutSurface)o).LayoutData.OnEditGUI((Object)o);
 		}
 	}
@@ -77,6 +79,36 @@ class EditorWindow : MonoBehaviour
 		foreach (Action draw in EditorGUI(Shown))
 			try { draw(); }
 			catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
+	}
+
+	/// Draws the settings of o that can be set: colours (a slider a channel), numbers (a slider from 0 to 1), switches
+	/// and choices, through the setters that tell of a change; then the same of each entry in its lists.
+	static void Inspect(object o, int depth)
+	{
+		foreach (PropertyInfo p in o.GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public)
+			.Where(p => p.CanRead && p.GetSetMethod() != null && p.DeclaringType.Assembly != typeof(Object).Assembly && p.GetIndexParameters().Length == 0))
+		{
+			object v = p.GetValue(o), n = v;
+			if (v is Color)
+			{
+				Color c = (Color)v;
+				GUILayout.Label(p.Name);
+				Func<float, float> slider = x => GUILayout.HorizontalSlider(x, 0, 1);
+				n = new Color(slider(c.r), slider(c.g), slider(c.b), slider(c.a));
+			}
+			else if (v is float) { GUILayout.Label(p.Name); n = GUILayout.HorizontalSlider((float)v, 0, 1); }
+			else if (v is bool) n = GUILayout.Toggle((bool)v, p.Name);
+			else if (v is Enum) n = Edit.ENumPopup((Enum)v, p.Name);
+			else if (typeof(Object).IsAssignableFrom(p.PropertyType)) n = Edit._ObjectFieldDelegate((Object)v, p.PropertyType, p.Name);
+			if (!Equals(n, v)) p.SetValue(o, n);
+		}
+		if (depth > 0) return;
+		foreach (FieldInfo f in o.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public).Where(f => !typeof(Object).IsAssignableFrom(f.FieldType) && f.FieldType.IsClass))
+		{
+			object v = f.GetValue(o);
+			if (v is System.Collections.IList) foreach (object e in (System.Collections.IList)v) { GUILayout.Label((e.GetType().GetProperty("Name")?.GetValue(e) ?? e.GetType().Name).ToString()); Inspect(e, depth + 1); }
+			else if (v != null && f.FieldType.IsSerializable && !(v is string)) Inspect(v, depth);
+		}
 	}
 
 	/// A field showing text; pressed, it opens the list of choices below it, and the choice pressed is its new value.

@@ -99,6 +99,9 @@ static partial class Program
 		Console.WriteLine("object " + go.name + ": " + (go.active ? "active" : "inactive"));
 		if (go.light) Console.WriteLine(string.Format(ci, "  light intensity {0:0.###}", go.light.intensity));
 		if (go.camera) Console.WriteLine(string.Format(ci, "  camera fov {0:0.###}", go.camera.fov));
+		BaseGameManager gm = go.GetComponent<BaseGameManager>();
+		if (gm) foreach (var e in gm.NamedColors.Dictionary) Console.WriteLine(string.Format(ci, "  named colour {0} {1:0.###} {2:0.###} {3:0.###} {4:0.###}", e.Key, e.Value.r, e.Value.g, e.Value.b, e.Value.a));
+		if (gm) foreach (var e in gm.NamedFloats.Dictionary) Console.WriteLine(string.Format(ci, "  named float {0} {1:0.###}", e.Key, e.Value));
 		if (go.animation) foreach (AnimationState s in go.animation) Console.WriteLine(string.Format(ci, "  animation {0} speed {1:0.###}", s.name, s.speed));
 		if (go.renderer) foreach (Material m in go.renderer.sharedMaterials)
 			{

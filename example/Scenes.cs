@@ -59,8 +59,7 @@ static partial class Scenes
 		gm.DefaultUserManager = users.GetComponent<UserManager>();
 		foreach (string cast in new[] { "Title", "Number", "Description", "SmallDescription", "MenuButton", "MenuLabel", "InGameMenuButton", "Button", "UpgradeNumber", "UpgradeUnaffordable" })
 			gm.GUICasts.Add(new GUICast { Name = cast, Color = Color.white });
-		foreach (string c in new[] { "Number", "UpgradeNumber", "UpgradeUnaffordable", "Description", "SmallDescription", "Title", "PreviewButtonActive" })
-			gm.NamedColors.Assure(c, Color.white);
+		gm.NamedColors.Assure("PreviewButtonActive", Color.white);
 		gm.NamedFloats.Assure("NormalizedFontSizeNormal", 0.0125f);
 		gm.NamedFloats.Assure("NormalizedFontSizeLarge", 0.015f);
 		gm.NamedFloats.Assure("NormalizedFontSizeSmall", 0.01f);

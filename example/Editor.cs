@@ -107,7 +107,7 @@ class EditorWindow : MonoBehaviour
 		{
 			object v = f.GetValue(o);
 			if (v is System.Collections.IList) foreach (object e in (System.Collections.IList)v) { GUILayout.Label((e.GetType().GetProperty("Name")?.GetValue(e) ?? e.GetType().Name).ToString()); Inspect(e, depth + 1); }
-			else if (v != null && f.FieldType.IsSerializable && !(v is string)) Inspect(v, depth);
+			else if (v != null && f.FieldType.IsDefined(typeof(SerializableAttribute), false)) Inspect(v, depth);
 		}
 	}
 

@@ -66,12 +66,17 @@ public class EditorTests
 	}
 
 	[Fact]
-	public void ACellMarkedInTheLayoutEditorLosesItsTileOnRebuild()
+	public void ACellMarkedInTheLayoutEditorLosesItsTileOnRebuildAndTakesNoStructure()
 	{
-		string output = Host.Run("frames 3;click BuildPhaseButton;frames 5;edit Foundation;button C;button Rebuild;mesh Foundation;mesh FoundationWalls;screen;quit");
+		// The first cell button is the corner cell 0 0, at -3.5 0 -3.5 on the foundation centred on the origin.
+		string output = Host.Run(Level1 + "edit Foundation;button C;button Rebuild;mesh Foundation;mesh FoundationWalls;screen;"
+			+ "button GatlingTurretIcon;point -3.5 0 -3.5;frames 2;screen;point -2.5 0 -3.5;frames 2;screen;quit");
 		Assert.Contains("mesh Foundation: Consted on Foundation, 252 vertices, 126 triangles in 1 submeshes", output);
 		Assert.Contains("mesh FoundationWalls: Consted on FoundationWalls, 88 vertices", output);
-		Assert.Equal(63, Regex.Matches(Host.LastScreen(output), "button: C\n").Count);
+		string[] screens = output.Split("screen:");
+		Assert.Equal(63, Regex.Matches(screens[1], "button: C\n").Count);
+		Assert.Contains("text MoneyTextDisplay: 250\n", screens[2]);
+		Assert.Contains("text MoneyTextDisplay: 150\n", screens[3]);
 	}
 
 	[Fact]

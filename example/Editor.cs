@@ -38,23 +38,23 @@ class EditorWindow : MonoBehaviour
 	internal static void Open(Object target)
 	{
 		Selected = target as GameObject;
-		if (EditorGUI(target).Any()) Shown = target;
+		if (EditorGUI(target).Any() && target != Shown) { Shown = target; Picking = -1; }
 		if (!FindObjectOfType(typeof(EditorWindow))) new GameObject("EditorWindow").AddComponent<EditorWindow>();
+		// The editor's resources: the unit formation prefabs that the wave editor offers.
+		if (!EditorResources.Primary)
+		{
+			Player.BuildingAssets = true;
+			new GameObject("EditorResources").AddComponent<EditorResources>();
+			Player.BuildingAssets = false;
+		}
+		EditorResources.Primary.GameObjects = FindObjectsOfTypeIncludingAssets(typeof(UnitFormation)).Except(FindObjectsOfType(typeof(UnitFormation)))
+			.Select(f => ((Component)f).gameObject).ToList();
 		if (Edit._ChangedDelegate != null) return;
 		Edit._GetSelectedObjectsListDelegate = () => Selected ? new List<Object> { Selected } : new List<Object>();
 		Edit._ObjectFieldDelegate = (current, type, label) => Pick((label == "" ? "" : label + ": ") + (current ? current.name : "None") + " (" + type.Name + ")",
 			current, new Object[] { null }.Concat(FindObjectsOfTypeIncludingAssets(type)), o => o ? o.name : "None");
 		Edit._ENumPopupDelegate = (selected, label) => Pick(label + ": " + selected, selected, Enum.GetValues(selected.GetType()).Cast<Enum>(), e => e.ToString());
 		Edit._ChangedDelegate = (objects, undo) => Debug.Log("changed: " + string.Join(", ", objects.Select(o => o ? o.name : "null")) + (undo ? " (undo step)" : ""));
-		// The editor's resources: the unit formation prefabs that the wave editor offers.
-		if (!EditorResources.Primary)
-		{
-			Player.BuildingAssets = true;
-			EditorResources resources = new GameObject("EditorResources").AddComponent<EditorResources>();
-			Player.BuildingAssets = false;
-			resources.GameObjects = FindObjectsOfTypeIncludingAssets(typeof(UnitFormation)).Except(FindObjectsOfType(typeof(UnitFormation)))
-				.Select(f => ((Component)f).gameObject).ToList();
-		}
 	}
 
 	/// The editor GUI the object holds: its own editor methods, or each component's and a layout surface's grid.

@@ -32,6 +32,7 @@ static partial class Scenes
 		for (int i = 0; i < offsets.Length; i++)
 			Make("Node" + (i + 1), go.transform).transform.localPosition = offsets[i];
 		go.GetComponent<ObjectInfo>().Name = new Translator.Translation("Wedge");
+		go.GetComponent<ObjectInfo>()._Icon = Blank("WedgeIcon");
 		return go.GetComponent<UnitFormation>();
 	}
 
@@ -94,6 +95,7 @@ static partial class Scenes
 	static PathWave PathWaveOf(UnitFormation formation, params EUnitSize[] sizes)
 	{
 		PathWave wave = ScriptableObject.CreateInstance<PathWave>();
+		wave.name = formation.name + " " + string.Join(" ", sizes);
 		PathWave.FormationsBlock block = new PathWave.FormationsBlock { DelayBeforeSpawn = 0 };
 		foreach (EUnitSize size in sizes)
 			block.Formations.Add(new PathWave.FormationsBlock.FormationInfo { Formation = formation, Size = size });
@@ -128,6 +130,8 @@ static partial class Scenes
 		manager.DefaultAirEnemies = CreepPack("Flyer", EUnitType.Air, EUnitSpeed.Fast);
 		UnitFormation wedge = FormationPrefab();
 		Path ground = PathThrough("GroundPath", new Vector3(-16, 0, -6), new Vector3(-6, 0, -6), new Vector3(6, 0, -6), new Vector3(16, 0, -6));
+		// A node placed beside the ground path, not on it: the path's editor adds it.
+		Make("GroundPathDetour", null, typeof(PathNode)).transform.position = new Vector3(11, 0, -10);
 		Path air = PathThrough("AirPath", new Vector3(-16, 0, 7), new Vector3(-5, 0, 7), new Vector3(5, 0, 7), new Vector3(16, 0, 7));
 		return new List<PathWavesManager.Spawner>
 		{

@@ -8,7 +8,7 @@ using Xunit;
 public class EditorTests
 {
 	const string Level1 = "frames 3;click BuildPhaseButton;frames 60;";
-	const string NewSpawner = "edit Level;button Add Spawner;button None (Path);button RoadPath;";
+	const string NewSpawner = "edit Level;button Add Spawner;button None (Path);button AirPath;";
 
 	static string After(string output, string command) { return output.Substring(output.IndexOf("> " + command)); }
 
@@ -20,12 +20,12 @@ public class EditorTests
 		Assert.DoesNotContain("Changed delegate not available", After(output, "edit"));
 		Assert.Contains("log: changed: Level (undo step)", After(output, "button Add Wave"));
 		string screen = Host.LastScreen(output);
-		Assert.Contains("button: RoadPath (Path)", screen);
+		Assert.Contains("button: AirPath (Path)", screen);
 		Assert.Contains("label: Wave 4, Difficulty 0", screen);
 		Assert.Contains("label: Wave Description\n  button: WedgeFormation Large Boss (PathWave)\n  label: Wave 2", screen);
 		string where = After(output, "where");
 		Assert.Contains("CrawlerSmall on FN Node1 path GroundPath", where);
-		Assert.Contains("CrawlerLarge on FN Node1 path RoadPath", where);
+		Assert.Contains("CrawlerLarge on FN Node1 path AirPath", where);
 	}
 
 	[Fact]
@@ -33,13 +33,13 @@ public class EditorTests
 	{
 		string output = Host.Run(Level1 + NewSpawner + "button Wave 1, Difficulty 0;button Create Internal Wave;button Add Formation Block;button Add Formation;"
 			+ "button WedgeIcon;button Boss;screen;button GoIcon;frames 150;where CrawlerBoss;quit");
-		Assert.Contains("log: changed: Internal wave for RoadPath\n", output);
+		Assert.Contains("log: changed: Internal wave for AirPath\n", output);
 		string screen = Host.LastScreen(output);
-		Assert.Contains("label: Internal Formation Editor for RoadPath", screen);
+		Assert.Contains("label: Internal Formation Editor for AirPath", screen);
 		// The selected wave's preview shows the internal wave's block with its delay buttons.
 		Assert.Contains("button: Destroy Internal Wave", screen);
 		Assert.Contains("button: <\n  button: >", screen);
-		Assert.Contains("CrawlerBoss on FN Node1 path RoadPath", After(output, "where"));
+		Assert.Contains("CrawlerBoss on FN Node1 path AirPath", After(output, "where"));
 	}
 
 	[Fact]

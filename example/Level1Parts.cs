@@ -122,7 +122,7 @@ static partial class Scenes
 		commander.BuildableTurrets = turrets;
 		commander.BuildableStructures = structures;
 		commander.BuildableMicroStructures = microStructures;
-		// Arrives with the first wave; the personal weapon platform (CommanderTurret) comes a wave later and is not built here.
+		// Arrives with the first wave; the personal weapon platform (CommanderTurret) comes a wave later.
 		commander.Availability.BaseWave = 1;
 		commander.Availability.CommanderTurretWaveOffset = 1;
 		ObjectInfo info = go.GetComponent<ObjectInfo>();

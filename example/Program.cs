@@ -23,13 +23,13 @@ static partial class Program
 			switch (words[0])
 			{
 				case "frames": Frames(int.Parse(arg)); break;
-				case "click": Click(arg); break;
+				case "click": Click(arg, KeyCode.Mouse0); break;
 				case "point":
 					string[] w = arg.Split(' ');
 					Input.mousePosition = Camera.main.WorldToScreenPoint(new Vector3(float.Parse(w[0], CultureInfo.InvariantCulture), float.Parse(w[1], CultureInfo.InvariantCulture), float.Parse(w[2], CultureInfo.InvariantCulture)));
 					Press(KeyCode.Mouse0);
 					break;
-				case "rightclick": Press(KeyCode.Mouse1); break;
+				case "rightclick": if (arg == "") Press(KeyCode.Mouse1); else Click(arg, KeyCode.Mouse1); break;
 				case "button": GUI.PendingPress = arg; Frames(1); Unanswered(GUI.PendingPress != null, "no button " + arg); GUI.PendingPress = null; break;
 				case "slider":
 					string[] s = arg.Split(' ');
@@ -50,7 +50,7 @@ static partial class Program
 				case "screen": Screen(); break;
 				case "where": Where(arg); break;
 				case "quit": Player.QuitRequested = true; break;
-				default: if (!SceneryCommand(words[0], arg)) Console.WriteLine("unknown command " + words[0]); break;
+				default: if (!SceneryCommand(words[0], arg) && !ControlCommand(words[0], arg)) Console.WriteLine("unknown command " + words[0]); break;
 			}
 		}
 		Console.WriteLine("quit");
@@ -59,8 +59,8 @@ static partial class Program
 	static void Frames(int n) { for (int i = 0; i < n && !Player.QuitRequested; i++) Player.Frame(); }
 	static void Unanswered(bool unanswered, string message) { if (unanswered) Console.WriteLine(message); }
 
-	/// Aims the mouse at the named element through the camera that sees its layer, then presses and releases the left button.
-	static void Click(string name)
+	/// Aims the mouse at the named element through the camera that sees its layer, then presses and releases the button.
+	static void Click(string name, KeyCode button)
 	{
 		GameObject go = GameObject.Find(name);
 		if (!go) { Console.WriteLine("no element " + name); return; }
@@ -69,7 +69,7 @@ static partial class Program
 		if (!cam) { Console.WriteLine("no camera sees " + name); return; }
 		Vector3 point = go.collider ? go.collider.bounds.center : go.transform.position;
 		Input.mousePosition = cam.WorldToScreenPoint(point);
-		Press(KeyCode.Mouse0);
+		Press(button);
 	}
 
 	/// Holds a key or mouse button down for one frame and lets it go the next.
@@ -126,5 +126,6 @@ static partial class Program
 		foreach (string line in GUI.Drawn) Console.WriteLine("  " + line);
 		foreach (TextMesh t in Object.FindObjectsOfType(typeof(TextMesh)).Cast<TextMesh>())
 			if (!t.renderer || t.renderer.enabled) Console.WriteLine("  text " + t.name + ": " + t.text);
+		HudParts();
 	}
 }

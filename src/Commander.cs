@@ -153,7 +153,16 @@ public class Commander : AdvancedMonoBehavior
 				{
 					GameObject newProjectileGameObject = InstantiateAsChild(structure.gameObject, AllStructureProjectile.gameObject);
 					WeaponProjectile projectile = newProjectileGameObject.GetComponent<WeaponProjectile>();
+					// The projectile seeks the structure's gathered target that the sorting method puts first.
+					List<Target> targets = new List<Target>(structure.Get<TargetAquire>().GatheredTargets);
+					SortForTargetingPreference(structure.transform, targets, ProjectileTargetSortingMethod);
+					if (targets.Count > 0)
+					{
+						projectile.SeekerTarget = targets[0];
+						projectile.WeaponTargetInterface = targets[0].Get<Creep>();
+					}
 					WeaponProjectile.ApplyLaunchMethod(projectile, ProjectileLaunchMethod, structure.gameObject, AllStructureProjectile);
+					projectile.Launch();
 				}
 			}
 			// A positive cost is subtracted, but energy never goes below zero. A cost of zero or

@@ -80,11 +80,12 @@ public class ManuallyActivatedWeapon : Weapon
 
     void Awake()
     {
-        
+        base.Awake();
     }
 
 	void Start ()
 	{
+	    base.Start();
 	    // Created in Start so the sub weapon exists before the first activation. ActivateInternal
 	    // calls this again in case the instance was destroyed.
 	    AssureSubWeapon();
@@ -100,6 +101,7 @@ public class ManuallyActivatedWeapon : Weapon
     /// </summary>
     void Update()
     {
+        InternalUpdate();
         ChargedEffect.Active = NumCharges > 0;
         // Charging and charged are never shown together. The charged effect takes priority.
         ChargingEffect.Active = !ChargedEffect.Active && IsChargingAvailable;

@@ -618,7 +618,7 @@ public class Weapon : AdvancedMonoBehavior, Trigger.IPulse
 	
 	internal void ApplyDamageTo(GameObject target, float scale)
 	{
-		ApplyDamageFrom(DamageSource, DamageModelComponent, target, scale);
+		ApplyDamage(target, DamageModelComponent, GetNewAttackInfo(scale));
 	}
 	
 	void OnGUIForPurchaseEvent()

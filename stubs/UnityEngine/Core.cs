@@ -343,7 +343,9 @@ namespace UnityEngine
 	public static partial class Input
 	{
 		static readonly HashSet<KeyCode> Held = new HashSet<KeyCode>(), Was = new HashSet<KeyCode>(), Now = new HashSet<KeyCode>();
-		public static Vector3 mousePosition { get; set; }
+		static Vector3 MousePosition;
+		/// A locked cursor stays at the centre of the screen.
+		public static Vector3 mousePosition { get { return Screen.lockCursor ? new Vector3(Screen.width / 2, Screen.height / 2, 0) : MousePosition; } set { MousePosition = value; } }
 		public static void SetKey(KeyCode key, bool down) { if (down) Held.Add(key); else Held.Remove(key); }
 		internal static void NextFrame() { Was.Clear(); Was.UnionWith(Now); Now.Clear(); Now.UnionWith(Held); }
 		public static bool GetKey(KeyCode key) { return Now.Contains(key); }
@@ -352,7 +354,10 @@ namespace UnityEngine
 		public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
 		public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
 		public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
-		public static float GetAxis(string axisName) { return 0; }
+		static readonly Dictionary<string, float> Axes = new Dictionary<string, float>();
+		/// The host moves an axis ("Mouse X", "Mouse Y") by setting it; it holds until set again.
+		public static void SetAxis(string axisName, float value) { Axes[axisName] = value; }
+		public static float GetAxis(string axisName) { float v; return Axes.TryGetValue(axisName, out v) ? v : 0; }
 	}
 
 	public static partial class PlayerPrefs

@@ -1,0 +1,60 @@
+// The host's part: commands that work the controls a player holds rather than clicks: the mouse axes, a held key or
+// button, a left-button drag between two world points; and the HUD's status bars and pictures for `screen`.
+using System;
+using System.Globalization;
+using System.Linq;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+static partial class Program
+{
+	static float[] Numbers(string arg) { return arg.Split(' ').Select(w => float.Parse(w, CultureInfo.InvariantCulture)).ToArray(); }
+
+	/// Runs the command if it is one of these; false if it is not.
+	static bool ControlCommand(string command, string arg)
+	{
+		switch (command)
+		{
+			case "axes":
+				float[] a = Numbers(arg);
+				Input.SetAxis("Mouse X", a[0]);
+				Input.SetAxis("Mouse Y", a[1]);
+				Frames(1);
+				Input.SetAxis("Mouse X", 0);
+				Input.SetAxis("Mouse Y", 0);
+				return true;
+			case "hold":
+				string[] h = arg.Split(' ');
+				KeyCode key = (KeyCode)Enum.Parse(typeof(KeyCode), h[0], true);
+				Input.SetKey(key, true);
+				Frames(int.Parse(h[1]));
+				Input.SetKey(key, false);
+				Frames(1);
+				return true;
+			case "drag":
+				float[] d = Numbers(arg);
+				Input.mousePosition = Camera.main.WorldToScreenPoint(new Vector3(d[0], d[1], d[2]));
+				Input.SetKey(KeyCode.Mouse0, true);
+				Frames(1);
+				Input.mousePosition = Camera.main.WorldToScreenPoint(new Vector3(d[3], d[4], d[5]));
+				Frames(2);
+				Input.SetKey(KeyCode.Mouse0, false);
+				Frames(1);
+				return true;
+		}
+		return false;
+	}
+
+	/// The path of t's names below the HUD camera.
+	static string HudPath(Transform t) { return t.parent && t.parent.name != "HUDCamera" ? HudPath(t.parent) + "/" + t.name : t.name; }
+
+	/// Prints the status bars and the pictures the HUD camera shows.
+	static void HudParts()
+	{
+		int hud = LayerMask.NameToLayer("RE HUD");
+		foreach (GUINormalizedStatusBar b in Object.FindObjectsOfType(typeof(GUINormalizedStatusBar)).Cast<GUINormalizedStatusBar>().Where(b => b.gameObject.layer == hud))
+			Console.WriteLine("  bar " + HudPath(b.transform) + ": " + F(b.NormalizedValue));
+		foreach (Renderer r in Object.FindObjectsOfType(typeof(Renderer)).Cast<Renderer>().Where(r => r.gameObject.layer == hud && r.enabled && r.sharedMaterial && r.sharedMaterial.mainTexture))
+			Console.WriteLine("  picture " + HudPath(r.transform) + ": " + r.sharedMaterial.mainTexture.name);
+	}
+}

@@ -16,6 +16,8 @@ static partial class Scenes
 		shared.TemporaryBuffs.StructureMoraleBoost = Prefab("MoraleBoostEffect");
 		shared.TemporaryBuffs.StructureHaste = Prefab("HasteEffect");
 		shared.TemporaryBuffs.PriorityTarget = Prefab("PriorityTargetEffect");
+		foreach (GameObject effect in new[] { shared.TemporaryBuffs.StructureMoraleBoost, shared.TemporaryBuffs.StructureHaste, shared.TemporaryBuffs.PriorityTarget })
+			Clips(effect, "Active");
 		GameObject panel = CommanderPanelPrefab();
 		TurretController turret = CommanderTurretPrefab();
 		for (int i = 0; i < level.Commanders.Count; i++)
@@ -29,10 +31,11 @@ static partial class Scenes
 			special.AllStructureBuff = new TemporaryBuff.Application
 				{ BuffType = TemporaryBuff.EType.MoraleBoost, AdditionalBuffTypes = new List<TemporaryBuff.EType>(), ChooseMethod = TemporaryBuff.Application.EMethod.This };
 		}
-		// Alpha's special boosts the morale of every structure; Beta's boosts its own turrets and drops a strike on the
+		// Alpha's special boosts the morale of every structure; Beta's, cheaper, boosts its own turrets and drops a strike on the
 		// first target of each.
 		Commander.EnergySpecial beta = level.Commanders[1].EnergySpecialAbility;
 		beta.AllStructureBuffLimitToCommanderTowers = true;
+		beta.EnergyCost = 30;
 		beta.AllStructureProjectile = ShellPrefab("EnergyStrike", 30, 40, 2);
 		beta.AllStructureProjectile.transform.localPosition = new Vector3(0, 0.5f, 0);
 		GameObject range = level.Commanders[0].BuildableTurrets[0].GetComponent<TargetAquire>().TargetingRangeVisualizerPrefab;

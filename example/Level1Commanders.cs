@@ -114,7 +114,9 @@ static partial class Scenes
 		cam.tag = "MainCamera";
 		cam.camera.enabled = false;
 		cam.GetComponent<AudioListener>().enabled = false;
-		Clips(cam, "MainCameraEnterCommanderTurret", "MainCameraReportAnimation");
+		Clips(cam, "MainCameraReportAnimation");
+		// The entry clip holds its end, which ends the slow motion of entering the turret.
+		cam.animation.AddClip(new AnimationClip { name = "MainCameraEnterCommanderTurret", length = 0.5f, wrapMode = WrapMode.ClampForever }, "MainCameraEnterCommanderTurret");
 		GameObject node = Make("TurretGunNode", pivot.transform);
 		node.transform.localPosition = new Vector3(0, -0.3f, 0.5f);
 		TurretController turret = go.GetComponent<TurretController>();

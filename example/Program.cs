@@ -99,7 +99,7 @@ static partial class Program
 		Console.WriteLine("object " + go.name + ": " + (go.active ? "active" : "inactive"));
 		if (go.light) Console.WriteLine(string.Format(ci, "  light intensity {0:0.###}", go.light.intensity));
 		if (go.camera) Console.WriteLine(string.Format(ci, "  camera fov {0:0.###}", go.camera.fov));
-		if (go.animation) foreach (AnimationState s in go.animation) Console.WriteLine(string.Format(ci, "  animation {0} speed {1:0.###}", s.name, s.speed));
+		if (go.animation) foreach (AnimationState s in go.animation) Console.WriteLine(string.Format(ci, "  animation {0} speed {1:0.###}\n  animation {0} normalized time {2:0.###}", s.name, s.speed, s.normalizedTime));
 		if (go.renderer) foreach (Material m in go.renderer.sharedMaterials)
 			{
 				string line = "  material " + m.name + ": shader " + m.shader.name;
@@ -112,11 +112,11 @@ static partial class Program
 			}
 	}
 
-	/// Prints the position of each object in the scene whose name starts with the given name.
+	/// Prints the position (and scale when not one) of each object in the scene whose name starts with the given name.
 	static void Where(string name)
 	{
 		foreach (Transform t in Object.FindObjectsOfType(typeof(Transform)).Cast<Transform>())
-			if (t.gameObject.active && t.name.StartsWith(name)) Console.WriteLine("  " + t.name + " at " + t.position);
+			if (t.gameObject.active && t.name.StartsWith(name)) Console.WriteLine("  " + t.name + " at " + t.position + (t.localScale == Vector3.one ? "" : " scale " + t.localScale));
 	}
 
 	/// Prints the GUI drawn in the last frame and the text of every visible TextMesh.

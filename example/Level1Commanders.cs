@@ -63,7 +63,7 @@ static partial class Scenes
 	}
 
 	/// A particle physics gun: magazine bullets a cycle, spread over its firing time, flying as particles whose world
-	/// collisions hit what they meet for 3 to 5 piercing damage.
+	/// collisions (swept 0.4 wide) hit what they meet for 3 to 5 piercing damage.
 	static ParticlePhysicsProjectileGun ParticleGun(GameObject go, int magazine)
 	{
 		ParticlePhysicsProjectileGun gun = go.GetComponent<ParticlePhysicsProjectileGun>() ?? go.AddComponent<ParticlePhysicsProjectileGun>();
@@ -78,6 +78,7 @@ static partial class Scenes
 		gun.BulletHitSpawner = Make("BulletHits", go.transform, typeof(ParticleEmitter)).GetComponent<ParticleEmitter>();
 		gun.BulletEmitter.emit = gun.BulletHitSpawner.emit = false;
 		gun.BulletEmitter.transform.localPosition = new Vector3(0, 0, 0.5f);
+		gun.BulletEmitter.GetComponent<RobsParticleAnimator>().CastSphereSize = 0.4f;
 		Damage(go, 0, 0, 3, 5);
 		WeaponClips(gun);
 		return gun;

@@ -173,26 +173,34 @@ static partial class Scenes
 		return repeater;
 	}
 
-	/// A harvester: a gatling whose weapon trigger pulses two reactions: at the end of each rapid fire cycle the first
-	/// fires a five-bullet particle gun and pulses GatherMoneyFromTarget, at each kill the second pulses
-	/// GatherShieldPowerFromTarget; the pulse handlers on the harvester take them.
+	/// A harvester: a light gatling whose weapon trigger pulses three reactions: the first fires a five-bullet particle gun
+	/// at the end of each rapid fire cycle and at each kill, pulsing nothing; the second pulses GatherMoneyFromTarget at
+	/// the end of each cycle whose target stands, the third GatherShieldPowerFromTarget at each kill; the pulse handlers on
+	/// the harvester take them.
 	static Structure HarvesterPrefab(GameObject range)
 	{
 		Structure harvester = StructurePrefab("Harvester", "Harvester", 110, 8, 1, 1, range, typeof(RapidFireGun));
-		GatlingGun(harvester);
+		RapidFireGun gatling = (RapidFireGun)harvester.GetComponent<Sentry>().Weapons[0];
+		gatling.FiringTime = gatling.CooldownTime = 0.5f;
+		gatling.ReloadAtStartup = true;
+		gatling.ProjectilesAvailablePerCycle.ValueMax = 5;
+		gatling.BulletEmitter = Make("Bullets", gatling.transform, typeof(ParticleEmitter)).GetComponent<ParticleEmitter>();
+		Damage(gatling.gameObject, 0, 0, 1, 2);
+		WeaponClips(gatling);
 		GameObject go = harvester.gameObject;
 		GameObject extra = Make("ReactionGun", go.transform);
 		extra.transform.localPosition = new Vector3(0, 1.2f, 0);
 		ParticlePhysicsProjectileGun reactionGun = ParticleGun(extra, 5);
 		List<Component> pulsed = new List<Component>();
-		foreach (string pulse in new[] { "GatherMoneyFromTarget", "GatherShieldPowerFromTarget" })
+		foreach (string pulse in new[] { null, "GatherMoneyFromTarget", "GatherShieldPowerFromTarget" })
 		{
 			WeaponReaction reaction = go.AddComponent<WeaponReaction>();
 			reaction.PulseOnActivation.PulseName = pulse;
-			Field(reaction.PulseOnActivation.ToPulse, "_Gatherer", new GameObjectGatherer());
-			reaction.ActivateOnWeaponRapidFireCycleComplete = pulse == "GatherMoneyFromTarget";
-			reaction.ActivateOnWeaponKill = !reaction.ActivateOnWeaponRapidFireCycleComplete;
-			if (reaction.ActivateOnWeaponRapidFireCycleComplete) reaction.WeaponsToFire.Add(reactionGun);
+			reaction.TargetRequirementForActivation = WeaponReaction.ETargetRequirementForActivation.RequireTarget;
+			Field(reaction.PulseOnActivation.ToPulse, "_Gatherer", pulse == null ? new GameObjectGatherer { GatherMethod = GameObjectGatherer.EGatherMethod.None, IncludeSelf = false } : new GameObjectGatherer());
+			reaction.ActivateOnWeaponRapidFireCycleComplete = pulse != "GatherShieldPowerFromTarget";
+			reaction.ActivateOnWeaponKill = pulse != "GatherMoneyFromTarget";
+			if (pulse == null) reaction.WeaponsToFire.Add(reactionGun);
 			pulsed.Add(reaction);
 		}
 		Field(go.AddComponent<WeaponTrigger>(), "_PulseObjects", pulsed);

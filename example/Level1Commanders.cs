@@ -1,8 +1,8 @@
 // The host's part: what Level1's commanders bring, as the game's prefabs would hold them: each commander's HUD panel with
 // its ammo and energy bars and picture, the anchors the panels go to, the energy specials and the buff effects, the
 // personal weapon platform (CommanderTurret) with its camera, gun and aiming aids, and Beta's special structures: a mortar
-// with a manually activated weapon, a repeater with a particle physics gun, and a harvester whose trigger pulses its
-// weapon reactions and pulse handlers.
+// and a bombard with manually activated weapons, a repeater with a particle physics gun, and a harvester whose trigger
+// pulses its weapon reactions and pulse handlers.
 using System;
 using System.Collections.Generic;
 using LandaVel;
@@ -39,7 +39,8 @@ static partial class Scenes
 		beta.AllStructureProjectile = ShellPrefab("EnergyStrike", 30, 40, 2);
 		beta.AllStructureProjectile.transform.localPosition = new Vector3(0, 0.5f, 0);
 		GameObject range = level.Commanders[0].BuildableTurrets[0].GetComponent<TargetAquire>().TargetingRangeVisualizerPrefab;
-		level.Commanders[1].BuildableStructures.AddRange(new[] { MortarPrefab(range), RepeaterPrefab(range), HarvesterPrefab(range) });
+		level.Commanders[1].BuildableStructures.AddRange(new[] { MortarPrefab(range, "Mortar", 6, ManuallyActivatedWeapon.EActivationMethod.DragDropLocation),
+			MortarPrefab(range, "Bombard", 6.5f, ManuallyActivatedWeapon.EActivationMethod.RightClick), RepeaterPrefab(range), HarvesterPrefab(range) });
 	}
 
 	/// A commander's panel: a quad with a UIElement to hover and right-click, the ammo and energy bars and the picture.
@@ -146,20 +147,20 @@ static partial class Scenes
 	}
 
 	/// A mortar: its weapon charges for three seconds, then a left-button drag from the mortar sets where its shell flies
-	/// and blasts.
-	static Structure MortarPrefab(GameObject range)
+	/// and blasts; the bombard's fires where it faces on a right click over it.
+	static Structure MortarPrefab(GameObject range, string name, float sortValue, ManuallyActivatedWeapon.EActivationMethod method)
 	{
-		Structure mortar = StructurePrefab("Mortar", "Mortar", 80, 6, 1, 1, range, typeof(ManuallyActivatedWeapon));
+		Structure mortar = StructurePrefab(name, name, 80, sortValue, 1, 1, range, typeof(ManuallyActivatedWeapon));
 		ManuallyActivatedWeapon gun = (ManuallyActivatedWeapon)mortar.GetComponent<Sentry>().Weapons[0];
 		gun.ChargeTime.ValueMax = 3;
 		gun.FiringTime = gun.CooldownTime = 0;
-		gun.ActivationMethod = ManuallyActivatedWeapon.EActivationMethod.DragDropLocation;
-		gun.ChargedEffect = new InternalAnimatedActivationEffect { EffectPrefab = Prefab("MortarCharged") };
-		gun.ChargingEffect = new InternalAnimatedActivationEffect { EffectPrefab = Prefab("MortarCharging") };
+		gun.ActivationMethod = method;
+		gun.ChargedEffect = new InternalAnimatedActivationEffect { EffectPrefab = Prefab(name + "Charged") };
+		gun.ChargingEffect = new InternalAnimatedActivationEffect { EffectPrefab = Prefab(name + "Charging") };
 		Clips(gun.ChargedEffect.EffectPrefab, "Active");
 		Clips(gun.ChargingEffect.EffectPrefab, "Normalized");
-		gun.DragDropTargetPrefab = Prefab("MortarTarget");
-		gun.ProjectilePrefab = ShellPrefab("MortarShell", 40, 50, 3);
+		gun.DragDropTargetPrefab = Prefab(name + "Target");
+		gun.ProjectilePrefab = ShellPrefab(name + "Shell", 40, 50, 3);
 		Damage(gun.gameObject, 0, 0, 0, 0);
 		WeaponClips(gun);
 		return mortar;

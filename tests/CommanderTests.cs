@@ -117,6 +117,15 @@ public class CommanderTests
 	}
 
 	[Fact]
+	public void TheBombardFiresOnARightClickOverIt()
+	{
+		string output = Host.Run(Start + "button BombardIcon;point 0.5 0 -3.5;frames 3;button GoIcon;frames 100;rightclick;where BombardShell;frames 10;where BombardShell;quit");
+		string[] where = output.Split("> where").Skip(1).ToArray();
+		Assert.Contains("BombardShell(Clone) at (0.5, 1.0, -3.5)", where[0]);
+		Assert.Contains("BombardShell(Clone) at (0.5, 1.0, 1.", where[1]);
+	}
+
+	[Fact]
 	public void TheRepeatersBulletParticlesHitCreepsAndItsMagazineRefillsEachCycle()
 	{
 		string output = Host.Run(Start + "button RepeaterIcon;point 0.5 0 -3.5;frames 3;button GoIcon;frames 300;screen;quit");

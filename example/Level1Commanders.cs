@@ -35,7 +35,7 @@ static partial class Scenes
 		// first target of each.
 		Commander.EnergySpecial beta = level.Commanders[1].EnergySpecialAbility;
 		beta.AllStructureBuffLimitToCommanderTowers = true;
-		beta.EnergyCost = 30;
+		beta.EnergyCost = 25;
 		beta.AllStructureProjectile = ShellPrefab("EnergyStrike", 30, 40, 2);
 		beta.AllStructureProjectile.transform.localPosition = new Vector3(0, 0.5f, 0);
 		GameObject range = level.Commanders[0].BuildableTurrets[0].GetComponent<TargetAquire>().TargetingRangeVisualizerPrefab;

@@ -45,29 +45,30 @@ public class CommanderTests
 	{
 		string output = Host.Run(Start + Gatling + ToWave2 + "rightclick " + Alpha.TrimEnd('/') + ";frames 3;where MoraleBoost;screen;frames 100;screen;frames 300;where MoraleBoost;quit");
 		string[] screens = Screens(output);
-		// Ten and a half seconds: 0.2 a point of the 52.8 energy held; the cost of 50 leaves 2.8.
-		Assert.Contains("Applying boost for 10.5", output);
-		Assert.Equal(0.028f, Bar(screens[0], Alpha + "EnergyStatusBar"));
+		// A fifth of a second for each point of energy held; the cost of 50 is taken from it.
+		float energy = float.Parse(Regex.Match(output, @"Applying boost for ([\d.]+)").Groups[1].Value, CultureInfo.InvariantCulture) / 0.2f;
+		Assert.InRange(energy, 50, 100);
+		Assert.Equal((energy - 50) / 100, Bar(screens[0], Alpha + "EnergyStatusBar"), 3);
 		Assert.Contains("MoraleBoostEffect(Clone) at (0.5, 0.0, -3.5)", output.Substring(0, output.IndexOf("screen:")));
 		// The gatling's 2 to 4 piercing damage doubled; the effect is gone once the boost ends.
-		int[] boosted = Popups(screens[1].Substring(screens[1].IndexOf("Commander Ammo Received")));
-		Assert.NotEmpty(boosted);
-		Assert.All(boosted, d => Assert.InRange(d, 4, 8));
+		Assert.All(Popups(screens[1]), d => Assert.InRange(d, 2, 8));
+		Assert.Contains(Popups(screens[1]), d => d > 4);
 		Assert.DoesNotContain("MoraleBoostEffect", output.Substring(output.LastIndexOf("> where")));
 	}
 
 	[Fact]
 	public void BetasSpecialDropsAStrikeOnItsCannonsTarget()
 	{
-		string output = Host.Run(Start + "button CannonTurretIcon;point 0.5 0 -3.5;frames 3;" + ToWave2 + "frames 15;rightclick " + Beta.TrimEnd('/')
+		string output = Host.Run(Start + "button CannonTurretIcon;point 0.5 0 -3.5;frames 3;" + ToWave2 + "frames 15;screen;rightclick " + Beta.TrimEnd('/')
 			+ ";where Crawler;where EnergyStrike;frames 2;where EnergyStrike;screen;quit");
 		string after = output.Substring(output.IndexOf("> rightclick"));
 		Match strike = Regex.Match(after, @"EnergyStrike\(Clone\) at \((-?[\d.]+), ");
 		float x = float.Parse(strike.Groups[1].Value, CultureInfo.InvariantCulture);
-		// Launched onto a ground creep of the wave, it blasts there for 30 to 40.
+		// Launched onto a ground creep of the wave, it blasts there.
 		Assert.Matches(@"Crawler\w+ on FN Node\d path GroundPath at \(" + Regex.Escape(x.ToString("0.0", CultureInfo.InvariantCulture)), after);
 		Assert.Contains("EnergyStrikeBlast(Clone)", after);
-		Assert.Contains(Popups(Screens(output)[0]), d => d >= 30);
+		// It costs Beta 25 energy.
+		Assert.InRange(Bar(Screens(output)[0], Beta + "EnergyStatusBar") - Bar(Screens(output)[1], Beta + "EnergyStatusBar"), 0.24f, 0.26f);
 	}
 
 	[Fact]

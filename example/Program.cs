@@ -23,13 +23,13 @@ static partial class Program
 			switch (words[0])
 			{
 				case "frames": Frames(int.Parse(arg)); break;
-				case "click": Click(arg); break;
+				case "click": Click(arg, KeyCode.Mouse0); break;
 				case "point":
 					string[] w = arg.Split(' ');
 					Input.mousePosition = Camera.main.WorldToScreenPoint(new Vector3(float.Parse(w[0], CultureInfo.InvariantCulture), float.Parse(w[1], CultureInfo.InvariantCulture), float.Parse(w[2], CultureInfo.InvariantCulture)));
 					Press(KeyCode.Mouse0);
 					break;
-				case "rightclick": Press(KeyCode.Mouse1); break;
+				case "rightclick": if (arg == "") Press(KeyCode.Mouse1); else Click(arg, KeyCode.Mouse1); break;
 				case "button": GUI.PendingPress = arg; Frames(1); Unanswered(GUI.PendingPress != null, "no button " + arg); GUI.PendingPress = null; break;
 				case "slider":
 					string[] s = arg.Split(' ');
@@ -58,7 +58,7 @@ static partial class Program
 				case "where": Where(arg); break;
 				case "color": Colors(arg); break;
 				case "quit": Player.QuitRequested = true; break;
-				default: if (!SceneryCommand(words[0], arg) && !EditorCommand(words[0], arg)) Console.WriteLine("unknown command " + words[0]); break;
+				default: if (!SceneryCommand(words[0], arg) && !EditorCommand(words[0], arg) && !ControlCommand(words[0], arg)) Console.WriteLine("unknown command " + words[0]); break;
 			}
 		}
 		Console.WriteLine("quit");
@@ -67,8 +67,8 @@ static partial class Program
 	static void Frames(int n) { for (int i = 0; i < n && !Player.QuitRequested; i++) Player.Frame(); }
 	static void Unanswered(bool unanswered, string message) { if (unanswered) Console.WriteLine(message); }
 
-	/// Aims the mouse at the named element through the camera that sees its layer, then presses and releases the left button.
-	static void Click(string name)
+	/// Aims the mouse at the named element through the camera that sees its layer, then presses and releases the button.
+	static void Click(string name, KeyCode button)
 	{
 		GameObject go = GameObject.Find(name);
 		if (!go) { Console.WriteLine("no element " + name); return; }
@@ -77,7 +77,7 @@ static partial class Program
 		if (!cam) { Console.WriteLine("no camera sees " + name); return; }
 		Vector3 point = go.collider ? go.collider.bounds.center : go.transform.position;
 		Input.mousePosition = cam.WorldToScreenPoint(point);
-		Press(KeyCode.Mouse0);
+		Press(button);
 	}
 
 	/// Holds a key or mouse button down for one frame and lets it go the next.
@@ -115,7 +115,7 @@ static partial class Program
 		if (go.animation) foreach (AnimationState s in go.animation)
 			{
 				Console.WriteLine(string.Format(ci, "  animation {0} speed {1:0.###}", s.name, s.speed));
-				if (s.enabled) Console.WriteLine(string.Format(ci, "    playing at {0:0.###} of {1:0.###}, layer {2}, weight {3:0.###}", s.time, s.length, s.layer, s.weight));
+				Console.WriteLine(string.Format(ci, s.enabled ? "    playing at {0:0.###} of {1:0.###}, layer {2}, weight {3:0.###}" : "    stopped at {0:0.###} of {1:0.###}", s.time, s.length, s.layer, s.weight));
 			}
 		foreach (AudioSource s in go.GetComponents<AudioSource>())
 			Console.WriteLine(string.Format(ci, "  audio {0}: {1}, volume {2:0.###}{3}", s.clip ? s.clip.name : "none", s.isPlaying ? "playing" : "stopped", s.volume, s.loop ? ", looping" : ""));
@@ -137,11 +137,11 @@ static partial class Program
 		Console.WriteLine("  at " + go.transform.position + ", facing " + go.transform.forward + ", scale " + go.transform.localScale);
 	}
 
-	/// Prints the position of each object in the scene whose name starts with the given name.
+	/// Prints the position (and scale when not one) of each object in the scene whose name starts with the given name.
 	static void Where(string name)
 	{
 		foreach (Transform t in Object.FindObjectsOfType(typeof(Transform)).Cast<Transform>())
-			if (t.gameObject.active && t.name.StartsWith(name)) Console.WriteLine("  " + t.name + " at " + t.position);
+			if (t.gameObject.active && t.name.StartsWith(name)) Console.WriteLine("  " + t.name + " at " + t.position + (t.localScale == Vector3.one ? "" : " scale " + t.localScale));
 	}
 
 	/// Prints the colour of each material the named element is drawn with (red, green, blue, alpha).
@@ -168,5 +168,6 @@ static partial class Program
 		foreach (string line in GUI.Drawn) Console.WriteLine("  " + line);
 		foreach (TextMesh t in Object.FindObjectsOfType(typeof(TextMesh)).Cast<TextMesh>())
 			if (!t.renderer || t.renderer.enabled) Console.WriteLine("  text " + t.name + ": " + t.text);
+		HudParts();
 	}
 }

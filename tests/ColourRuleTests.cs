@@ -3,6 +3,7 @@ using LandaVel;
 using UnityEngine;
 using Xunit;
 
+[Collection("Frames in process")]
 public class ColourRuleTests
 {
 	static T Asset<T>(Color baseColor) where T : Value

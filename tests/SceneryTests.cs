@@ -2,6 +2,7 @@ using UnityEngine;
 using Xunit;
 
 /// The scene components of Level1: constructors, colour correction, LandaVel lighting, cameras and LOD switchers.
+[Collection("Frames in process")]
 public class SceneryTests
 {
 	const string ToLevel1 = "frames 3;click BuildPhaseButton;frames 5;";

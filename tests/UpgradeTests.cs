@@ -90,7 +90,7 @@ public class UpgradeTests
 	[Fact]
 	public void AdjustmentsTakeTheirPriceOnceApplyAndKeepTheirLimitPerWave()
 	{
-		string output = Host.Run(Start + "mouse 239 743;frames 15;screen;button AmmoResupplyIcon;frames 2;screen;button AmmoResupplyIcon;"
+		string output = Host.Run(Start + "mouse 443 743;frames 15;screen;button AmmoResupplyIcon;frames 2;screen;button AmmoResupplyIcon;"
 			+ "button ShieldRechargeIcon;button CreepBaitIcon;frames 2;screen;button ShieldRechargeIcon;"
 			+ "button GoIcon;button TimeFastest;frames 400;button AmmoResupplyIcon;frames 2;screen;quit");
 		string[] screens = Screens(output);

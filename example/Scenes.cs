@@ -12,6 +12,7 @@ static partial class Scenes
 	{
 		Player.AddLevel("MainMenu", MainMenu);
 		Player.AddLevel("Level1", Level1);
+		Player.AddLevel("UISentinelsLevelSelect", LevelSelect);
 	}
 
 	static GameObject Make(string name, Transform parent, params Type[] components)

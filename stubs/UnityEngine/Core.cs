@@ -505,7 +505,9 @@ namespace UnityEngine
 			Input.NextFrame();
 			LoadPending();
 			List<Component> live = Live();
-			foreach (Component c in live) if (!c.Started && Runs(c)) { c.Started = true; Send(c, "Start", null, false); }
+			// What a Start instantiates starts in the same pass, before any Update.
+			for (List<Component> todo = live; todo.Count > 0; todo = (live = Live()).Where(c => !c.Started && Runs(c)).ToList())
+				foreach (Component c in todo) if (!c.Started && Runs(c)) { c.Started = true; Send(c, "Start", null, false); }
 			float dt = Time.deltaTime;
 			Time.deltaTime = Time.fixedDeltaTime;
 			for (; FixedTime + Time.fixedDeltaTime <= Time.time; FixedTime += Time.fixedDeltaTime)

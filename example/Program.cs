@@ -30,6 +30,7 @@ static class Program
 					Press(KeyCode.Mouse0);
 					break;
 				case "rightclick": Press(KeyCode.Mouse1); break;
+				case "audio": Audio(); break;
 				case "button": GUI.PendingPress = arg; Frames(1); Unanswered(GUI.PendingPress != null, "no button " + arg); GUI.PendingPress = null; break;
 				case "slider":
 					string[] s = arg.Split(' ');
@@ -79,5 +80,14 @@ static class Program
 		foreach (string line in GUI.Drawn) Console.WriteLine("  " + line);
 		foreach (TextMesh t in Object.FindObjectsOfType(typeof(TextMesh)).Cast<TextMesh>())
 			if (!t.renderer || t.renderer.enabled) Console.WriteLine("  text " + t.name + ": " + t.text);
+	}
+
+	/// Prints the listener's volume and each AudioSource: its object, clip, whether it plays and loops, its time and volume.
+	static void Audio()
+	{
+		Console.WriteLine("audio: listener volume " + AudioListener.volume.ToString("0.###", CultureInfo.InvariantCulture));
+		foreach (AudioSource a in Object.FindObjectsOfType(typeof(AudioSource)).Cast<AudioSource>())
+			Console.WriteLine("  " + a.name + ": " + (a.clip ? a.clip.name : "no clip") + (a.isPlaying ? " playing" : " stopped") + (a.loop ? " loop" : "")
+				+ " time " + a.time.ToString("0.###", CultureInfo.InvariantCulture) + " volume " + a.volume.ToString("0.###", CultureInfo.InvariantCulture));
 	}
 }

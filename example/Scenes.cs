@@ -99,5 +99,6 @@ static partial class Scenes
 		Button("TutorialButton", "Tutorial", 0);
 		Button("OptionsButton", "Options", -2);
 		Button("QuitButton", "Quit", -4);
+		Music();
 	}
 }

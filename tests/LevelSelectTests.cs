@@ -49,7 +49,7 @@ public class LevelSelectTests
 		Assert.Contains("SentinelsPlayerProgressLevel1\t", File.ReadAllText(fresh));
 
 		string prefs = Seeded(1234, 0);
-		string played = Host.LastScreen(Host.Run("frames 3;click BuildPhaseButton;frames 60;button GoIcon;frames 400;screen;quit", prefs));
+		string played = Host.LastScreen(Host.Run("frames 3;click BuildPhaseButton;frames 60;button GoIcon;button TimeFastest;frames 400;screen;quit", prefs));
 		Assert.Contains("text WaveTextDisplay: 2 of 3\n", played);
 		Assert.Contains("High Score: 1,234\n", Host.LastScreen(Host.Run(ToLevelSelect + "screen;quit", prefs)));
 	}

@@ -1,8 +1,13 @@
+using System.Globalization;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
 public class MusicTests
 {
+	const string ToLevel1 = "frames 3;click BuildPhaseButton;frames 60;";
+	const string Wave = "button GoIcon;button TimeFastest;frames 400;";
+
 	/// The line `audio` printed for the named AudioSource, last time it was typed.
 	static string Source(string output, string name) { return Regex.Matches(output, "\n  " + name + ": .*")[^1].Value.Trim(); }
 
@@ -26,13 +31,28 @@ public class MusicTests
 	}
 
 	[Fact]
+	public void EnergyAboveAVariantsThresholdCrossFadesToItAtTheNextBar()
+	{
+		string output = Host.Run(ToLevel1 + Wave + "button GoIcon;button TimeFastest;frames 200;audio;quit");
+		Assert.DoesNotContain("Transitioning from", output.Substring(0, output.LastIndexOf("> button GoIcon")));
+		Match from = Regex.Match(output, "log: Transitioning from <MusicManager named Music>.* to <MusicManager named MusicTense>.*\nlog: audio.time=([\\d.]+), .*\nlog: Setting CrossFadeTime to ([\\d.]+)\n");
+		Assert.True(from.Success);
+		float time = float.Parse(from.Groups[1].Value, CultureInfo.InvariantCulture), bar = float.Parse(from.Groups[2].Value, CultureInfo.InvariantCulture);
+		Assert.True(bar % 2 == 0 && bar > time && bar <= time + 2, "the next bar of 2 s after " + time + ", not " + bar);
+		Assert.Contains("log: Starting cross fade\nlog: Playing <MusicManager named MusicTense>", output.Substring(from.Index));
+		Assert.StartsWith("Music: Theme stopped", Source(output, "Music"));
+		Assert.StartsWith("MusicTense: ThemeTense playing loop", Source(output, "MusicTense"));
+	}
+
+	[Fact]
 	public void StopFadesTheMusicOutAndRemovesIt()
 	{
-		string output = Host.Run("frames 3;click BuildPhaseButton;frames 60;button GoIcon;frames 400;button GoIcon;frames 400;button GoIcon;frames 60;audio;frames 130;audio;quit");
-		string fading = output.Substring(0, output.LastIndexOf("> frames 130"));
-		Assert.Matches("volume 0\\.[01]", Source(fading, "Music"));
-		Assert.DoesNotContain("Transitioning out and killing Music", fading);
-		Assert.Contains("warning: Transitioning out and killing Music", output);
-		Assert.DoesNotContain("  Music: ", output.Substring(output.LastIndexOf("audio:")));
+		string output = Host.Run(ToLevel1 + Wave + Wave + "button GoIcon;button TimeFastest;" + string.Concat(Enumerable.Repeat("frames 30;audio;", 20)) + "quit");
+		Match kill = Regex.Match(output, "warning: Transitioning out and killing (Music\\w*)");
+		Assert.True(kill.Success);
+		float[] volumes = Regex.Matches(output.Substring(0, kill.Index), "\n  " + kill.Groups[1].Value + ": \\w+ playing loop time [\\d.]+ volume ([\\d.]+)")
+			.Select(m => float.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture)).ToArray();
+		Assert.True(0 < volumes[^1] && volumes[^1] < volumes[^2], "fading: " + string.Join(", ", volumes));
+		Assert.DoesNotContain("  Music", output.Substring(output.LastIndexOf("audio:")));
 	}
 }

@@ -48,7 +48,7 @@ public class WavesTests
 		Assert.Contains("The City Has Fallen", screen);
 		Assert.Contains("text CityHealthDisplay: DESTROYED\n", screen);
 		Assert.DoesNotContain("The City is Saved", output);
-		Assert.Contains("'UISentinelsLevelSelect' couldn't be loaded because it is not registered", output);
+		Assert.Contains("Transitioning to UISentinelsLevelSelect", output);
 	}
 
 	[Fact]

@@ -46,7 +46,8 @@ namespace UnityEngine
 		void Update()
 		{
 			if (AudioListener.pause) return;
-			float dt = Time.deltaTime;
+			// Sound plays in real time, whatever the time scale.
+			float dt = Player.FrameTime;
 			if (oneShot > 0) oneShot -= dt;
 			if (!playing) return;
 			if (clip == null) { Stop(); return; }

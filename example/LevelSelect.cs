@@ -4,10 +4,12 @@ using UnityEngine;
 
 static partial class Scenes
 {
-	/// A level's info: its scene, name, description, tip and a blank icon named after the scene.
+	/// Gives the object the info of a level (the one it holds, or a new one): its scene, name, description, tip and a
+	/// blank icon named after the scene.
 	static SentinelsLevelInfo LevelInfo(GameObject go, string scene)
 	{
-		SentinelsLevelInfo info = go.AddComponent<SentinelsLevelInfo>();
+		SentinelsLevelInfo info = go.GetComponent<SentinelsLevelInfo>();
+		if (!info) info = go.AddComponent<SentinelsLevelInfo>();
 		info.LevelSceneName = scene;
 		info._Icon = Blank(scene + "Icon");
 		if (scene == "TutorialLevel")

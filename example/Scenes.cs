@@ -12,6 +12,8 @@ static partial class Scenes
 	{
 		Player.AddLevel("MainMenu", MainMenu);
 		Player.AddLevel("Level1", Level1);
+		Player.AddLevel("ModelViewer", ModelViewerScene);
+		Player.AddLevel("TutorialLevel", TutorialLevel);
 		Player.AddLevel("UISentinelsLevelSelect", LevelSelect);
 	}
 

@@ -15,7 +15,7 @@ namespace UnityEngine
 {
 	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 	public enum RuntimePlatform { OSXPlayer, WindowsPlayer, LinuxPlayer, OSXWebPlayer, WindowsWebPlayer }
-	public enum KeyCode { None, A, D, P, R, S, W, Space, Return, Escape, LeftShift, Mouse0, Mouse1, Mouse2 }
+	public enum KeyCode { None, A, D, P, R, S, W, Space, Return, Escape, LeftShift, Mouse0, Mouse1, Mouse2, LeftControl }
 
 	public class AddComponentMenu : Attribute { public AddComponentMenu(string menuName) { } }
 	public class ExecuteInEditMode : Attribute { }
@@ -506,8 +506,8 @@ namespace UnityEngine
 			LoadPending();
 			List<Component> live = Live();
 			// What a Start instantiates starts in the same pass, before any Update.
-			for (List<Component> todo = live; todo.Count > 0; todo = (live = Live()).Where(c => !c.Started && Runs(c)).ToList())
-				foreach (Component c in todo) if (!c.Started && Runs(c)) { c.Started = true; Send(c, "Start", null, false); }
+			for (List<Component> todo = live; todo.Count > 0; todo = Live().Where(Startable).ToList())
+				foreach (Component c in todo) if (Startable(c)) { c.Started = true; Send(c, "Start", null, false); }
 			float dt = Time.deltaTime;
 			Time.deltaTime = Time.fixedDeltaTime;
 			for (; FixedTime + Time.fixedDeltaTime <= Time.time; FixedTime += Time.fixedDeltaTime)
@@ -521,6 +521,8 @@ namespace UnityEngine
 			foreach (KeyValuePair<Object, float> d in Doomed.ToArray()) if (d.Value <= Time.time) { Doomed.Remove(d); DestroyNow(d.Key); }
 		}
 
+		/// Not yet started, and not destroyed before its Start (a component destroyed then never starts).
+		static bool Startable(Component c) { return !c.Started && Runs(c) && !Doomed.Any(d => d.Value <= Time.time && (d.Key == c || d.Key == c.Owner)); }
 		static List<Component> Live() { return Objects.Where(g => g.InScene && g.active && g.Awoken).SelectMany(g => g.Components).ToList(); }
 		static bool Runs(Component c) { return !c.Destroyed && c.Owner && c.Owner.active && c.Runs && c.Awoken; }
 

@@ -76,6 +76,7 @@ namespace UnityEngine
 			for (int i = 0; i < Faces[(int)face].Length; i++) Faces[(int)face][i] = Texture2D.Texel(colors[i], HasAlpha);
 		}
 		public void SetPixels(Color[] colors, CubemapFace face, int miplevel) { if (miplevel == 0) SetPixels(colors, face); }
+		public Color GetPixel(CubemapFace face, int x, int y) { return Faces[(int)face][Texture2D.Wrap(y, Height, wrapMode) * Width + Texture2D.Wrap(x, Width, wrapMode)]; }
 		public void Apply() { }
 	}
 
@@ -152,6 +153,8 @@ namespace UnityEngine
 		public void SetTexture(string propertyName, Texture texture) { Textures[propertyName] = texture; }
 		public void SetTextureOffset(string propertyName, Vector2 offset) { Offsets[propertyName] = offset; }
 		public void SetMatrix(string propertyName, Matrix4x4 matrix) { Matrices[propertyName] = matrix; }
+		public Matrix4x4 GetMatrix(string propertyName) { return Get(Matrices, propertyName, Matrix4x4.identity); }
+		public Vector4 GetVector(string propertyName) { Color c = GetColor(propertyName); return new Vector4(c.r, c.g, c.b, c.a); }
 		public void CopyPropertiesFromMaterial(Material mat)
 		{
 			Colors = new Dictionary<string, Color>(mat.Colors); Floats = new Dictionary<string, float>(mat.Floats);

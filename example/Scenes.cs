@@ -16,6 +16,7 @@ static partial class Scenes
 		Player.AddLevel("TutorialLevel", TutorialLevel);
 		Player.AddLevel("Vehicle", VehicleScene);
 		Player.AddLevel("VehicleArena", VehicleArena);
+		Player.AddLevel("UISentinelsLevelSelect", LevelSelect);
 	}
 
 	static GameObject Make(string name, Transform parent, params Type[] components)
@@ -101,5 +102,6 @@ static partial class Scenes
 		Button("TutorialButton", "Tutorial", 0);
 		Button("OptionsButton", "Options", -2);
 		Button("QuitButton", "Quit", -4);
+		Music();
 	}
 }

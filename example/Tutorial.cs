@@ -10,6 +10,7 @@ static partial class Scenes
 	static void TutorialLevel()
 	{
 		Level1();
+		LevelInfo(GameObject.Find("LevelInfo"), "TutorialLevel");
 		SentinelsLevelTutorial tutorial = GameObject.Find("Level").AddComponent<SentinelsLevelTutorial>();
 		// Continuous from the second wave; Alpha brings structures at wave 2, micro structures and the energy special at
 		// wave 3; Beta arrives at wave 2.

@@ -523,7 +523,9 @@ namespace UnityEngine
 			Input.NextFrame();
 			LoadPending();
 			List<Component> live = Live();
-			foreach (Component c in live) if (!c.Started && Runs(c)) { c.Started = true; Send(c, "Start", null, false); }
+			// What a Start instantiates starts in the same pass, before any Update.
+			for (List<Component> todo = live; todo.Count > 0; todo = Live().Where(Startable).ToList())
+				foreach (Component c in todo) if (Startable(c)) { c.Started = true; Send(c, "Start", null, false); }
 			float dt = Time.deltaTime;
 			Time.deltaTime = Time.fixedDeltaTime;
 			for (; FixedTime + Time.fixedDeltaTime <= Time.time; FixedTime += Time.fixedDeltaTime)
@@ -537,6 +539,8 @@ namespace UnityEngine
 			foreach (KeyValuePair<Object, float> d in Doomed.ToArray()) if (d.Value <= Time.time) { Doomed.Remove(d); DestroyNow(d.Key); }
 		}
 
+		/// Not yet started, and not destroyed before its Start (a component destroyed then never starts).
+		static bool Startable(Component c) { return !c.Started && Runs(c) && !Doomed.Any(d => d.Value <= Time.time && (d.Key == c || d.Key == c.Owner)); }
 		static List<Component> Live() { return Objects.Where(g => g.InScene && g.active && g.Awoken).SelectMany(g => g.Components).ToList(); }
 		static bool Runs(Component c) { return !c.Destroyed && c.Owner && c.Owner.active && c.Runs && c.Awoken; }
 

@@ -10,13 +10,9 @@ public class TargetAquireWhackAMoleStyle : TargetAquire
 	
 	void Update ()
 	{
-		// Gathering every frame keeps the per-target meters and aim scores current.
+		// Gathering every frame keeps the per-target meters and aim scores current; it updates each
+		// target's meter once.
 		GatherTargets();
-		
-		foreach (TargetInfo info in TargetInfos.Values)
-		{
-			info.Update(this);
-		}
 	}
 	
 	void OnDisable ()

@@ -6,6 +6,10 @@ using Xunit;
 
 /// The rules combat rests on: the damage model, the weapon cycle's timing, the rapid fire gun's bullets, and the
 /// gathering and ordering of targets. These run the game's objects in this process, frame by frame.
+/// The tests that run frames in this process share the engine's one scene, so they run alone, after the others.
+[CollectionDefinition("Frames in process", DisableParallelization = true)]
+public class FramesInProcess { }
+
 [Collection("Frames in process")]
 public class CombatRuleTests
 {

@@ -52,6 +52,18 @@ public class WavesTests
 	}
 
 	[Fact]
+	public void ADefendedCitySurvivesTheLastWaveAndIsSavedWithItsScoreBonus()
+	{
+		// Two gatlings by the ground path, a third by the air path from the first two waves' bounty.
+		string output = Host.Run(Start + "button GatlingTurretIcon;point 0.5 0 -3.5;frames 2;button GatlingTurretIcon;point 2.5 0 -3.5;frames 2;"
+			+ "mouse 0 0;rightclick;" + Wave + Wave + "button GatlingTurretIcon;point 0.5 0 3.5;frames 2;mouse 0 0;rightclick;" + Wave + "screen;quit");
+		string screen = Host.LastScreen(output);
+		Assert.Contains("The City is Saved", screen);
+		Assert.Contains("Score Bonus 3,000", screen);
+		Assert.DoesNotContain("The City Has Fallen", output);
+	}
+
+	[Fact]
 	public void PreviewShowsTheComingWaveAndHidesItAgain()
 	{
 		string output = Host.Run(Start + "button PreviewIcon;frames 90;where Crawler;button PreviewIcon;frames 3;where Crawler;screen;quit");

@@ -143,7 +143,9 @@ static partial class Scenes
 		}
 		Debug.Log("Tree instance " + tree.CurrentObjectInstance.name);
 
-		// The main camera splits into a geometry and a transparency camera; its glow camera follows it.
+		// The main camera splits into a geometry and a transparency camera; its glow camera follows it and renders after each
+		// edge pass.
+		Camera.main.gameObject.AddComponent<RobsEdgeDetectEffectNormals>();
 		LandavelCamera landavel = Camera.main.gameObject.AddComponent<LandavelCamera>();
 		landavel.SetupForwardRendererTransparencyHack = true;
 		GameObject glow = Make("GlowCamera", Camera.main.transform, typeof(Camera), typeof(GlowCamera));

@@ -51,6 +51,7 @@ static partial class Program
 				Camera c = go.camera;
 				Console.WriteLine("camera " + w[0] + ": enabled " + c.enabled + ", depth " + F(c.depth) + ", mask " + c.cullingMask + ", clear " + c.clearFlags + ", fov " + F(c.fieldOfView)
 					+ ", near " + F(c.nearClipPlane) + ", far " + F(c.farClipPlane) + ", aspect " + F(c.aspect) + ", scale " + F(go.transform.localScale) + ", parent " + (go.transform.parent ? go.transform.parent.name : "none"));
+				if (c.RenderCount > 0) Console.WriteLine("  rendered " + c.RenderCount + " times, last with mask " + c.RenderedMask);
 				break;
 			case "layout":
 				LayoutSurfaceDataContainer layout = go.GetComponent<LayoutSurface>().LayoutData;

@@ -44,7 +44,7 @@ public
 	{
 		// Renders at most once per frame, even if OnPostDetectEdges is called several times.
 		if (Frame != Time.frameCount) {
-			camera.cullingMask = LayerMask.NameToLayer("Glow");
+			camera.cullingMask = 1 << LayerMask.NameToLayer("Glow");
 			Frame = Time.frameCount;
 			camera.Render();
 			// Restores the mask captured in Start so normal culling is unchanged after the glow

@@ -52,6 +52,14 @@ public class SceneryTests
 	}
 
 	[Fact]
+	public void GlowCameraRendersTheGlowLayerOnceAFrameAfterTheEdgePass()
+	{
+		string output = Host.Run(ToLevel1 + "camera GlowCamera;frames 10;camera GlowCamera;quit");
+		int first = int.Parse(System.Text.RegularExpressions.Regex.Match(output, @"rendered (\d+) times, last with mask 4096\n").Groups[1].Value);
+		Assert.Contains("rendered " + (first + 10) + " times, last with mask 4096\n", output);
+	}
+
+	[Fact]
 	public void MeshAndInstanceSwitchAsTheQualityFollowsTheFrameRate()
 	{
 		string output = Host.Run(ToLevel1 + "frames 100;mesh Monument;mesh TreeMedium(Clone);fps 60;frames 120;mesh Monument;mesh TreeHigh(Clone);mesh TreeMedium(Clone);"

@@ -379,7 +379,9 @@ namespace UnityEngine
 		}
 		public Ray ScreenPointToRay(Vector3 position) { return ViewportPointToRay(ScreenToViewportPoint(position)); }
 
-		public void Render() { }
+		/// How often Render was called, and the culling mask of the last call (nothing is drawn).
+		public int RenderCount, RenderedMask;
+		public void Render() { RenderCount++; RenderedMask = cullingMask; }
 	}
 
 	public partial class GUILayer : Behaviour { }

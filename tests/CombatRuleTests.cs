@@ -205,6 +205,8 @@ public class CombatRuleTests
 		System.Type.GetType("Scenes, example").GetMethod("Register").Invoke(null, null);
 		Application.LoadLevel("Level1");
 		for (int i = 0; i < 3; i++) Player.Frame();
+		// At the base health multiplier of 1 (Level1 sets 0.15) one bullet leaves the creep alive.
+		SentinelsLevel.Running.CreepBaseHealthMultiplier = 1;
 		GUI.PendingPress = "GoIcon";
 		Creep creep = null;
 		for (int i = 0; i < 300 && !creep; i++)
@@ -233,6 +235,28 @@ public class CombatRuleTests
 		Assert.Equal(score + (int)creep.CurrentDamageModel.MaximumCumulativeDamage, SentinelsLevel.Running.Score);
 		Assert.True(SentinelsLevel.Running.BountyToAward > 0);
 		Assert.Equal(1, bar.NormalizedValue);
+
+		Player.AddLevel("Empty", () => { });
+		Application.LoadLevel("Empty");
+		Player.Frame();
+	}
+
+	[Fact]
+	public void AnUpgradeHandsTheNewTierToTheStructuresDamageModel()
+	{
+		System.Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", System.IO.Path.GetTempFileName());
+		System.Type.GetType("Scenes, example").GetMethod("Register").Invoke(null, null);
+		Application.LoadLevel("Level1");
+		for (int i = 0; i < 3; i++) Player.Frame();
+		Structure gatling = (Structure)Object.Instantiate(SentinelsLevel.Running.Commanders[0].BuildableTurrets[0]);
+		DamageModelComponent damage = gatling.GetComponentInChildren<DamageModelComponent>();
+		Assert.Equal(2, damage.CurrentModel.Piercing.Minimum);
+
+		gatling.AttemptUpgrade();
+		// Tier 1 scales the gun's 2 to 4 piercing damage by the game's tier scaler.
+		Assert.Equal(1, damage.CurrentTier);
+		Assert.Equal(2 * GameManager.Singleton.DamageTierScaler.Scaler(1), damage.CurrentModel.Piercing.Minimum, 1e-4f);
+		Assert.True(damage.CurrentModel.Piercing.Minimum > 2);
 
 		Player.AddLevel("Empty", () => { });
 		Application.LoadLevel("Empty");

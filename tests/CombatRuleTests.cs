@@ -262,4 +262,45 @@ public class CombatRuleTests
 		Application.LoadLevel("Empty");
 		Player.Frame();
 	}
+
+	[Fact]
+	public void KillsCountTheirStatsForThePortalOnlyOnceItIsConnected()
+	{
+		System.Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", System.IO.Path.GetTempFileName());
+		System.Type.GetType("Scenes, example").GetMethod("Register").Invoke(null, null);
+		Application.LoadLevel("Level1");
+		for (int i = 0; i < 3; i++) Player.Frame();
+		GUI.PendingPress = "GoIcon";
+		for (int i = 0; i < 300 && Object.FindObjectsOfType(typeof(Creep)).Length < 2; i++) Player.Frame();
+		Creep[] creeps = Object.FindObjectsOfType(typeof(Creep)).Cast<Creep>().ToArray();
+		DamageModelComponent bullet = Object.FindObjectsOfTypeIncludingAssets(typeof(RapidFireGun)).Cast<Weapon>()
+			.Select(w => w.DamageModelComponent).First(d => d);
+		// The portal's object, as the main menu leaves it for the page to call.
+		GameObject portal = GameObject.Find("Kongregate") ?? new GameObject("Kongregate", typeof(Kongregate));
+		List<string> log = new List<string>();
+		System.Action<string> output = Debug.Output;
+		Debug.Output = log.Add;
+		try
+		{
+			// The level select's submission sends what the kills counted: nothing before the portal connects.
+			while (creeps[0].IsAlive) Weapon.ApplyDamage(creeps[0].gameObject, bullet, Weapon.GetNewAttackInfo(null, 1));
+			Stat.SubmitAccumulated();
+			Assert.DoesNotContain(log, l => l.Contains("kongregate.stats.submit"));
+
+			portal.SendMessage("OnKongregateAPILoaded", "7|ann|tok1");
+			while (creeps[1].IsAlive) Weapon.ApplyDamage(creeps[1].gameObject, bullet, Weapon.GetNewAttackInfo(null, 1));
+			Stat.SubmitAccumulated();
+			Assert.Contains("log: ExternalCall kongregate.stats.submit(CreepsKilled, 1)", log);
+			Assert.Contains("log: ExternalCall kongregate.stats.submit(BountyEarned, " + (int)creeps[1].Bounty + ")", log);
+		}
+		finally
+		{
+			Debug.Output = output;
+			portal.SendMessage("OnKongregateAPILoaded", "0||");
+		}
+
+		Player.AddLevel("Empty", () => { });
+		Application.LoadLevel("Empty");
+		Player.Frame();
+	}
 }

@@ -186,7 +186,7 @@ static partial class Scenes
 		gatling.ReloadAtStartup = true;
 		gatling.ProjectilesAvailablePerCycle.ValueMax = 5;
 		gatling.BulletEmitter = Make("Bullets", gatling.transform, typeof(ParticleEmitter)).GetComponent<ParticleEmitter>();
-		Damage(gatling.gameObject, 0, 0, 1, 2);
+		Damage(gatling.gameObject, 0, 0, 0.1f, 0.2f);
 		WeaponClips(gatling);
 		GameObject go = harvester.gameObject;
 		GameObject extra = Make("ReactionGun", go.transform);

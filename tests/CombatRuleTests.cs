@@ -209,6 +209,8 @@ public class CombatRuleTests
 		System.Type.GetType("Scenes, example").GetMethod("Register").Invoke(null, null);
 		Application.LoadLevel("Level1");
 		for (int i = 0; i < 3; i++) Player.Frame();
+		// At the base health multiplier of 1 (Level1 sets 0.15) one bullet leaves the creep alive.
+		SentinelsLevel.Running.CreepBaseHealthMultiplier = 1;
 		GUI.PendingPress = "GoIcon";
 		Creep creep = null;
 		for (int i = 0; i < 300 && !creep; i++)
@@ -237,6 +239,69 @@ public class CombatRuleTests
 		Assert.Equal(score + (int)creep.CurrentDamageModel.MaximumCumulativeDamage, SentinelsLevel.Running.Score);
 		Assert.True(SentinelsLevel.Running.BountyToAward > 0);
 		Assert.Equal(1, bar.NormalizedValue);
+
+		Player.AddLevel("Empty", () => { });
+		Application.LoadLevel("Empty");
+		Player.Frame();
+	}
+
+	[Fact]
+	public void AnUpgradeHandsTheNewTierToTheStructuresDamageModel()
+	{
+		System.Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", System.IO.Path.GetTempFileName());
+		System.Type.GetType("Scenes, example").GetMethod("Register").Invoke(null, null);
+		Application.LoadLevel("Level1");
+		for (int i = 0; i < 3; i++) Player.Frame();
+		Structure gatling = (Structure)Object.Instantiate(SentinelsLevel.Running.Commanders[0].BuildableTurrets[0]);
+		DamageModelComponent damage = gatling.GetComponentInChildren<DamageModelComponent>();
+		Assert.Equal(2, damage.CurrentModel.Piercing.Minimum);
+
+		gatling.AttemptUpgrade();
+		// Tier 1 scales the gun's 2 to 4 piercing damage by the game's tier scaler.
+		Assert.Equal(1, damage.CurrentTier);
+		Assert.Equal(2 * GameManager.Singleton.DamageTierScaler.Scaler(1), damage.CurrentModel.Piercing.Minimum, 1e-4f);
+		Assert.True(damage.CurrentModel.Piercing.Minimum > 2);
+
+		Player.AddLevel("Empty", () => { });
+		Application.LoadLevel("Empty");
+		Player.Frame();
+	}
+
+	[Fact]
+	public void KillsCountTheirStatsForThePortalOnlyOnceItIsConnected()
+	{
+		System.Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", System.IO.Path.GetTempFileName());
+		System.Type.GetType("Scenes, example").GetMethod("Register").Invoke(null, null);
+		Application.LoadLevel("Level1");
+		for (int i = 0; i < 3; i++) Player.Frame();
+		GUI.PendingPress = "GoIcon";
+		for (int i = 0; i < 300 && Object.FindObjectsOfType(typeof(Creep)).Length < 2; i++) Player.Frame();
+		Creep[] creeps = Object.FindObjectsOfType(typeof(Creep)).Cast<Creep>().ToArray();
+		DamageModelComponent bullet = Object.FindObjectsOfTypeIncludingAssets(typeof(RapidFireGun)).Cast<Weapon>()
+			.Select(w => w.DamageModelComponent).First(d => d);
+		// The portal's object, as the main menu leaves it for the page to call.
+		GameObject portal = GameObject.Find("Kongregate") ?? new GameObject("Kongregate", typeof(Kongregate));
+		List<string> log = new List<string>();
+		System.Action<string> output = Debug.Output;
+		Debug.Output = log.Add;
+		try
+		{
+			// The level select's submission sends what the kills counted: nothing before the portal connects.
+			while (creeps[0].IsAlive) Weapon.ApplyDamage(creeps[0].gameObject, bullet, Weapon.GetNewAttackInfo(null, 1));
+			Stat.SubmitAccumulated();
+			Assert.DoesNotContain(log, l => l.Contains("kongregate.stats.submit"));
+
+			portal.SendMessage("OnKongregateAPILoaded", "7|ann|tok1");
+			while (creeps[1].IsAlive) Weapon.ApplyDamage(creeps[1].gameObject, bullet, Weapon.GetNewAttackInfo(null, 1));
+			Stat.SubmitAccumulated();
+			Assert.Contains("log: ExternalCall kongregate.stats.submit(CreepsKilled, 1)", log);
+			Assert.Contains("log: ExternalCall kongregate.stats.submit(BountyEarned, " + (int)creeps[1].Bounty + ")", log);
+		}
+		finally
+		{
+			Debug.Output = output;
+			portal.SendMessage("OnKongregateAPILoaded", "0||");
+		}
 
 		Player.AddLevel("Empty", () => { });
 		Application.LoadLevel("Empty");

@@ -90,8 +90,8 @@ public class CommanderTests
 	[Fact]
 	public void TheLaserSightLocksOntoTheCreepInTheViewsCentreItsLockQualityRising()
 	{
-		string output = Host.Run(Start + Gatling + ToWave2 + "rightclick;where LaserSight;axis Mouse Y 0.9;frames 1;axis Mouse Y 0;frames 99;where LaserSight;object TargetLockQualityMeter(Clone);"
-			+ "frames 10;object TargetLockQualityMeter(Clone);quit");
+		string output = Host.Run(Start + Gatling + ToWave2.Replace("frames 60;", "frames 5;") + "rightclick;where LaserSight;axis Mouse Y 0.9;frames 1;axis Mouse Y 0;frames 154;where LaserSight;"
+			+ "object TargetLockQualityMeter(Clone);frames 3;object TargetLockQualityMeter(Clone);quit");
 		// Aimed a little up, the view's centre meets the flyers; the sight reaches them instead of its full range of 20.
 		Assert.Contains("LaserSight(Clone) at (0.5, 2.5, -3.5) scale (1.0, 1.0, 20.0)", output);
 		Assert.Matches(@"LaserSight\(Clone\) at \(0.5, 2.5, -3.5\) scale \(1.0, 1.0, (9|10)\.\d\)", output);

@@ -13,6 +13,7 @@ static class Host
 			RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false, WorkingDirectory = AppContext.BaseDirectory
 		};
 		info.Environment["PLAYERPREFS_FILE"] = prefsFile ?? System.IO.Path.GetTempFileName();
+		info.Environment["RANDOM_SEED"] = "2";
 		if (serverUrl != null) info.Environment["GAME_SERVER_URL"] = serverUrl;
 		using (Process p = Process.Start(info))
 		{

@@ -353,7 +353,8 @@ namespace UnityEngine
 
 	public static partial class Random
 	{
-		static readonly System.Random rng = new System.Random();
+		/// Seeded from the environment variable RANDOM_SEED when it is set, so that a run can be repeated; else from the clock.
+		static readonly System.Random rng = int.TryParse(Environment.GetEnvironmentVariable("RANDOM_SEED"), out int seed) ? new System.Random(seed) : new System.Random();
 		static float value => rng.Next(0, 16777217) / 16777216f;
 		public static float Range(float min, float max) => min + (max - min) * value;
 		public static int Range(int min, int max) => min < max ? rng.Next(min, max) : min > max ? rng.Next(max + 1, min + 1) : min;

@@ -490,8 +490,9 @@ public class SentinelsLevel : AdvancedMonoBehavior, Structure.IManagement, Tempo
 				// the wave's own power level pays. Power 16 with bait 2 gives 8, and 8^0.75 is
 				// about 4.76.
 				value /= CreepPowerMultiplierFromBait;
-				// The 0.75 exponent makes bounty grow slower than enemy power.
-				float final = Mathf.Pow(value, 0.75f);
+				// The 0.75 exponent makes bounty grow slower than enemy power; the bait's own
+				// BountyMultiplier then raises it.
+				float final = Mathf.Pow(value, 0.75f) * BountyMultiplier;
 				return final;
 			}
 		}
@@ -624,6 +625,7 @@ public class SentinelsLevel : AdvancedMonoBehavior, Structure.IManagement, Tempo
 			Score = 0;
 			ScoreMultiplier = 1;
 			CreepPowerMultiplierFromBait = 1.0f;
+			BountyMultiplier = 1.0f;
 
 			if (IsContinuousMode)
 			{

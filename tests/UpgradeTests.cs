@@ -108,8 +108,9 @@ public class UpgradeTests
 		Assert.Contains("no button ShieldRechargeIcon", output);
 		// The next wave the resupply is offered again.
 		Assert.Contains("text WaveTextDisplay: 2 of 3\n", screens[3]);
-		// The wave's bounty (27) came in; the resupply took its $50 again.
-		Assert.Contains("text MoneyTextDisplay: 27\n", screens[3]);
+		// The wave's bounty came in, raised a tenth by the bait (29 for 27); the resupply took its $50 again.
+		Assert.Contains("Bounty Awarded 29", screens[3]);
+		Assert.Contains("text MoneyTextDisplay: 29\n", screens[3]);
 		Assert.Equal(2, Regex.Matches(output, "AmmoResupply\\(Clone\\)> purchased").Count);
 	}
 

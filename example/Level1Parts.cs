@@ -133,14 +133,14 @@ static partial class Scenes
 	}
 
 	/// The two commanders and the structures they bring: Alpha a turret, a wall block too dear for the starting money
-	/// and a micro mine; Beta a turret and a micro beacon.
+	/// and a meteor mine (a micro structure); Beta a turret and a micro beacon.
 	static List<Commander> CommanderPrefabs()
 	{
 		GameObject range = RangeVisualizerPrefab();
 		Structure gatling = StructurePrefab("GatlingTurret", "Gatling Turret", 100, 1, 1, 1, range, typeof(RapidFireGun));
 		GatlingGun(gatling);
 		Structure bastion = StructurePrefab("Bastion", "Bastion", 300, 3, 2, 1, range);
-		Structure mine = StructurePrefab("MicroMine", "Micro Mine", 25, 4, 1, 1, range);
+		Structure mine = StructurePrefab("MeteorMine", "Meteor Mine", 25, 4, 1, 1, range);
 		Structure cannon = StructurePrefab("CannonTurret", "Cannon Turret", 150, 2, 1, 1, range, typeof(ProjectileLauncherWeapon));
 		CannonLauncher(cannon);
 		Structure beacon = StructurePrefab("MicroBeacon", "Micro Beacon", 40, 5, 1, 1, range);

@@ -39,6 +39,17 @@ public class TutorialTests
 	}
 
 	[Fact]
+	public void AMicroStructureBuiltAtWave3ShowsItsPopup()
+	{
+		// Past wave 2's three popups to wave 3, past its two, then a meteor mine from the micro-structure radial menu.
+		string output = Host.Run(ToTutorial + "button Ok;" + BuildAndGo.Replace("frames 5;", "frames 5;button Ok;") + "frames 760;button Ok;frames 2;button Ok;frames 2;"
+			+ "button Ok;frames 452;button Ok;frames 2;button Ok;frames 2;screen;point 2.5 0 2.5;frames 30;click RadialMenuBlade(Clone);frames 30;screen;quit");
+		Assert.Contains("text WaveTextDisplay: 3 of 3\n", Screens(output, 1));
+		Assert.DoesNotContain("Micro Structure Built", Screens(output, 1));
+		Assert.Contains("label: Micro Structure Built\n", Screens(output, 2));
+	}
+
+	[Fact]
 	public void InContinuousModeTheNextWaveFollowsWithAnAmmoReport()
 	{
 		string output = Host.Run("frames 3;click ContinuousButton;frames 60;button GatlingTurretIcon;point 0.5 0 0.5;frames 450;screen;quit");

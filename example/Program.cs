@@ -25,8 +25,8 @@ static partial class Program
 				case "frames": Frames(int.Parse(arg)); break;
 				case "click": Click(arg, KeyCode.Mouse0); break;
 				case "point":
-					string[] w = arg.Split(' ');
-					Input.mousePosition = Camera.main.WorldToScreenPoint(new Vector3(float.Parse(w[0], CultureInfo.InvariantCulture), float.Parse(w[1], CultureInfo.InvariantCulture), float.Parse(w[2], CultureInfo.InvariantCulture)));
+					float[] w = Numbers(arg);
+					Input.mousePosition = Camera.main.WorldToScreenPoint(new Vector3(w[0], w[1], w[2]));
 					Press(KeyCode.Mouse0);
 					break;
 				case "rightclick": if (arg == "") Press(KeyCode.Mouse1); else Click(arg, KeyCode.Mouse1); break;
@@ -48,8 +48,8 @@ static partial class Program
 				case "hold": Input.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), arg, true), true); break;
 				case "release": Input.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), arg, true), false); break;
 				case "mouse":
-					string[] p = arg.Split(' ');
-					Input.mousePosition = new Vector3(float.Parse(p[0], CultureInfo.InvariantCulture), float.Parse(p[1], CultureInfo.InvariantCulture), 0);
+					float[] p = Numbers(arg);
+					Input.mousePosition = new Vector3(p[0], p[1], 0);
 					Frames(1);
 					break;
 				case "pixel": Pixel(arg.Split(' ')); break;

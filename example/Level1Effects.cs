@@ -80,7 +80,7 @@ static partial class Scenes
 		{
 			InitialRandomizer skins = creep.gameObject.AddComponent<InitialRandomizer>();
 			skins.MaterialToReplace.MaterialToReplace = creep.renderer.sharedMaterial;
-			skins.MaterialToReplace.MaterialsToReplaceWith = new[] { Mat(creep.name + "Rust"), Mat(creep.name + "Moss") };
+			skins.MaterialToReplace.MaterialsToReplaceWith = new[] { LitMat(creep.name + "Rust"), LitMat(creep.name + "Moss") };
 		}
 
 		// The game manager's late-loaded elements: the level's banner under its anchor, ten frames in.

@@ -39,6 +39,14 @@ static partial class Scenes
 		return m;
 	}
 
+	/// A material the LandaVel light targets write the lights around its object into.
+	static Material LitMat(string name)
+	{
+		Material m = Mat(name);
+		m.shader = Shader.Find("LandaVel/Single Pass Lighting");
+		return m;
+	}
+
 	/// A layout grid as the scene data holds it: sizeX by sizeY cells, every cell the solid base block (index 1).
 	static LayoutSurfaceDataContainer Grid(int sizeX, int sizeY)
 	{
@@ -105,7 +113,7 @@ static partial class Scenes
 		info.Description = new Translator.Translation("A " + title.ToLowerInvariant() + ".");
 		info.SortValue = sortValue;
 		go.GetComponent<MeshFilter>().sharedMesh = Box(name + "Body", new Vector3(sizeX * 0.8f, 1, sizeY * 0.8f));
-		go.renderer.sharedMaterial = Mat(name);
+		go.renderer.sharedMaterial = LitMat(name);
 		go.GetComponent<TargetAquire>().TargetingRangeVisualizerPrefab = range;
 		GameObject gun = Make("Gun", go.transform, weapon ?? typeof(Weapon));
 		gun.transform.localPosition = new Vector3(0, 1, 0);

@@ -95,6 +95,12 @@ static partial class Scenes
 		roadConstructor.Rebuild();
 		Correction(road, "Scenery");
 
+		// The ground the foundation's walls stand on, a floor below its top and the road: its collider takes the mouse ray
+		// off the foundation, and the bodies of creeps fall on it.
+		GameObject ground = Make("Ground", scenery.transform, typeof(MeshCollider));
+		ground.transform.position = new Vector3(0, -2, 0);
+		ground.GetComponent<MeshCollider>().sharedMesh = Box("GroundBody", new Vector3(40, 1, 40));
+
 		// A rock under the scenery with a handler of its own name: not managed, it writes its own matrix.
 		GameObject rock = Make("Rock", scenery.transform, typeof(MeshFilter), typeof(MeshRenderer));
 		rock.transform.position = new Vector3(8, 0, 6);
@@ -117,6 +123,7 @@ static partial class Scenes
 		LandaVelLamp("Sun", LightType.Directional, new Vector3(0, 30, 0), Quaternion.Euler(50, -30, 0), new Color(1, 0.95f, 0.8f), 0.8f, true);
 		LandaVelLamp("StreetLamp", LightType.Point, new Vector3(-6, 3, 6), Quaternion.identity, new Color(1, 0.6f, 0.2f), 1.5f, false);
 		LandaVelLamp("BeaconLamp", LightType.Point, new Vector3(-9, 1, 6), Quaternion.identity, new Color(0.2f, 0.4f, 1), 1, false);
+		LandaVelLamp("RoadLamp", LightType.Point, new Vector3(0, 2, -8), Quaternion.identity, new Color(1, 0.9f, 0.6f), 1, false);
 
 		// A monument lit by the lamps through its single pass lighting material, switching its mesh with the quality.
 		GameObject monument = Make("Monument", null, typeof(SkinnedMeshRenderer), typeof(LODMeshSwitcher), typeof(LandaVelLightTarget));

@@ -57,6 +57,15 @@ static partial class Scenes
 		return popup;
 	}
 
+	/// The impact damage popup: its text on a child of its own, so impact damage (a blast, a body's crash) reads apart from the rest.
+	static GameObject ImpactPopupPrefab()
+	{
+		GameObject popup = Prefab("PopupTextImpactDamage");
+		Clips(popup, "PopupTextShow");
+		PopupTextPrefab("ImpactDamageText").transform.parent = popup.transform;
+		return popup;
+	}
+
 	/// A creep prefab of one size and type: body, collider, rigidbody driven by a physics mover to its formation node.
 	static ObjectInfo CreepPrefab(string name, EUnitType type, EUnitSize size, EUnitSpeed speed, float health)
 	{
@@ -65,7 +74,7 @@ static partial class Scenes
 		float s = Creep.GenericScale(size);
 		go.transform.localScale = new Vector3(s, s, s);
 		go.GetComponent<MeshFilter>().sharedMesh = Box(name + "Body", new Vector3(0.8f, 0.6f, 1));
-		go.renderer.sharedMaterial = Mat(name);
+		go.renderer.sharedMaterial = LitMat(name);
 		go.rigidbody.useGravity = false;
 		go.rigidbody.drag = 0.5f;
 		Creep creep = go.GetComponent<Creep>();
@@ -125,7 +134,7 @@ static partial class Scenes
 		shared.HUDElements.BasicCreepHealthIndicator = HealthIndicatorPrefab();
 		shared.CreepStuff.StandardAnimations = new AnimationClip[0];
 		shared.PopupText.PopupTextStandardDamge = DamagePopupPrefab("PopupTextDamage");
-		shared.PopupText.PopupTextImpactDamge = DamagePopupPrefab("PopupTextImpactDamage");
+		shared.PopupText.PopupTextImpactDamge = ImpactPopupPrefab();
 		manager.DefaultGroundEnemies = CreepPack("Crawler", EUnitType.Ground, EUnitSpeed.Normal);
 		manager.DefaultAirEnemies = CreepPack("Flyer", EUnitType.Air, EUnitSpeed.Fast);
 		UnitFormation wedge = FormationPrefab();

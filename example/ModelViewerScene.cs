@@ -74,6 +74,8 @@ static partial class Scenes
 
 		GameObject dynamicLight = ViewerLight("SpinningLight", 0.8f);
 		Clips(dynamicLight, "ModelAnimation");
+		dynamicLight.animation["ModelAnimation"].wrapMode = WrapMode.Loop;
+		dynamicLight.animation.Play("ModelAnimation");
 		viewer.Lights.Add(dynamicLight);
 		ViewerLight("_Static_Fill", 0.5f);
 

@@ -532,7 +532,7 @@ public class ModelViewer : MonoBehaviour
                 // A destroyed MeshFilter compares equal to null in Unity, so this check skips it.
                 if (m)
                 {
-                    faces += m.mesh.triangles.Length;
+                    faces += m.mesh.triangles.Length / 3;
                     verts += m.mesh.vertices.Length;
                 }
             });

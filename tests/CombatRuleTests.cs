@@ -112,20 +112,28 @@ public class CombatRuleTests
 			w.WarmupTime = 0.25f;
 			w.FiringTime = 0.45f;
 			w.CooldownTime = 0.35f;
+			Player.BuildingAssets = true;
+			Animation prefabClips = w.gameObject.AddComponent<Animation>();
+			Player.BuildingAssets = false;
+			foreach (string state in new[] { "Waiting", "Warmup", "Firing", "PostFireSpinndown", "Cooldown" })
+				prefabClips.AddClip(new AnimationClip { name = state, length = 5 }, state);
 		});
-		Animation clips = weapon.gameObject.AddComponent<Animation>();
-		foreach (string state in new[] { "Waiting", "Warmup", "Firing", "PostFireSpinndown", "Cooldown" })
-			clips.AddClip(new AnimationClip { name = state, length = 5 }, state);
+		// A second gun built from the same turret: its clips are its own, so they neither stop nor speed up the first's.
+		Object.Instantiate(weapon.transform.parent.gameObject);
+		Animation clips = weapon.animation;
 		Player.Frame();
 		Assert.Equal(Weapon.EState.Waiting, weapon.State);
 
 		weapon.Fire();
 		List<Weapon.EState> states = new List<Weapon.EState>();
+		float warmup = 0;
 		for (int i = 0; i < 60; i++)
 		{
 			Player.Frame();
 			states.Add(weapon.State);
 			Assert.True(clips.IsPlaying(weapon.State.ToString()), weapon.State + " plays no clip of its name");
+			if (i > 0 && weapon.State == Weapon.EState.Warmup) Assert.Equal(Time.deltaTime, clips["Warmup"].time - warmup, 4);
+			warmup = clips["Warmup"].time;
 		}
 
 		// At 30 frames a second: warmup 0.25 s spans 8 frames, firing 0.45 s 14, the spin-down of 0 s none, cooldown

@@ -23,7 +23,7 @@ public class CommanderTests
 	}
 
 	/// The damage numbers that popped up over hit creeps.
-	static int[] Popups(string text) { return Regex.Matches(text, @"text PopupText_\d+: (\d+)\n").Select(m => int.Parse(m.Groups[1].Value)).ToArray(); }
+	static int[] Popups(string text, string name = @"PopupText_\d+") { return Regex.Matches(text, "text " + name + @": (\d+)\n").Select(m => int.Parse(m.Groups[1].Value)).ToArray(); }
 
 	[Fact]
 	public void PanelsShowAmmoEnergyAndPictureKillsAddEnergyAndTheReportAddsAmmo()
@@ -105,12 +105,13 @@ public class CommanderTests
 	public void TheMortarFiresWhereTheLeftButtonIsDraggedThenChargesAgain()
 	{
 		string output = Host.Run(Start + "button MortarIcon;point 0.5 0 -3.5;frames 3;button GoIcon;frames 150;where MortarCharg;"
-			+ "drag 0.5 0.5 -3.5 -3.8 0 -3.9;frames 20;where MortarShell;screen;frames 30;where MortarCharg;frames 60;where MortarCharg;quit");
+			+ "drag 0.5 0.5 -3.5 -3.8 0 -6;frames 20;where MortarShell;screen;frames 30;where MortarCharg;frames 60;where MortarCharg;quit");
 		string[] where = output.Split("> where").Skip(1).ToArray();
 		Assert.Contains("MortarCharged(Clone) at (0.5, 0.0, -3.5)", where[0]);
-		// The shell flies from the gun to the point dragged to and blasts the creeps walking beside it.
-		Assert.Matches(@"MortarShellBlast\(Clone\) at \(-3\.\d, -?0.0, -3.9\)", where[1]);
-		Assert.NotEmpty(Popups(Screens(output)[0]));
+		// The shell flies from the gun off the foundation to the ground under the point dragged to on the road, and blasts the
+		// creeps walking there.
+		Assert.Matches(@"MortarShellBlast\(Clone\) at \(-4\.\d, -1\.\d, -5\.\d\)", where[1]);
+		Assert.NotEmpty(Popups(Screens(output)[0], "ImpactDamageText"));
 		// Then it charges for three seconds before it may fire again.
 		Assert.Contains("MortarCharging(Clone) at (0.5, 0.0, -3.5)", where[2]);
 		Assert.DoesNotContain("MortarCharged(Clone) at (0.5", where[2]);

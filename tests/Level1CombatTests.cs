@@ -12,9 +12,9 @@ public class Level1CombatTests
 	static string[] Screens(string output) { return output.Split("screen:").Skip(1).ToArray(); }
 
 	/// The damage numbers that popped up over hit creeps.
-	static int[] Popups(string screen)
+	static int[] Popups(string screen, string name = @"PopupText_\d+")
 	{
-		return Regex.Matches(screen, @"text PopupText_\d+: (\d+)\n").Select(m => int.Parse(m.Groups[1].Value)).ToArray();
+		return Regex.Matches(screen, "text " + name + @": (\d+)\n").Select(m => int.Parse(m.Groups[1].Value)).ToArray();
 	}
 
 	[Fact]
@@ -44,7 +44,7 @@ public class Level1CombatTests
 		Assert.InRange(first[0], -1f, 2f);
 		Assert.InRange(first[1], 1.1f, 1.3f);
 		Assert.InRange(first[2], -5f, -2f);
-		int[] damage = Popups(Screens(output)[0]);
+		int[] damage = Popups(Screens(output)[0], "ImpactDamageText");
 		// A direct hit does 20 to 30 impact damage; the blast does less the farther a creep is from it.
 		Assert.Contains(damage, d => d >= 20);
 		Assert.Contains(damage, d => d < 20);

@@ -12,7 +12,8 @@ public class ModelViewerTests
 		Assert.Contains("object Sentry: active\n  animation ModelAnimation speed 0.125\n", output);
 		// Shininess 10 * 2 + Lerp(0, 2, 2 / 2.9); the colour has no curve term: (0.2, 0.1, 0, 1) * 3.
 		Assert.Contains("material SentryHull (Instance): shader LandaVel/Single Pass, _Shininess 21.379, _RimColor 0.6 0.3 0 3\n", output);
-		Assert.Contains("  light intensity 1.6\n  animation ModelAnimation speed 0.05\n", output);
+		// The dynamic light spins at the light spin speed: its clip plays.
+		Assert.Contains("  light intensity 1.6\n  animation ModelAnimation speed 0.05\n    playing at ", output);
 		Assert.Contains("object _Static_Fill: active\n  light intensity 0\n", output);
 		Assert.Contains("camera fov 30\n", output);
 		Assert.Contains("slider 3: 0.9 (0..1)", Host.LastScreen(output));
@@ -41,10 +42,10 @@ public class ModelViewerTests
 	{
 		string output = Run("mouse 10 758;frames 8;screen;button LeftArrowButton;frames 8;object Sentry;object Banner;screen");
 		string first = output.Substring(output.IndexOf("screen:"), output.LastIndexOf("screen:") - output.IndexOf("screen:"));
-		Assert.Contains("label: Faces: 36\n  label: Vertices: 8\n", first);
+		Assert.Contains("label: Faces: 12\n  label: Vertices: 8\n", first);
 		Assert.Contains("object Sentry: inactive", output);
 		Assert.Contains("object Banner: active", output);
-		Assert.Contains("label: Faces: 6\n  label: Vertices: 4\n", Host.LastScreen(output));
+		Assert.Contains("label: Faces: 2\n  label: Vertices: 4\n", Host.LastScreen(output));
 	}
 
 	[Fact]

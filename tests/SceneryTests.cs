@@ -33,12 +33,14 @@ public class SceneryTests
 	public void LightTargetSumsTheDynamicAndStaticLightsIntoItsMaterial()
 	{
 		string output = Host.Run(ToLevel1 + "material Monument _DynamicLight;material Monument _StaticLight;material Monument _AmbientLightColor;"
-			+ "material Monument _OverallLightIntensity;quit");
+			+ "material Monument _OverallLightIntensity;frames 55;button GoIcon;frames 200;material CrawlerSmall on FN Node1 path GroundPath _DynamicLight;quit");
 		// Two point lamps from either side sum to one direction; what their directions cancel goes to the ambient light.
-		Assert.Contains("_DynamicLight: (-0.316, 1.127, 0, 1.371)\n", output);
+		Assert.Contains(" _DynamicLight: (-0.316, 1.127, 0, 1.371)\n", output);
 		Assert.Contains("_StaticLight: (0.287, 0.685, -0.498, 0.8)\n", output);
 		Assert.Contains("_AmbientLightColor: (0.285, 0.266, 0.27, 1.129)\n", output);
 		Assert.Contains("_OverallLightIntensity: 1.171\n", output);
+		// A crawler on the road, in the skin it was given, is lit from the road lamp above and behind it.
+		Assert.Matches(@"material CrawlerSmall(Rust|Moss)\(Clone\) _DynamicLight: \(-0\.\d+, 0\.\d+, -0\.\d+, [\d.]+\)\n", output);
 	}
 
 	[Fact]

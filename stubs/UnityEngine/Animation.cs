@@ -110,6 +110,8 @@ namespace UnityEngine
 		public float normalizedTime { get { return time / length; } set { time = value * length; } }
 		public float normalizedSpeed { get { return speed / length; } set { speed = value * length; } }
 		internal void Stop() { enabled = false; time = 0; fading = false; }
+		/// A copy's own state of the same clip, name, speed, wrap mode and layer, stopped as a new object's states are.
+		internal AnimationState CopyFor(Animation copy) { return new AnimationState(copy, clip, name) { speed = speed, wrapMode = wrapMode, layer = layer }; }
 		internal void FadeTo(float target, float length, bool stop)
 		{
 			if (length <= 0) { if (stop) Stop(); else { weight = target; fading = false; } return; }

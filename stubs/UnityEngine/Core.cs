@@ -754,6 +754,9 @@ namespace UnityEngine
 		{
 			if (v == null) return null;
 			if (v is Object) { object m; return map.TryGetValue(v, out m) ? m : v; }
+			// An animation state belongs to its Animation: the copy of that Animation gets a state of its own.
+			AnimationState state = v as AnimationState;
+			if (state != null) { object m; if (!map.TryGetValue(state, out m) && map.TryGetValue(state.owner, out m)) m = map[state] = state.CopyFor((Animation)m); return m ?? v; }
 			if (depth > 7) return v;
 			Type t = v.GetType();
 			if (t.IsPrimitive || t.IsEnum || v is string || t.IsValueType && Engine(t)) return v;

@@ -138,7 +138,7 @@ static partial class Scenes
 		sight.TargetQualityHUDPrefab = meter;
 		sight.StretchedLaserSightPrefab = Prefab("LaserSight", typeof(MeshFilter), typeof(MeshRenderer));
 		sight.StretchedLaserSightPrefab.GetComponent<MeshFilter>().sharedMesh = Box("LaserSightBeam", new Vector3(0.02f, 0.02f, 1));
-		sight.StretchedLaserSightPrefab.renderer.sharedMaterial = Mat("LaserSight");
+		sight.StretchedLaserSightPrefab.renderer.sharedMaterial = LitMat("LaserSight");
 		sight.TargetLockQualitySpeedMultiplier = 0.5f;
 		sight.TargetRayRadius = 0.5f;
 		pivot.GetComponent<TargetAquireWhackAMoleStyle>().TargetQualityHUDPrefab = meter;

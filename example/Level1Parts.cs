@@ -113,7 +113,7 @@ static partial class Scenes
 		info.Description = new Translator.Translation("A " + title.ToLowerInvariant() + ".");
 		info.SortValue = sortValue;
 		go.GetComponent<MeshFilter>().sharedMesh = Box(name + "Body", new Vector3(sizeX * 0.8f, 1, sizeY * 0.8f));
-		go.renderer.sharedMaterial = LitMat(name);
+		go.renderer.sharedMaterial = Mat(name);
 		go.GetComponent<TargetAquire>().TargetingRangeVisualizerPrefab = range;
 		GameObject gun = Make("Gun", go.transform, weapon ?? typeof(Weapon));
 		gun.transform.localPosition = new Vector3(0, 1, 0);

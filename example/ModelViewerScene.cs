@@ -22,10 +22,16 @@ static partial class Scenes
 		GameObject go = Make(name, null, typeof(MeshFilter), typeof(MeshRenderer));
 		go.GetComponent<MeshFilter>().sharedMesh = mesh;
 		go.renderer.sharedMaterials = materials;
+		Spin(go);
+		return go;
+	}
+
+	/// The looping "ModelAnimation" clip that spins a model or a dynamic light, playing from the start.
+	static void Spin(GameObject go)
+	{
 		Clips(go, "ModelAnimation");
 		go.animation["ModelAnimation"].wrapMode = WrapMode.Loop;
 		go.animation.Play("ModelAnimation");
-		return go;
 	}
 
 	static GameObject ViewerLight(string name, float intensity)
@@ -73,9 +79,7 @@ static partial class Scenes
 		viewer.Models.Add(quad);
 
 		GameObject dynamicLight = ViewerLight("SpinningLight", 0.8f);
-		Clips(dynamicLight, "ModelAnimation");
-		dynamicLight.animation["ModelAnimation"].wrapMode = WrapMode.Loop;
-		dynamicLight.animation.Play("ModelAnimation");
+		Spin(dynamicLight);
 		viewer.Lights.Add(dynamicLight);
 		ViewerLight("_Static_Fill", 0.5f);
 

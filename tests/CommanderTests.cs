@@ -14,21 +14,16 @@ public class CommanderTests
 	const string Alpha = "CommanderPanelAnchor1/CommanderPanel(Clone)/";
 	const string Beta = "CommanderPanelAnchor2/CommanderPanel(Clone)/";
 
-	static string[] Screens(string output) { return output.Split("screen:").Skip(1).ToArray(); }
-
 	/// The value of the HUD bar at the path given, in the screen printed.
 	static float Bar(string screen, string path)
 	{
 		return float.Parse(Regex.Match(screen, "bar " + Regex.Escape(path) + @": ([\d.]+)\n").Groups[1].Value, CultureInfo.InvariantCulture);
 	}
 
-	/// The damage numbers that popped up over hit creeps.
-	static int[] Popups(string text, string name = @"PopupText_\d+") { return Regex.Matches(text, "text " + name + @": (\d+)\n").Select(m => int.Parse(m.Groups[1].Value)).ToArray(); }
-
 	[Fact]
 	public void PanelsShowAmmoEnergyAndPictureKillsAddEnergyAndTheReportAddsAmmo()
 	{
-		string[] screens = Screens(Host.Run(Start + Gatling + "screen;button GoIcon;button TimeFastest;frames 400;screen;quit"));
+		string[] screens = Host.Screens(Host.Run(Start + Gatling + "screen;button GoIcon;button TimeFastest;frames 400;screen;quit"));
 		Assert.Equal(0.5f, Bar(screens[0], Alpha + "AmmoStatusBar"));
 		Assert.Equal(0.25f, Bar(screens[0], Alpha + "EnergyStatusBar"));
 		Assert.Contains("picture " + Alpha + "CommanderPic: CommanderAlphaPhotoSmall\n", screens[0]);
@@ -44,15 +39,15 @@ public class CommanderTests
 	public void RightClickOnAlphasPanelSpendsItsEnergyOnAMoraleBoostThatDoublesDamageUntilItEnds()
 	{
 		string output = Host.Run(Start + Gatling + ToWave2 + "rightclick " + Alpha.TrimEnd('/') + ";frames 3;where MoraleBoost;screen;frames 100;screen;frames 300;where MoraleBoost;quit");
-		string[] screens = Screens(output);
+		string[] screens = Host.Screens(output);
 		// A fifth of a second for each point of energy held; the cost of 50 is taken from it.
 		float energy = float.Parse(Regex.Match(output, @"Applying boost for ([\d.]+)").Groups[1].Value, CultureInfo.InvariantCulture) / 0.2f;
 		Assert.InRange(energy, 50, 100);
 		Assert.Equal((energy - 50) / 100, Bar(screens[0], Alpha + "EnergyStatusBar"), 3);
 		Assert.Contains("MoraleBoostEffect(Clone) at (0.5, 0.0, -3.5)", output.Substring(0, output.IndexOf("screen:")));
 		// The gatling's 2 to 4 piercing damage doubled; the effect is gone once the boost ends.
-		Assert.All(Popups(screens[1]), d => Assert.InRange(d, 2, 8));
-		Assert.Contains(Popups(screens[1]), d => d > 4);
+		Assert.All(Host.Popups(screens[1]), d => Assert.InRange(d, 2, 8));
+		Assert.Contains(Host.Popups(screens[1]), d => d > 4);
 		Assert.DoesNotContain("MoraleBoostEffect", output.Substring(output.LastIndexOf("> where")));
 	}
 
@@ -68,7 +63,7 @@ public class CommanderTests
 		Assert.Matches(@"Crawler\w+ on FN Node\d path GroundPath at \(" + Regex.Escape(x.ToString("0.0", CultureInfo.InvariantCulture)), after);
 		Assert.Contains("EnergyStrikeBlast(Clone)", after);
 		// It costs Beta 25 energy.
-		Assert.InRange(Bar(Screens(output)[0], Beta + "EnergyStatusBar") - Bar(Screens(output)[1], Beta + "EnergyStatusBar"), 0.24f, 0.26f);
+		Assert.InRange(Bar(Host.Screens(output)[0], Beta + "EnergyStatusBar") - Bar(Host.Screens(output)[1], Beta + "EnergyStatusBar"), 0.24f, 0.26f);
 	}
 
 	[Fact]
@@ -82,7 +77,7 @@ public class CommanderTests
 		Assert.Contains("TurretGunNode at (0.5, 2.2, -3.0)\n", output);
 		Assert.Contains("TurretGunNode at (0.8, 2.2, -3.1)\n", output);
 		// Twenty rounds a magazine, one ammo each, from Alpha's 600.
-		Assert.Equal(0.58f, Bar(Screens(output)[0], Alpha + "AmmoStatusBar"));
+		Assert.Equal(0.58f, Bar(Host.Screens(output)[0], Alpha + "AmmoStatusBar"));
 		Assert.Contains("camera Main Camera: enabled True", output);
 		Assert.DoesNotContain("CommanderTurret(Clone) at", output);
 	}
@@ -111,7 +106,7 @@ public class CommanderTests
 		// The shell flies from the gun off the foundation to the ground under the point dragged to on the road, and blasts the
 		// creeps walking there.
 		Assert.Matches(@"MortarShellBlast\(Clone\) at \(-4\.\d, -1\.\d, -5\.\d\)", where[1]);
-		Assert.NotEmpty(Popups(Screens(output)[0], "ImpactDamageText"));
+		Assert.NotEmpty(Host.Popups(Host.Screens(output)[0], "ImpactDamageText"));
 		// Then it charges for three seconds before it may fire again.
 		Assert.Contains("MortarCharging(Clone) at (0.5, 0.0, -3.5)", where[2]);
 		Assert.DoesNotContain("MortarCharged(Clone) at (0.5", where[2]);
@@ -132,20 +127,20 @@ public class CommanderTests
 	{
 		string output = Host.Run(Start + "button RepeaterIcon;point 0.5 0 -3.5;frames 3;button GoIcon;frames 300;screen;quit");
 		Assert.True(Regex.Matches(output, "log: Firing .* bullets at one per 0.1 seconds").Count >= 3);
-		Assert.NotEmpty(Popups(Screens(output)[0]));
-		Assert.All(Popups(Screens(output)[0]), d => Assert.InRange(d, 3, 5));
-		Assert.DoesNotContain("text ScoreTextDisplay: 0\n", Screens(output)[0]);
+		Assert.NotEmpty(Host.Popups(Host.Screens(output)[0]));
+		Assert.All(Host.Popups(Host.Screens(output)[0]), d => Assert.InRange(d, 3, 5));
+		Assert.DoesNotContain("text ScoreTextDisplay: 0\n", Host.Screens(output)[0]);
 	}
 
 	[Fact]
 	public void TheHarvestersPulsesFireItsReactionGunGatherMoneyAndShield()
 	{
 		string output = Host.Run(Start + "button HarvesterIcon;point 0.5 0 -3.5;frames 3;screen;button GoIcon;frames 300;screen;quit");
-		string screen = Screens(output)[1];
+		string screen = Host.Screens(output)[1];
 		Assert.Contains("log: Firing LandaVel.AdvancedInt bullets at one per 0.2 seconds", output);
 		int gathered = Regex.Matches(screen, @"text PopupText_\$3: \$3\n").Count;
 		Assert.True(gathered > 0);
-		Assert.Contains("text MoneyTextDisplay: 140\n", Screens(output)[0]);
+		Assert.Contains("text MoneyTextDisplay: 140\n", Host.Screens(output)[0]);
 		Assert.Contains("text MoneyTextDisplay: " + (140 + 3 * gathered) + "\n", screen);
 		Assert.Contains("text PopupText_: \n", screen);
 	}

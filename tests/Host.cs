@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 
 /// Runs the example host in its own process (opening firstScene if given) with the given commands (one per separator) on
 /// standard input, the game server at serverUrl when given, and returns what it printed.
@@ -27,4 +29,13 @@ static class Host
 
 	/// The lines of the last `screen` printout.
 	public static string LastScreen(string output) { return output.Substring(output.LastIndexOf("screen:")); }
+
+	/// Each `screen` printout, in order.
+	public static string[] Screens(string output) { return output.Split("screen:").Skip(1).ToArray(); }
+
+	/// The damage numbers that popped up over hit creeps, in popups of the name given (a weapon's hit by default).
+	public static int[] Popups(string screen, string name = @"PopupText_\d+")
+	{
+		return Regex.Matches(screen, "text " + name + @": (\d+)\n").Select(m => int.Parse(m.Groups[1].Value)).ToArray();
+	}
 }

@@ -6,14 +6,12 @@ public class Level1BuildTests
 {
 	const string Start = "frames 3;click BuildPhaseButton;frames 60;";
 
-	static string[] Screens(string output) { return output.Split("screen:").Skip(1).ToArray(); }
-
 	[Fact]
 	public void BuildBarShowsEachStructureWithItsPriceAndGreysTheUnaffordable()
 	{
 		// The bar's buttons are 51 pixels wide from the left edge: Gatling Turret, Cannon Turret, then Bastion ($300).
 		string output = Host.Run(Start + "mouse 25 743;frames 20;screen;mouse 127 743;frames 20;screen;button BastionIcon;quit");
-		string[] screens = Screens(output);
+		string[] screens = Host.Screens(output);
 		Assert.Contains("button: GatlingTurretIcon\n", screens[0]);
 		Assert.Contains("button: CannonTurretIcon\n", screens[0]);
 		Assert.Contains("label: BastionIcon\n", screens[0]);
@@ -32,7 +30,7 @@ public class Level1BuildTests
 			+ "button CannonTurretIcon;point 0.5 0 0.5;frames 2;screen;"
 			+ "rightclick;point 1.5 0 0.5;frames 2;screen;"
 			+ "button CannonTurretIcon;point 1.5 0 0.5;frames 2;screen;quit");
-		string[] screens = Screens(output);
+		string[] screens = Host.Screens(output);
 		Assert.Contains("text MoneyTextDisplay: 150\n", screens[0]);
 		// Building has the foundation rebuild its mesh, leaving out the blocks the structure masks.
 		Assert.Contains("> point 0.5 0 0.5\nlog: Rebuild() called on non-dynamic Foundation", output);
@@ -50,7 +48,7 @@ public class Level1BuildTests
 	{
 		string output = Host.Run(Start + "click RadialMenuBlade(Clone);point 2.5 0 2.5;click RadialMenuBlade(Clone);frames 2;screen;"
 			+ "button GatlingTurretIcon;point 2.5 0 2.5;frames 2;screen;quit");
-		string[] screens = Screens(output);
+		string[] screens = Host.Screens(output);
 		Assert.Single(output.Split("no element RadialMenuBlade(Clone)").Skip(1));
 		Assert.Contains("text MoneyTextDisplay: 225\n", screens[0]);
 		Assert.Contains("text MoneyTextDisplay: 225\n", screens[1]);

@@ -9,22 +9,14 @@ public class Level1CombatTests
 {
 	const string Start = "frames 3;click BuildPhaseButton;frames 60;";
 
-	static string[] Screens(string output) { return output.Split("screen:").Skip(1).ToArray(); }
-
-	/// The damage numbers that popped up over hit creeps.
-	static int[] Popups(string screen, string name = @"PopupText_\d+")
-	{
-		return Regex.Matches(screen, "text " + name + @": (\d+)\n").Select(m => int.Parse(m.Groups[1].Value)).ToArray();
-	}
-
 	[Fact]
 	public void GatlingBulletsKillCreepsForScoreAndTheBountyIsPaidAfterTheWave()
 	{
 		string output = Host.Run(Start + "button GatlingTurretIcon;point 0.5 0 -3.5;frames 2;rightclick;button GoIcon;frames 500;screen;quit");
-		string screen = Screens(output)[0];
+		string screen = Host.Screens(output)[0];
 		// Each bullet does 2 to 4 piercing damage.
-		Assert.NotEmpty(Popups(screen));
-		Assert.All(Popups(screen), d => Assert.InRange(d, 2, 4));
+		Assert.NotEmpty(Host.Popups(screen));
+		Assert.All(Host.Popups(screen), d => Assert.InRange(d, 2, 4));
 		Assert.DoesNotContain("text ScoreTextDisplay: 0\n", screen);
 		int bounty = int.Parse(Regex.Match(screen, @"text PopupText_Bounty Awarded (\d+)").Groups[1].Value);
 		Assert.True(bounty > 0);
@@ -44,11 +36,11 @@ public class Level1CombatTests
 		Assert.InRange(first[0], -1f, 2f);
 		Assert.InRange(first[1], 1.1f, 1.3f);
 		Assert.InRange(first[2], -5f, -2f);
-		int[] damage = Popups(Screens(output)[0], "ImpactDamageText");
+		int[] damage = Host.Popups(Host.Screens(output)[0], "ImpactDamageText");
 		// A direct hit does 20 to 30 impact damage; the blast does less the farther a creep is from it.
 		Assert.Contains(damage, d => d >= 20);
 		Assert.Contains(damage, d => d < 20);
-		Assert.DoesNotContain("text ScoreTextDisplay: 0\n", Screens(output)[0]);
+		Assert.DoesNotContain("text ScoreTextDisplay: 0\n", Host.Screens(output)[0]);
 		Assert.DoesNotContain("exception", output);
 	}
 
@@ -58,7 +50,7 @@ public class Level1CombatTests
 		// Screen point 524 401 is the turret on the cell at 0.5 0 0.5; a click on it with the upgrade tool upgrades it.
 		string output = Host.Run(Start + "button GatlingTurretIcon;point 0.5 0 0.5;frames 2;button ToolUpgradeIcon;mouse 524 401;frames 20;screen;"
 			+ "point 0.5 0 0.5;frames 2;mouse 0 0;frames 2;mouse 524 401;frames 20;screen;quit");
-		string[] screens = Screens(output);
+		string[] screens = Host.Screens(output);
 		Assert.Contains("label: Gatling Turret\n  label: Targets Air and Ground units\n  label: Bullets Per Magazine:\n  label:  10\n"
 			+ "  label: Piercing Damage:\n  label:  2 - 4\n  label: Upgrade cost:\n  label:  $100\n", screens[0]);
 		Assert.Contains("label: Gatling Turret MK 2\n", screens[1]);

@@ -14,8 +14,6 @@ public class UpgradeTests
 	const string DeselectThenMine = "mouse 1000 700;rightclick;frames 30;point 2.5 0 2.5;frames 30;click RadialMenuBlade(Clone);frames 30;";
 	const string Barrel = "color Foundation/GatlingTurret(Clone)/Gun;";
 
-	static string[] Screens(string output) { return output.Split("screen:").Skip(1).ToArray(); }
-
 	/// A left press and release at a screen point (a blade of the radial menu: the menu's centre is the selected structure's
 	/// screen point, Upgrade's blade below it and Sell's above).
 	static string PressAt(int x, int y) { return "mouse " + x + " " + y + ";hold Mouse0;frames 1;release Mouse0;frames 10;"; }
@@ -24,7 +22,7 @@ public class UpgradeTests
 	public void UpgradeToolStopsAtTheTierCap()
 	{
 		string output = Host.Run(Start + Gatling + "button ToolUpgradeIcon;point 0.5 0.5 0.5;frames 2;screen;point 0.5 0.5 0.5;frames 2;screen;quit");
-		string[] screens = Screens(output);
+		string[] screens = Host.Screens(output);
 		Assert.Contains("text MoneyTextDisplay: 50\n", screens[0]);
 		// The gatling turret's cap is tier 1: a second click neither raises it nor takes money.
 		Assert.Contains("label: Gatling Turret MK 2\n", screens[1]);
@@ -46,7 +44,7 @@ public class UpgradeTests
 		Assert.Equal(0, affordable[2]);
 		// With the cannon bought no money is left: dimmed and greyed.
 		Assert.Equal("0.25 0.5 0.25 0", colors[1]);
-		string screen = Screens(output)[0];
+		string screen = Host.Screens(output)[0];
 		Assert.Contains("label: Gatling Turret\n", screen);
 		Assert.Contains("text MoneyTextDisplay: 0\n", screen);
 		// The tool put away, the barrel gets its own colour back.
@@ -58,7 +56,7 @@ public class UpgradeTests
 	{
 		string output = Host.Run(Start + Gatling + "button ToolUpgradeIcon;point 0.5 0.5 0.5;frames 2;"
 			+ "button ToolSellIcon;point 0.5 0.5 0.5;frames 2;screen;rightclick;button CannonTurretIcon;point 0.5 0 0.5;frames 2;screen;quit");
-		string[] screens = Screens(output);
+		string[] screens = Host.Screens(output);
 		Assert.Contains("text MoneyTextDisplay: 250\n", screens[0]);
 		Assert.Contains("text MoneyTextDisplay: 100\n", screens[1]);
 	}
@@ -70,7 +68,7 @@ public class UpgradeTests
 			+ "mouse 524 450;frames 10;screen;" + PressAt(524, 334) + "screen;"
 			// The upgrade closed the menu; it opens again at the last selected structure, the mine.
 			+ "mouse 567 478;frames 10;screen;" + PressAt(567, 478) + "screen;quit");
-		string[] screens = Screens(output);
+		string[] screens = Host.Screens(output);
 		Assert.Contains("label: Sell\n  label: 2 Structures\n  label:  $125\n", screens[0]);
 		Assert.Contains("text MoneyTextDisplay: 0\n", screens[1]);
 		Assert.Contains("label: Sell\n  label: 2 Structures\n  label:  $250\n", screens[2]);
@@ -83,7 +81,7 @@ public class UpgradeTests
 		string output = Host.Run(Start + Gatling + DeselectThenMine + "point 0.5 0.5 0.5;hold LeftShift;point 2.5 0.5 2.5;release LeftShift;"
 			+ "mouse 567 478;frames 10;screen;mouse 1000 700;rightclick;frames 30;color RadialMenu/RadialMenuBlade(Clone);quit");
 		// A click without Ctrl clears the selection, closing the menu at the gatling; it opens at the mine, the range's end.
-		Assert.Contains("label: Sell\n  label: 2 Structures\n  label:  $125\n", Screens(output)[0]);
+		Assert.Contains("label: Sell\n  label: 2 Structures\n  label:  $125\n", Host.Screens(output)[0]);
 		Assert.Contains("no element RadialMenu/RadialMenuBlade(Clone)", output);
 	}
 
@@ -93,7 +91,7 @@ public class UpgradeTests
 		string output = Host.Run(Start + "mouse 443 743;frames 15;screen;button AmmoResupplyIcon;frames 2;screen;button AmmoResupplyIcon;"
 			+ "button ShieldRechargeIcon;button CreepBaitIcon;frames 2;screen;button ShieldRechargeIcon;"
 			+ "button GoIcon;button TimeFastest;frames 400;button AmmoResupplyIcon;frames 2;screen;quit");
-		string[] screens = Screens(output);
+		string[] screens = Host.Screens(output);
 		Assert.Contains("label: Price:\n  label:  $50\n  label: Limit 1 per Wave\n", screens[0]);
 		// Bought once this wave, the resupply is held back though the money would do.
 		Assert.Contains("label: AmmoResupplyIcon\n", screens[1]);

@@ -142,7 +142,7 @@ public class AnimationWrapper
             Finished,
             }
 
-        internal EPlayState _PlayState = EPlayState.Playing;
+        internal EPlayState _PlayState = EPlayState.Stopped;
 
         internal EPlayState PlayState
             {
@@ -271,7 +271,8 @@ public class AnimationWrapper
         internal string _PlayName;
         /// <summary>
         /// Built on first use from the clip name with a trailing "_Copy" (5 characters) removed, so
-        /// "Walk_Copy" plays as "Walk"; cached once non-empty, null while there is no clip.
+        /// "Walk_Copy" plays as "Walk"; cached once non-empty, null while there is no clip unless
+        /// the constructor kept the name it found no state for.
         /// </summary>
         internal string PlayName
             {
@@ -306,8 +307,9 @@ public class AnimationWrapper
 
         /// <summary>
         /// The state is looked up by exact name first, then with "_Copy" appended, and renamed to
-        /// PlayName. A missing state only logs a warning; Setup then registers the wrapper with a
-        /// and adds the clip under PlayName if absent.
+        /// PlayName. A missing state only logs a warning and keeps clipName as PlayName, so Get finds
+        /// this wrapper again; Setup then registers the wrapper with a and adds the clip under
+        /// PlayName if there is one and it is absent.
         /// </summary>
         internal AnimationStateWrapper (string clipName, float normalizedSpeed, AnimationWrapper a)
             {
@@ -324,6 +326,7 @@ public class AnimationWrapper
             else
                 {
                 Debug.LogWarning ("No clip found for " + clipName);
+                _PlayName = clipName;
                 }
 
             if (a != null)
@@ -356,19 +359,21 @@ public class AnimationWrapper
         internal void Setup (AnimationWrapper owner)
             {
             Owner = owner;
-            if (!Owner.AnimationToWrap[PlayName])
+            if (Clip && !Owner.AnimationToWrap[PlayName])
                 {
                 Owner.AnimationToWrap.AddClip (Clip, PlayName);
                 }
             }
 
         /// <summary>
-        /// The clip is added on demand under PlayName. Once and Default become ClampForever so the
-        /// state stays enabled and normalizedTime runs past 1, which PassTime uses to detect the
-        /// end.
+        /// The clip is added on demand under PlayName; without a clip nothing plays. Once and
+        /// Default become ClampForever so the state stays enabled and normalizedTime runs past 1,
+        /// which PassTime uses to detect the end.
         /// </summary>
         internal void Play()
             {
+            if (!Clip)
+                return;
             if (!Owner.AnimationToWrap[PlayName])
                 {
                 Owner.AnimationToWrap.AddClip (Clip, PlayName);

@@ -183,7 +183,7 @@ public class ConstructionStyle : ScriptableObject {
 								u0.y *= innerMatHeight;
 							} else { 
 								if(u1.y > 0.05f) u0.y *= innerMatHeight;
-								if(u1.x > 0.05f) u0.y *= innerMatWidth;
+								if(u1.x > 0.05f) u0.x *= innerMatWidth;
 							}
 						topVertices[i] = v;
 						topUV0[i] = u0;						

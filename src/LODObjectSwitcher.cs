@@ -88,9 +88,9 @@ public class LODObjectSwitcher
 			newInstanceInstantiated( this );
 		}
 		if ( previousInstance ) {
-			if ( _CurrentObjectInstance ) {
+			if ( _CurrentObjectInstance && previousInstance.animation && _CurrentObjectInstance.animation ) {
 				// Carries playing animations over to the new instance, adding any clip it lacks,
-				// so a level switch keeps the motion going.
+				// so a level switch keeps the motion going; a prefab without an Animation has none.
 				foreach ( AnimationState state in previousInstance.animation ) {
 					AnimationState destinationAnimationState = _CurrentObjectInstance.animation[state.name];
 					if ( destinationAnimationState == null ) {

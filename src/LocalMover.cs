@@ -49,6 +49,7 @@ public class LocalMover : AdvancedMonoBehavior {
 	private bool	IsTetherOrSpringActive = false;
 	//used to compute tether distance
 	private Vector3	PositionOfFirstApply;
+	private Vector3	InitialLocalPosition;
 
 	[NonSerialized]
 	public bool	IsAutoApplyDisabled = false;
@@ -95,8 +96,12 @@ private void ApplyTo(GameObject go) {
 	Transform t = go.transform;
 
 	Vector3	p;
+	// The position before the first apply is the base, so the offsets do not pile up on
+	// the last apply's result.
+	if (HasBeenApplied == false)
+		InitialLocalPosition = t.localPosition;
 if (AddToCurrentLocalPosition) 
-	p = t.localPosition;
+	p = InitialLocalPosition;
 else 
 	p = new Vector3(0,0,0);
 
@@ -178,7 +183,8 @@ else
 	}
 
 	
-	if (IsTetherOrSpringActive && HasBeenApplied) {
+	// A paused frame (no time passed) gives no velocity to measure.
+	if (IsTetherOrSpringActive && HasBeenApplied && Time.deltaTime > 0) {
 		currentVelocity = (t.parent.position - LastApplyParentWorldPosition)/Time.deltaTime;
 		// Only the change in parent velocity feeds WorldVelocity, scaled by the factor and by the
 		// tether fade.

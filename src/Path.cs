@@ -439,9 +439,9 @@ public class Path : AdvancedMonoBehavior
                 var lastM = GetPositionAtTime(0);
                 positionAtTime = new float[stepsForMeasurement];
                 int index = 0;
-                // Step is 1/(steps+1), so the loop can cover up to steps+2 samples; index guards
-                // the array and the last slot is overwritten with the full length.
-                for (float f = 0; f <= 1f; f += 1f / (stepsForMeasurement+1))
+                // Sample i is taken at time i/(steps-1), so the last one lands on time 1 and each
+                // entry sits at the time the table below reads it at.
+                for (float f = 0; index < stepsForMeasurement; f = (float)index / (stepsForMeasurement-1))
                 {
                     if (index < stepsForMeasurement)
                     {
@@ -454,7 +454,7 @@ public class Path : AdvancedMonoBehavior
                 }
                 positionAtTime[positionAtTime.Length - 1] = _PathPhysicalLength;
                 // One entry per whole world unit of length; e.g. length 12.7 gives 12 entries. A
-                // length under 1 gives an empty array and the next assignment throws.
+                // length under 1 gives an empty array.
                 numSteps = (int)(PathPhysicalLength / StepsPerPhysicalPosition);
                 TimeForPhysicalPositions = new float[numSteps];
                 for (int i = 0; i < numSteps; i++)
@@ -463,7 +463,8 @@ public class Path : AdvancedMonoBehavior
                     // dividing by the last index.
                     TimeForPhysicalPositions[i] =Global.GetFloatIndexFromSortedArray(positionAtTime, i * StepsPerPhysicalPosition) / (positionAtTime.Length-1);
                 }
-                TimeForPhysicalPositions[0] = 0;
+                if (numSteps > 0)
+                    TimeForPhysicalPositions[0] = 0;
                 Debug.Log( "numSteps=" + numSteps+", PathPhysicalLength="+PathPhysicalLength+", positionAtTime.length="+positionAtTime.Length);
             }
         }
@@ -570,6 +571,9 @@ public class Path : AdvancedMonoBehavior
     void OnDrawGizmos()
     {
         AssureCalculateAutomatedStuff();
+        // A path without nodes has no curves to draw.
+        if (Curves.Count == 0)
+            return;
         var last = 0f;
         for( float f=0;f<1; f+=1f/200){
             if (f >0)

@@ -157,9 +157,8 @@ public class PhysicsMover : AdvancedMonoBehavior
 			}
 		}
 		
-		// Drive forces act on this object's own rigidbody, even when BodyToMove points at another
-		// body.
-		if( DriveTarget && rigidbody )
+		// Drive forces act on BodyToMove, the body whose position and rotation they correct.
+		if( DriveTarget )
 		{
 			float forceMultiplierBasedOnTime = ForceMultiplierBasedOnTime;
 			
@@ -178,9 +177,9 @@ public class PhysicsMover : AdvancedMonoBehavior
 				forces = DriveToPosition - orbitandTransform.position; //distance to ship
 				// The current velocity is subtracted over the look-ahead time so the body brakes
 				// before it reaches the target and does not overshoot.
-				forces = forces - rigidbody.velocity * PositionDriveLookAheadTime; //slow down due to speed
+				forces = forces - bodyToMove.velocity * PositionDriveLookAheadTime; //slow down due to speed
 				forces = Global.Multiply( forces, PositionDrivePower ) * PositionDrivePowerScale * DriveMultiplier * forceMultiplierBasedOnTime;
-				rigidbody.AddForce( forces, ForceMode.VelocityChange );
+				bodyToMove.AddForce( forces, ForceMode.VelocityChange );
 
 			// drive rotation
 			Quaternion targetRotation = DriveTarget.rotation;
@@ -189,7 +188,7 @@ public class PhysicsMover : AdvancedMonoBehavior
 			
 			// The target is moved back by the spin expected over the look-ahead time, which damps
 			// rotation the same way.
-			targetRotation *= Quaternion.Euler( rigidbody.angularVelocity * -RotationDriveLookAheadTime );
+			targetRotation *= Quaternion.Euler( bodyToMove.angularVelocity * -RotationDriveLookAheadTime );
 
 			{
 				// RotateTowards with a step of 1 gives the local direction of a one-degree step
@@ -202,7 +201,7 @@ public class PhysicsMover : AdvancedMonoBehavior
 				// for example 22.5 of 45 degrees gives 0.5.
 				RotationDriveCurrentNormalizedAngleDifference = Mathf.Min(Mathf.Abs(Quaternion.Angle( targetRotation, orbitandTransform.rotation )), RotationDriveMaxAngle ) / RotationDriveMaxAngle;
 				
-				Vector3 relativeCurrentRotationRate = inverseCurrentRotation * rigidbody.angularVelocity;
+				Vector3 relativeCurrentRotationRate = inverseCurrentRotation * bodyToMove.angularVelocity;
 
 				#region Rotation Slowdown
 
@@ -239,7 +238,7 @@ public class PhysicsMover : AdvancedMonoBehavior
 				relativeCurrentRotationRate.y += Mathf.Clamp( forces.y, -clampValue, clampValue ) * powerMultiplier;
 				relativeCurrentRotationRate.z += Mathf.Clamp( forces.z, -clampValue, clampValue ) * powerMultiplier;
 	
-				rigidbody.angularVelocity = orbitandTransform.rotation * relativeCurrentRotationRate;
+				bodyToMove.angularVelocity = orbitandTransform.rotation * relativeCurrentRotationRate;
 			}
 			
 		}			

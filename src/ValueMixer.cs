@@ -21,12 +21,17 @@ public class ValueMixer : Value
 		{	return DimensionCacheSizes[(Mathf.Clamp(dimensionIndex, 0, DimensionCacheSizes.Length-1))];
 		}
 		/// <summary>
-		/// The array grows to index+1 only when the index is at or past the last slot. A real size
-		/// change clears every layer cache.
+		/// The array grows to index+1 only when the index is at or past the last slot; the new slots
+		/// keep the last size, as GetDimensionCacheSize gave them. A real size change clears every
+		/// layer cache.
 		/// </summary>
 		public void SetDimensionCacheSize(int dimensionIndex, int size)
 		{	if (dimensionIndex >= DimensionCacheSizes.Length-1)
+			{	int oldLength = DimensionCacheSizes.Length;
 				Array.Resize(ref DimensionCacheSizes, dimensionIndex + 1);
+				for (int i = oldLength; i <= dimensionIndex; i++)
+					DimensionCacheSizes[i] = DimensionCacheSizes[oldLength-1];
+			}
 			if (GetDimensionCacheSize(dimensionIndex) != size)
 			{	DimensionCacheSizes[dimensionIndex] = size;
 				this.ClearLayerCache();

@@ -39,6 +39,15 @@ public class ColourRuleTests
 	}
 
 	[Fact]
+	public void MixerCacheSizeSetPastTheEndLeavesTheDimensionsBetweenAtTheLastSize()
+	{
+		ValueMixer.MixerContainer mixer = new ValueMixer.MixerContainer();
+		mixer.SetDimensionCacheSize(2, 16);
+		Assert.Equal(64, mixer.GetDimensionCacheSize(1));
+		Assert.Equal(16, mixer.GetDimensionCacheSize(2));
+	}
+
+	[Fact]
 	public void LayerReadsIntensityThroughItsMappingAndMovesGreyscaleToAlpha()
 	{
 		ValueLayer layer = new ValueLayer { ReferencedValue = Asset<Value>(Color.red), BlendMode = EValueBlendMath.Mix, ChannelAlteration = EColorChannelOutputMethods.MoveGreyscaleToAlpha };

@@ -1,23 +1,87 @@
 using UnityEngine;
 using Xunit;
 
-/// The scene components of Level1: constructors, colour correction, LandaVel lighting, cameras and LOD switchers.
+/// The scene components of Level1: constructors and their paths, colour correction, LandaVel lighting, cameras, LOD
+/// switchers, movers and animation managers.
 [Collection("Frames in process")]
 public class SceneryTests
 {
 	const string ToLevel1 = "frames 3;click BuildPhaseButton;frames 5;";
 
+	/// Loads Level1 in this process as the host registers it and runs its first frames; Unload leaves it.
+	static void LoadLevel1()
+	{
+		System.Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", System.IO.Path.GetTempFileName());
+		System.Type.GetType("Scenes, example").GetMethod("Register").Invoke(null, null);
+		Application.LoadLevel("Level1");
+		for (int i = 0; i < 3; i++) Player.Frame();
+	}
+
+	static void Unload()
+	{
+		Player.AddLevel("Empty", () => { });
+		Application.LoadLevel("Empty");
+		Player.Frame();
+	}
+
+	/// A path through the given points, its nodes as children.
+	static Path PathThrough(params Vector3[] points)
+	{
+		Path path = new GameObject("TestPath", typeof(Path)).GetComponent<Path>();
+		foreach (Vector3 p in points)
+		{
+			GameObject node = new GameObject("Node", typeof(PathNode));
+			node.transform.position = p;
+			node.transform.parent = path.transform;
+			path.Nodes.Add(node.GetComponent<PathNode>());
+		}
+		return path;
+	}
+
 	[Fact]
 	public void ConstructorsBendTheRoadAlongItsPathBuildTheWallsAndTheDynamicOneRebuildsOnALayoutChange()
 	{
 		string output = Host.Run(ToLevel1 + "mesh Road;mesh FoundationWalls;layout Foundation 0 0 0;mesh FoundationWalls;mesh Foundation;quit");
-		// 32 sections of the four-vertex road section over the 32 units of the ground path the creeps walk.
-		Assert.Contains("mesh Road: Consted on Road, 128 vertices, 64 triangles in 1 submeshes, size (33.299, 0.098, 2.098)\n", output);
+		// A section of the four-vertex road for each unit of the ground path the creeps walk: 32 and a sliver, so 33.
+		Assert.Contains("mesh Road: Consted on Road, 132 vertices, 66 triangles in 1 submeshes, size (33.299, 0.099, 2.099)\n", output);
 		// A wall on each of the 8 by 8 foundation's four sides, a unit high, and a column at each outer corner.
 		Assert.Contains("mesh FoundationWalls: Consted on FoundationWalls, 64 vertices, 40 triangles in 2 submeshes, size (8.2, 1, 8.2)\n", output);
 		// Emptying the corner cell gives the walls around it; the non-dynamic foundation keeps its tiles.
 		Assert.Contains("mesh FoundationWalls: Consted on FoundationWalls, 88 vertices, 54 triangles in 2 submeshes, size (8.2, 1, 8.2)\n", output);
 		Assert.Contains("mesh Foundation: Consted on Foundation, 256 vertices, 128 triangles in 1 submeshes, size (8, 0, 8)\n", output);
+	}
+
+	[Fact]
+	public void WallFramesTileAlongTheirLengthAndOnceUpAFloor()
+	{
+		LoadLevel1();
+		// The frame strips of the walls a floor high tile 8 times along the 8 long sides and once up.
+		Vector2[] uv = GameObject.Find("FoundationWalls").GetComponent<MeshFilter>().sharedMesh.uv;
+		Assert.Equal(8, System.Linq.Enumerable.Max(uv, u => u.x), 3);
+		Assert.Equal(1, System.Linq.Enumerable.Max(uv, u => u.y), 3);
+		Unload();
+	}
+
+	[Fact]
+	public void PathMeasuresItsWholeLengthAndAShortOrEmptyOneRebuildsAndDraws()
+	{
+		Path path = PathThrough(new Vector3(-16, 0, 0), new Vector3(-6, 0, 0), new Vector3(6, 0, 0), new Vector3(16, 0, 0));
+		Path shortPath = PathThrough(new Vector3(0, 0, 0), new Vector3(0.5f, 0, 0));
+		Path empty = PathThrough();
+		// Straight along x, so half its length is at its middle.
+		path.GetPositionAtTime(0);
+		Assert.InRange(path.PathPhysicalLength, 31.95f, 32.1f);
+		Assert.Equal(0, path.GetPositionAtTime(path.GetNormalizedTimeAtPhysicalLength(path.PathPhysicalLength / 2)).x, 1);
+		// A path under a unit long, and one without nodes, rebuild and draw without an error.
+		Assert.Equal(0, shortPath.GetNormalizedTimeAtPhysicalLength(0));
+		Assert.InRange(shortPath.PathPhysicalLength, 0.5f, 1f);
+		System.Collections.Generic.List<string> log = new System.Collections.Generic.List<string>();
+		System.Action<string> output = Debug.Output;
+		Debug.Output = log.Add;
+		empty.SendMessage("OnDrawGizmos");
+		Debug.Output = output;
+		Assert.Empty(log);
+		foreach (Path p in new[] { path, shortPath, empty }) Object.DestroyImmediate(p.gameObject);
 	}
 
 	[Fact]
@@ -77,6 +141,24 @@ public class SceneryTests
 		Assert.Contains("mesh TreeLow(Clone): TreeLowBody,", steps[2]);
 		Assert.Contains("mesh Monument: MonumentMedium,", steps[3]);
 		Assert.Contains("mesh TreeMedium(Clone): TreeMediumBody,", steps[3]);
+	}
+
+	[Fact]
+	public void LodSwitchBetweenPrefabsWithoutClipsReplacesTheInstance()
+	{
+		LoadLevel1();
+		Player.BuildingAssets = true;
+		LODObjectSwitcher rock = new LODObjectSwitcher { Objects = new LODObjectSwitcher.LODObject[2] };
+		for (int i = 0; i < 2; i++)
+			rock.Objects[i] = new LODObjectSwitcher.LODObject { QualityLevel = 0.8f - 0.5f * i, Object = new GameObject("Rock" + i) };
+		Player.BuildingAssets = false;
+		GameObject first = rock.CurrentObjectInstance;
+		// The switch to the other level replaces the instance, with no clips to carry over.
+		rock.CurrentObjectPrefab = rock.Objects[1 - rock.CurrentObjectPrefab.Index];
+		Player.Frame();
+		Assert.False(first);
+		Assert.True(rock.CurrentObjectInstance);
+		Unload();
 	}
 
 	static Matrix4x4 Matrix(System.Action<ColorCorrectionMatrixHandler> settings)
@@ -139,5 +221,64 @@ public class SceneryTests
 		Assert.Equal(1, handler.Matrix[0, 0], 4);
 		handler.Multiply = 2;
 		Assert.Equal(2, handler.Matrix[0, 0], 4);
+	}
+
+	[Fact]
+	public void LocalMoverOffsetsItsFirstPositionAndAPausedFrameLeavesItsSpringInPlace()
+	{
+		GameObject parent = new GameObject("MoverParent");
+		LocalMover offset = new GameObject("Offset", typeof(LocalMover)).GetComponent<LocalMover>();
+		offset.transform.parent = parent.transform;
+		offset.transform.localPosition = new Vector3(0, 1, 0);
+		offset.AddToCurrentLocalPosition = true;
+		offset.PositionOffset = new Vector3(1, 0, 0);
+		offset.PositionOffsetScale = 1;
+		LocalMover spring = new GameObject("Spring", typeof(LocalMover)).GetComponent<LocalMover>();
+		spring.transform.parent = parent.transform;
+		spring.SpringTension = 2;
+		spring.InheritVelocityChangeFactor = -0.05f;
+		for (int i = 0; i < 3; i++) Player.Frame();
+		float scale = Time.timeScale;
+		Time.timeScale = 0;
+		try { Player.Frame(); Player.Frame(); }
+		finally { Time.timeScale = scale; }
+		Player.Frame();
+		// Offset from where it started, not from where the frame before left it; paused frames leave the spring at rest.
+		Assert.Equal(1, offset.transform.localPosition.x, 3);
+		Assert.Equal(1, offset.transform.localPosition.y, 3);
+		Assert.Equal(0, spring.transform.localPosition.magnitude, 3);
+		Object.DestroyImmediate(parent);
+	}
+
+	[Fact]
+	public void PhysicsMoverDrivesTheBodyItIsGivenToItsTarget()
+	{
+		Rigidbody own = new GameObject("Mover", typeof(Rigidbody), typeof(PhysicsMover)).rigidbody;
+		Rigidbody body = new GameObject("Body", typeof(Rigidbody)).rigidbody;
+		own.useGravity = body.useGravity = false;
+		PhysicsMover mover = own.GetComponent<PhysicsMover>();
+		mover.BodyToMove = body;
+		mover.DriveTarget = new GameObject("Target").transform;
+		mover.DriveTarget.position = new Vector3(0, 0, 10);
+		for (int i = 0; i < 150; i++) Player.Frame();
+		// The body it was given closes on the target; its own body stays.
+		Assert.InRange(body.transform.position.z, 5, 15);
+		Assert.Equal(0, own.transform.position.z, 3);
+		foreach (Component c in new Component[] { own, body, mover.DriveTarget }) Object.DestroyImmediate(c.gameObject);
+	}
+
+	[Fact]
+	public void AClipNameWithoutAStateOnlyWarnsAndTheDefaultClipStillPlays()
+	{
+		GameObject go = new GameObject("Animated", typeof(Animation), typeof(AnimationManager));
+		go.animation.AddClip(new AnimationClip { name = "Idle", length = 1, wrapMode = WrapMode.Loop }, "Idle");
+		AnimationManager manager = go.GetComponent<AnimationManager>();
+		manager.DefaultAnimationName = "Idle";
+		// A clip it doesn't have only warns, and doesn't count as playing, so the default starts.
+		manager.Wrapper.Play("Missing");
+		Player.Frame();
+		Player.Frame();
+		Assert.True(go.animation.IsPlaying("Idle"));
+		Object.DestroyImmediate(go);
 	}
 }

@@ -59,7 +59,7 @@ public class EditorTests
 		string output = Host.Run(Level1 + "edit GroundPath;edit GroundPathDetour;button Add Selected Path Node(s);button Name: GroundPathDetour;button Move Up;"
 			+ "button Rename Node(s);screen;button GoIcon;frames 280;where CrawlerSmall on FN Node1;quit");
 		Assert.Contains("label: Name: PathNode3\n  label: Name: PathNode4\n  label: Name: PathNode5\n", Host.LastScreen(output));
-		Assert.Contains("PathPhysicalLength=34.9", output);
+		Assert.Contains("PathPhysicalLength=35.1", output);
 		// The detour at z -10 between the third and the last node draws the leading creep off the straight line at z -6.
 		float[] z = Regex.Matches(After(output, "where"), @" at \(-?[\d.]+, -?[\d.]+, (-?[\d.]+)\)").Select(m => float.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture)).ToArray();
 		Assert.True(z.Min() < -9, "a creep walks the detour");

@@ -7,7 +7,7 @@ using System.Collections.Generic;
 /// passing itself so one handler can serve several relays. A handler must not change its list
 /// during the call, or the foreach throws.
 /// </summary>
-[RequireComponent(typeof(Collision))]
+[RequireComponent(typeof(Collider))]
 [AddComponentMenu ("LandaVel/Collision Relay")]
 public class CollisionRelay : AdvancedMonoBehavior
     {

@@ -350,15 +350,12 @@ public class Vehicle : AdvancedMonoBehavior
 
 					float controlLossPrev = ControlLossTime;
 					// Loss time is impactScale-1 held to 0..2, so only an impactScale above 1
-					// removes control. Writing zero while still out of control ends the loss
-					// early.
-					ControlLossTime = Math.Max(Math.Min(2, impactScale - 1), 0);
+					// removes control; a lighter hit leaves the loss already running.
+					ControlLossTime = Math.Max(Math.Min(2, impactScale - 1), controlLossPrev);
 
 					if(!IsInControl)
 					{
-						// Pop-up and push-back scale with how much loss time this hit added. A hit
-						// that shortens the loss gives a negative difference, so the pop-up
-						// reverses.
+						// Pop-up and push-back scale with how much loss time this hit added.
 						VelocityToApply += Physics.gravity * (-ControlLostPopup * (ControlLossTime - controlLossPrev));
 						VelocityToApply += relativeVelocityNormalized * (Mathf.Max(0, ControlLostPopback * (ControlLossTime - controlLossPrev) * normalTowardsBodyFactor));
 					}

@@ -292,8 +292,8 @@ public class VehicleLocomotion : ScriptableObject
 		}
 
 		// Axis
-		HandleAxis(HorizontalAxisPosAnimationState, HorizontalAxisNegAnimationState, ref CurrentHorizontalAxis, axisVertical, HorizontalAxisSlideSpeed);
-		HandleAxis(VerticalAxisPosAnimationState, VerticalAxisNegAnimationState, ref CurrentVerticalAxis, axisHorizontal, VerticalAxisSlideSpeed);
+		HandleAxis(HorizontalAxisPosAnimationState, HorizontalAxisNegAnimationState, ref CurrentHorizontalAxis, axisHorizontal, HorizontalAxisSlideSpeed);
+		HandleAxis(VerticalAxisPosAnimationState, VerticalAxisNegAnimationState, ref CurrentVerticalAxis, axisVertical, VerticalAxisSlideSpeed);
 
 		// Default drives forward and dampens all axes only when no direction ran, or every one
 		// that ran has CombineWithDefault set.

@@ -1,11 +1,13 @@
 using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
+using UnityEngine;
 using Xunit;
 
 /// The scene components of Level1, the model viewer and the Vehicle scene: animation managers and per-frame modifiers,
 /// path particles, item slots, material swaps, render queues and movies, weapon and projectile sounds, the ramp texture,
 /// late instantiation and the vehicle.
+[Collection("Frames in process")]
 public class SceneComponentTests
 {
 	/// What the host printed for each command, in order, each starting with the command.
@@ -121,11 +123,34 @@ public class SceneComponentTests
 	public void MouseTurnsTheTurretAndTheDriveWithItAndTheHorizontalAxisSlidesSideways()
 	{
 		string[] r = Replies(Host.Run("frames 2;axis Mouse X 1;frames 10;axis Mouse X 0;axis Vertical 1;frames 20;where VehicleBody;"
-			+ "axis Vertical 0;axis Horizontal -1;frames 20;where VehicleBody;quit", null, "Vehicle"));
+			+ "axis Vertical 0;axis Horizontal -1;frames 20;where VehicleBody;object Vehicle;quit", null, "Vehicle"));
 		float[] a = Numbers(r[6], @"VehicleBody at \((-?[\d.]+), 0\.5, (-?[\d.]+)\)"), b = Numbers(r[10], @"VehicleBody at \((-?[\d.]+), 0\.5, (-?[\d.]+)\)");
 		// Ten frames of 4 degrees: it drives 40 degrees right of ahead.
 		Assert.InRange(a[0] / a[1], 0.7f, 1);
 		// Then left of the turret's view: back toward x 0 while still going on.
 		Assert.True(b[0] < a[0] && b[1] > a[1]);
+		// The horizontal clips follow the horizontal axis, the vertical ones the fading vertical axis.
+		Assert.Contains("HorizontalAxisNeg speed 0\n    playing at 0.905", r[11]);
+		Assert.Contains("VerticalAxisPos speed 0\n    playing at 0.086", r[11]);
+	}
+
+	[Fact]
+	public void ALightHitWhileTheVehicleIsOutOfControlLeavesItOutOfControl()
+	{
+		System.Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", System.IO.Path.GetTempFileName());
+		System.Type.GetType("Scenes, example").GetMethod("Register").Invoke(null, null);
+		Application.LoadLevel("Vehicle");
+		for (int i = 0; i < 3; i++) Player.Frame();
+		Vehicle vehicle = (Vehicle)Object.FindObjectOfType(typeof(Vehicle));
+		vehicle.ControlLossTime = 1;
+		// A crate just ahead, met at 5 units a second: an impact too light to take control on its own.
+		new GameObject("Crate", typeof(Collider)).transform.position = vehicle.PhysicsBody.transform.position + new Vector3(0, 0, 1.2f);
+		vehicle.PhysicsBody.velocity = new Vector3(0, 0, 5);
+		for (int i = 0; i < 6; i++) Player.Frame();
+		Assert.False(vehicle.IsInControl);
+
+		Player.AddLevel("Empty", () => { });
+		Application.LoadLevel("Empty");
+		Player.Frame();
 	}
 }

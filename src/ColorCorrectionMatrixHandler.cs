@@ -388,6 +388,9 @@ public class ColorCorrectionMatrixHandler : AdvancedMonoBehavior
             Multiply = 1;
             AddColor =
                 new Color (1, 1, 1, 0);
+            SubtractColor =
+                new Color (1, 1, 1, 0);
+            AddSubtractColorMultiplier = 1;
             ContrastShift =
                 0;
             }

@@ -223,7 +223,7 @@ public class LandaVelLight : MonoBehaviour
 					
 					if( attenuation > 0.0f )
 					{
-						directionVector = transform.TransformDirection(relativePosition * -1) / distance;
+						directionVector = transform.TransformDirection(relativePosition * -1) / relativePosition.magnitude;
 						outIntensity *= attenuation;
 					}
 					else

@@ -50,7 +50,7 @@ public class LandavelCamera : LandaVel.AdvancedMonoBehavior
             // layer.
             camera.cullingMask = 0;
             cam.name = "InitialGeometryCamera";
-            cam.tag = null;
+            cam.tag = "Untagged";
             camera.cullingMask = camera.cullingMask ^ (1 << LayerMask.NameToLayer("FinalTransparency"));
             // The clone keeps its copied mask minus FinalTransparency, so that layer draws only on
             // the later pass.

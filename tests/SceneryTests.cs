@@ -139,5 +139,26 @@ public class SceneryTests
 		Assert.Equal(1, handler.Matrix[0, 0], 4);
 		handler.Multiply = 2;
 		Assert.Equal(2, handler.Matrix[0, 0], 4);
+		// The reset flag sets every setting back, the subtracted colour and its multiplier too.
+		handler.SubtractColor = new Color(0, 0, 1, 1);
+		handler.AddSubtractColorMultiplier = 2;
+		handler.ResetCorrectionSettings = true;
+		Player.Frame();
+		Column(handler.Matrix, 0, 1, 0, 0);
+		Column(handler.Matrix, 3, 0, 0, 0);
+	}
+
+	[Fact]
+	public void SpotLightGivesAUnitDirectionToATargetOffItsAxis()
+	{
+		GameObject lamp = new GameObject("Spot", typeof(Light));
+		lamp.light.type = LightType.Spot;
+		lamp.light.spotAngle = 90;
+		LandaVelLight spot = lamp.AddComponent<LandaVelLight>();
+		GameObject target = new GameObject("Target");
+		target.transform.position = new Vector3(3, 0, 4);
+		Vector4 d = spot.GetDirectionAndIntensityForShader(target.transform);
+		Assert.Equal(1, new Vector3(d.x, d.y, d.z).magnitude, 4);
+		spot.Enabled = false;
 	}
 }

@@ -1,7 +1,9 @@
+using LandaVel;
 using UnityEngine;
 using Xunit;
 
-/// The scene components of Level1: constructors, colour correction, LandaVel lighting, cameras and LOD switchers.
+/// The scene components of Level1: constructors, colour correction, LandaVel lighting, cameras and LOD switchers, and the
+/// helpers they rest on: gathering objects, moving them over time and replacing prefabs with instances.
 [Collection("Frames in process")]
 public class SceneryTests
 {
@@ -139,5 +141,52 @@ public class SceneryTests
 		Assert.Equal(1, handler.Matrix[0, 0], 4);
 		handler.Multiply = 2;
 		Assert.Equal(2, handler.Matrix[0, 0], 4);
+	}
+
+	[Fact]
+	public void SceneGatheringIncludesItsSourceOnce()
+	{
+		GameObject source = new GameObject("GatherSource");
+		GameObjectGatherer gatherer = new GameObjectGatherer { GatherMethod = GameObjectGatherer.EGatherMethod.Scene, SourceGameObject = source };
+		Assert.Single(gatherer.GatheredGameObjects, source);
+		Object.DestroyImmediate(source);
+	}
+
+	[Fact]
+	public void LocalMoveEndsAtTheDestinationUnderAMovedAndTurnedParent()
+	{
+		GameObject parent = new GameObject("MoveParent"), mover = new GameObject("Mover"), destination = new GameObject("MoveDestination");
+		parent.transform.position = new Vector3(0, 0, 5);
+		parent.transform.rotation = Quaternion.Euler(0, 90, 0);
+		mover.transform.parent = parent.transform;
+		mover.transform.localPosition = new Vector3(2, 0, 0);
+		mover.transform.localRotation = Quaternion.identity;
+		destination.transform.position = new Vector3(4, 1, 0);
+		destination.transform.rotation = Quaternion.Euler(0, 135, 0);
+		System.Collections.IEnumerator move = AdvancedMonoBehavior.MoveOverTimeLocalCoroutine(mover.transform, destination.transform, 1, AdvancedMonoBehavior.EMoveOverTimeFlags.Rotate);
+		while (move.MoveNext()) Player.Frame();
+		// The last step falls up to a frame (1/30 of the way) short.
+		Assert.InRange((mover.transform.position - destination.transform.position).magnitude, 0, 0.3f);
+		Assert.InRange(Quaternion.Angle(mover.transform.rotation, destination.transform.rotation), 0, 3);
+		Object.DestroyImmediate(parent);
+		Object.DestroyImmediate(destination);
+	}
+
+	class First : MonoBehaviour { }
+	class Second : MonoBehaviour { }
+
+	[Fact]
+	public void ReplacingWithInstancesKeepsEachEntrysTypeAndSkipsNullsWhenParenting()
+	{
+		Player.BuildingAssets = true;
+		Second prefab = new GameObject("TwoScripts", typeof(First), typeof(Second)).GetComponent<Second>();
+		Player.BuildingAssets = false;
+		GameObject parent = new GameObject("InstancesParent");
+		Second[] entries = { null, prefab };
+		AdvancedMonoBehavior.ReplaceWithInstances(ref entries, parent);
+		Assert.Null(entries[0]);
+		Assert.NotSame(prefab, entries[1]);
+		Assert.Same(parent.transform, entries[1].transform.parent);
+		Object.DestroyImmediate(parent);
 	}
 }

@@ -377,9 +377,8 @@ namespace LandaVel {
 		{
 			for (int i = 0; i < array.Length; i++) {
 				if (array[i] != null) {
-					// Takes the first MonoBehaviour on the copy, which may not be a T. In that
-					// case the entry becomes null.
-					MonoBehaviour m = (MonoBehaviour)((GameObject)GameObject.Instantiate(array[i].gameObject)).GetComponent(typeof(MonoBehaviour));
+					// Takes the copy's T, the counterpart of the prefab's entry.
+					MonoBehaviour m = (MonoBehaviour)((GameObject)GameObject.Instantiate(array[i].gameObject)).GetComponent(typeof(T));
 					array[i] = m as T;
 				}
 			}
@@ -389,9 +388,9 @@ namespace LandaVel {
 		{
 			ReplaceWithInstances<T>(ref array);
 			if (parent) {
-				// Every entry must be non-null here, because m.transform is read without a check.
+				// Null entries stay null and are skipped.
 				foreach (T m in array) {
-					m.transform.parent = parent.transform;
+					if (m) { m.transform.parent = parent.transform; }
 				}
 			}
 		}
@@ -682,13 +681,14 @@ namespace LandaVel {
 			transformToMove.parent = destination;
 		}
 		Vector3 startPos = transformToMove.localPosition;
-		// The destination is taken into this transform's own local space after any reparenting.
-		// This frame is based on its current pose, not on its parent.
-		Vector3 endPos =  transformToMove.worldToLocalMatrix.MultiplyPoint3x4(destination.position);
+		// The destination is taken into the parent's space after any reparenting, the space
+		// localPosition is in.
+		Vector3 endPos =  transformToMove.parent ? transformToMove.parent.InverseTransformPoint(destination.position) : destination.position;
 		Vector3 diff = endPos - startPos;
       
-		Vector3 startRotation = transformToMove.rotation.eulerAngles;
-		Vector3 endRotation = destination.eulerAngles;
+		// Both rotations are taken relative to the parent, as localRotation is written.
+		Vector3 startRotation = transformToMove.localRotation.eulerAngles;
+		Vector3 endRotation = transformToMove.parent ? (Quaternion.Inverse(transformToMove.parent.rotation) * destination.rotation).eulerAngles : destination.eulerAngles;
 		// Euler differences are not wrapped. Going from 350 to 10 degrees turns through -340
 		// instead of +20.
 		Vector3 diffRot = endRotation - startRotation;

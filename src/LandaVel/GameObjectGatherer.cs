@@ -92,8 +92,8 @@ namespace LandaVel
 			}
 			
 		    // The source is added last and without the validity test, so it is included even if
-		    // IsValidDelegate would reject it.
-		    if (IncludeSelf && sourceObject) {
+		    // IsValidDelegate would reject it; a scene search that already took it is not doubled.
+		    if (IncludeSelf && sourceObject && !_GatheredGameObjects.Contains(sourceObject)) {
 		        _GatheredGameObjects.Add(sourceObject);
 		    }
 		}

@@ -49,6 +49,35 @@ namespace Game.Tests
 			Assert.Equal("Dragons ahead", message.MessageBody);
 		}
 
+		[Fact]
+		public void SelectingRaisesSelectAndDeselectingDeselectEachFollowedBySelectionChanged()
+		{
+			var events = new System.Collections.Generic.List<string>();
+			var handler = new ListSelectionHandler<string> { ObjectList = new System.Collections.Generic.List<string> { "a", "b" } };
+			handler.EventDelegate = (e, o) => events.Add(e + " " + o);
+			handler.SetSelected(1, true);
+			handler.SetSelected(1, false);
+			Assert.Equal(new[] { "Select b", "SelectionChanged ", "Deselect b", "SelectionChanged " }, events);
+		}
+
+		[Fact]
+		public void NamedValuesAssuredAfterASaveAreEachKeptOnce()
+		{
+			var colors = new SerializedDictionaryNamedColor();
+			colors.Assure("Title", Color.cyan);
+			colors.SaveEntries();
+			colors.Assure("Number", Color.white);
+			colors.SaveEntries();
+			Assert.Equal(new[] { "Title", "Number" }, colors.Dictionary.Keys);
+		}
+
+		[Fact]
+		public void ChangeArgumentNamesTheChangedProperty()
+		{
+			Assert.True(ChangeNotifier.IsArgumentContainsProperty("BaseColor", "BaseColor"));
+			Assert.False(ChangeNotifier.IsArgumentContainsProperty("BaseColor", "Intensity"));
+		}
+
 		// a is always (0.25, 0.5, 0.75, 1), grayscale 0.45375.
 		[Theory]
 		[InlineData(EValueBlendMath.None, 0.5f, new[] { 0.5f, 1f, 0.25f, 0.5f }, new[] { 0.25f, 0.5f, 0.125f, 0.25f })]

@@ -7,10 +7,10 @@ public class ChangeNotifier : INotifyPropertyChanged
 {	
 	public static string PropertyMajorChange = "_MajorChange_";
 	/// <summary>
-	/// True only when the argument is a string containing PropertyMajorChange.
+	/// True only when the argument is a string containing the property.
 	/// </summary>
 	public static bool IsArgumentContainsProperty(object argumentObj, string property)
-	{	if (argumentObj is string && (argumentObj as string).Contains(PropertyMajorChange))
+	{	if (argumentObj is string && (argumentObj as string).Contains(property))
 			return true;
 		return false;
 	}

@@ -234,9 +234,8 @@ namespace LandaVel
 				if (set)
 				{
 					SelectedList.Add(ObjectList[index]);
-					// Selecting raises SelectionChanged with the item, not Select, and then again
-					// with default(T).
-					InternalEvent(EEvent.SelectionChanged, ObjectList[index]);
+					// Selecting raises Select with the item, then SelectionChanged with default(T).
+					InternalEvent(EEvent.Select, ObjectList[index]);
 				}
 				else
 				{

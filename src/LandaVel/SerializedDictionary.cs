@@ -45,14 +45,13 @@ namespace LandaVel
 		public virtual Entry DefaultEntry { get { return _DefaultEntry; } set { _DefaultEntry = value; } }
 		
 		/// <summary>
-		/// Built lazily from the serialized lists. A missing value pairs its key with
+		/// Built once, lazily, from the serialized lists; entries added later are kept until
+		/// SaveEntries stores them. A missing value pairs its key with
 		/// default(TValue), so two keys and one value give entries (k0,v0) and (k1,default).
 		/// </summary>
 		internal List<Entry> EntriesInternal { get {
 				if ( _EntriesInternal == null ) {
 					_EntriesInternal = new List<Entry>();
-				}
-				if ( _EntriesInternal.Count != SerializedKeys.Count ) {
 					for ( int iKey = 0; iKey < SerializedKeys.Count; iKey++ ) {
 						_EntriesInternal.Add( new Entry( SerializedKeys[iKey], ( iKey < SerializedValues.Count ) ? SerializedValues[iKey] : default( TValue ) ) );
 					}

@@ -53,6 +53,13 @@ public class ColourRuleTests
 	}
 
 	[Fact]
+	public void LayerWithoutAReferenceDrawsItsInternalValue()
+	{
+		ValueLayer layer = new ValueLayer { _InternalValue = Asset<Value>(Color.red), BlendMode = EValueBlendMath.Mix };
+		Near(Color.red, layer.EvaluateForColor(Color.black, 0));
+	}
+
+	[Fact]
 	public void MixerThatReferencesItselfIsReportedAndGivesRed()
 	{
 		ValueMixer mixer = ScriptableObject.CreateInstance<ValueMixer>();

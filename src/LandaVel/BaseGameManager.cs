@@ -322,8 +322,9 @@ public class BaseGameManager : LandaVel.AdvancedMonoBehavior {
 		if (LandaVel.Global.FramesSinceLevelLoaded > 100) {
 			// Quality moves toward 1 when the frame rate beats the target and down when it falls
 			// short, scaled by 0.0005 per second. At 40 fps against 60 the lower clamp bound is
-			// 40/60 ≈ 0.67, so a slow frame rate also pulls quality toward that ratio.
-			GlobalQuality = Mathf.Clamp(GlobalQuality + (Framerate - TargetFramerate) * Time.deltaTime * 0.0005F, Framerate / TargetFramerate, 1);
+			// 40/60 ≈ 0.67, so a slow frame rate also pulls quality toward that ratio; above the
+			// target the bound stays at 1.
+			GlobalQuality = Mathf.Clamp(GlobalQuality + (Framerate - TargetFramerate) * Time.deltaTime * 0.0005F, Mathf.Min(Framerate / TargetFramerate, 1), 1);
 			// Below 30% of the target, for example under 18 fps at 60, quality drops by 3 per
 			// second on top of the clamp, so this value can go below the clamp floor until the
 			// next frame clamps it again.

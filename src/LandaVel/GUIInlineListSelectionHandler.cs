@@ -178,21 +178,21 @@ namespace LandaVel
         string _SettingsKey = null;
         public string SettingsKey
         {
-            // The stored key is not used in the preference names, so all lists share one saved
+            // The stored key is part of the preference names, so each list keeps its own saved
             // scroll position.
             set
             {
                 _SettingsKey = value;
-                ScrollPosition.x = PlayerPrefs.GetFloat("GUIListHandler.ScrollPosX");
-                ScrollPosition.y = PlayerPrefs.GetFloat("GUIListHandler.ScrollPosY");
+                ScrollPosition.x = PlayerPrefs.GetFloat("GUIListHandler." + _SettingsKey + ".ScrollPosX");
+                ScrollPosition.y = PlayerPrefs.GetFloat("GUIListHandler." + _SettingsKey + ".ScrollPosY");
             }
         }
         void SaveToKey()
         {
             if (_SettingsKey != null)
             {
-                PlayerPrefs.SetFloat("GUIListHandler.ScrollPosX", ScrollPosition.x);
-                PlayerPrefs.SetFloat("GUIListHandler.ScrollPosY", ScrollPosition.y);
+                PlayerPrefs.SetFloat("GUIListHandler." + _SettingsKey + ".ScrollPosX", ScrollPosition.x);
+                PlayerPrefs.SetFloat("GUIListHandler." + _SettingsKey + ".ScrollPosY", ScrollPosition.y);
             }
         }
 

@@ -59,11 +59,11 @@ namespace LandaVel
 			set
 			{
 				_SettingsKey = value;
-				// The keys are fixed strings, so every handler with a settings key shares one
-				// stored scroll position and selection.
-				ScrollPosition.x = PlayerPrefs.GetFloat("GUIListHandler.ScrollPosX");
-				ScrollPosition.y = PlayerPrefs.GetFloat("GUIListHandler.ScrollPosY");
-                SelectedIndex = PlayerPrefs.GetInt("GUIListHandler.SelectedIndex");
+				// The settings key is part of each preference name, so each list keeps its own
+				// scroll position and selection.
+				ScrollPosition.x = PlayerPrefs.GetFloat("GUIListHandler." + _SettingsKey + ".ScrollPosX");
+				ScrollPosition.y = PlayerPrefs.GetFloat("GUIListHandler." + _SettingsKey + ".ScrollPosY");
+                SelectedIndex = PlayerPrefs.GetInt("GUIListHandler." + _SettingsKey + ".SelectedIndex");
 			}
 		}
 		private void SaveToKey()
@@ -71,9 +71,9 @@ namespace LandaVel
 			// Without a settings key nothing is persisted on completion.
 			if (_SettingsKey != null)
 			{
-				PlayerPrefs.SetFloat("GUIListHandler.ScrollPosX", ScrollPosition.x);
-				PlayerPrefs.SetFloat("GUIListHandler.ScrollPosY", ScrollPosition.y);
-				PlayerPrefs.SetInt("GUIListHandler.SelectedIndex", SelectedIndex);
+				PlayerPrefs.SetFloat("GUIListHandler." + _SettingsKey + ".ScrollPosX", ScrollPosition.x);
+				PlayerPrefs.SetFloat("GUIListHandler." + _SettingsKey + ".ScrollPosY", ScrollPosition.y);
+				PlayerPrefs.SetInt("GUIListHandler." + _SettingsKey + ".SelectedIndex", SelectedIndex);
 			}
 			
 

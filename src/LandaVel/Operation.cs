@@ -202,8 +202,9 @@ public class Operation {
 		virtual protected void SubmitToDatabase() {
 
 			Debug.Log ("Submitting to table "+TableToSubmitTo);
-			// GameID is looked up again here and replaces the value checked in IsReadyToSubmit.
-			GameID = UserManager.GetEnumeratedString(GameIDName);
+			// GameID is looked up by name only if still unresolved, so one set directly is kept.
+			if (GameID <= 0)
+				GameID = UserManager.GetEnumeratedString(GameIDName);
 			
 			// Zero means no sender was set; the local user is taken as the sender.
 			if (UserID == 0)

@@ -44,8 +44,8 @@ public class UIScaler {
 		//get the ratio from source (where the coordinates were made to fit (1600,1000))
 		public static float OriginalToSourceRatio {
 			get {
-				// SourceRes.Y is divided by the 1600 source width; a Y of 800 gives 0.5.
-				return (SourceRes.Y / (float)OriginalSourceResX);
+				// The source height over the 1000 original height; a height of 500 gives 0.5.
+				return (SourceResolutionY / (float)OriginalSourceResY);
 			}
 		}
 		

@@ -128,7 +128,6 @@ namespace LandaVel
 			get {
 				if (_ReferencedValue)
 					return _ReferencedValue;
-				_InternalValue = null;
 				return _InternalValue;
 			}
 		}

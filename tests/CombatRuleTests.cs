@@ -147,6 +147,31 @@ public class CombatRuleTests
 	}
 
 	[Fact]
+	public void ChargeEffectsTakeTheLatestScaleLetGoOfTheirTimeAndGoWithoutAnActiveClip()
+	{
+		Player.BuildingAssets = true;
+		GameObject prefab = new GameObject("Charging", typeof(Animation));
+		prefab.animation.AddClip(new AnimationClip { name = "Normalized", length = 1 }, "Normalized");
+		Player.BuildingAssets = false;
+		HitRecorder owner = new GameObject("Mortar", typeof(HitRecorder)).GetComponent<HitRecorder>();
+		var effect = new InternalAnimatedActivationEffect { EffectPrefab = prefab, Owner = owner };
+		var handler = new InternalHeavyweightNormalizedAnimationHandler { EffectPrefab = prefab, Owner = owner };
+		effect.Active = handler.Active = true;
+		effect.NormalizedTime = new AdvancedFloat();
+		handler.NormalizedTime = new AdvancedFloat();
+		effect.NormalizedTime = handler.NormalizedTime = null;
+		effect.Scale = 2;
+		effect.Scale = 3;
+		Assert.Equal(new Vector3(3, 3, 3), effect.ActiveEffect.transform.localScale);
+		// With no "Active" clip to run back, each effect goes at once.
+		effect.Active = handler.Active = false;
+		Player.Frame();
+		Assert.False(effect.ActiveEffect);
+		Assert.False(handler.ActiveEffect);
+		Object.DestroyImmediate(owner.gameObject);
+	}
+
+	[Fact]
 	public void RapidFireBulletsHitAfterTheirFlightTimeSpreadOverTheFiringTime()
 	{
 		RapidFireGun gun = Instance<RapidFireGun>(g =>

@@ -49,6 +49,31 @@ namespace Game.Tests
 			Assert.Equal("Dragons ahead", message.MessageBody);
 		}
 
+		[Fact]
+		public void LookupsInTheLastSegmentInterpolateAndTimesShowWholeSeconds()
+		{
+			// {0,10,30,60} at 0.9 is index 2.7, between 30 and 60.
+			Assert.Equal(51f, Global.LerpFromSortedArray(new[] { 0f, 10f, 30f, 60f }, 0.9f), 1e-4f);
+			Assert.Equal("59.700", Global.FormatForTime(59.7f));
+			Assert.Equal("1:59", Global.FormatForTime(119.7f, false));
+		}
+
+		[Fact]
+		public void ShufflesSometimesLeaveTwoItemsInPlace()
+		{
+			bool listKept = false, arrayKept = false;
+			for (int i = 0; i < 50; i++)
+			{
+				var list = new System.Collections.Generic.List<int> { 0, 1 };
+				var array = new System.Collections.ArrayList { 0, 1 };
+				Global.ShuffleInPlace(list);
+				Global.ShuffleInPlace(array);
+				listKept |= list[0] == 0;
+				arrayKept |= (int)array[0] == 0;
+			}
+			Assert.True(listKept && arrayKept);
+		}
+
 		// a is always (0.25, 0.5, 0.75, 1), grayscale 0.45375.
 		[Theory]
 		[InlineData(EValueBlendMath.None, 0.5f, new[] { 0.5f, 1f, 0.25f, 0.5f }, new[] { 0.25f, 0.5f, 0.125f, 0.25f })]

@@ -468,7 +468,7 @@ namespace LandaVel
                 if (!_InternalGameObject)
                 {
                     _InternalGameObject = new GameObject();
-                    _InternalGameObject.AddComponent<MonoBehaviour>();
+                    _InternalGameObject.AddComponent<AdvancedMonoBehavior>();
                     _InternalGameObject.name = "_InternalMonoBehavior";
                 }
                 return _InternalGameObject.GetComponent<MonoBehaviour>();
@@ -611,13 +611,13 @@ namespace LandaVel
         }
 
         /// <summary>
-        /// The integer Random.Range excludes its upper bound, so j runs from 0 to i-1.
+        /// The integer Random.Range excludes its upper bound, so j runs from 0 to i.
         /// </summary>
         public static void ShuffleInPlace(ArrayList source)
         {
             for (int i = source.Count - 1; i > 0; i--)
             {
-                int j = UnityEngine.Random.Range(0, i);
+                int j = UnityEngine.Random.Range(0, i + 1);
                 object temp = source[i];
                 source[i] = source[j];
                 source[j] = temp;
@@ -628,7 +628,7 @@ namespace LandaVel
         {
             for (int i = source.Count - 1; i > 0; i--)
             {
-                int j = UnityEngine.Random.Range(0, i);
+                int j = UnityEngine.Random.Range(0, i + 1);
                 T temp = source[i];
                 source[i] = source[j];
                 source[j] = temp;
@@ -1799,7 +1799,7 @@ namespace LandaVel
         {
 			float index = normalizedLookup * (a.Length - 1);
 			int i1 = (int) (index);
-			if (i1 >= a.Length - 2)
+			if (i1 >= a.Length - 1)
             {
                 return a[a.Length - 1];
             }
@@ -2124,7 +2124,7 @@ namespace LandaVel
             GUILayout.BeginHorizontal();
             GUILayout.Label(description);
             string strValue = GUILayout.TextField(value.ToString());
-            newValue = float.Parse(strValue);
+            if (!float.TryParse(strValue, out newValue)) newValue = value;
             GUILayout.EndHorizontal();
             return newValue;
         }
@@ -2620,7 +2620,7 @@ namespace LandaVel
             return FormatForTime(timeInSeconds, true);
         }
         /// <summary>
-        /// Seconds are rounded to two digits and milliseconds added only when non-zero. For
+        /// Whole seconds take two digits and milliseconds are added only when non-zero. For
         /// example, 75.25 gives "1:15.250" and 5 gives "05".
         /// </summary>
         public static string FormatForTime(float timeInSeconds, bool displayMilliseconds)
@@ -2634,7 +2634,7 @@ namespace LandaVel
                 s += minutes + ":";
             }
 
-            s += seconds.ToString("00");
+            s += ((int)seconds).ToString("00");
 
             if (displayMilliseconds)
             {

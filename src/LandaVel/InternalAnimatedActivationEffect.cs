@@ -61,7 +61,7 @@ namespace LandaVel
 		}
 		void NormalizedTimeChanged(AdvancedValue value)
 		{
-			if (NormalizedEffectActivationState != null)
+			if ((NormalizedEffectActivationState != null) && (value != null))
 				NormalizedEffectActivationState.normalizedTime = value.Normalized;
 		}
 		// Variables
@@ -120,11 +120,11 @@ namespace LandaVel
 
 		void ScaleChanged()
 		{
-			// Multiplies the current scale, so changing Scale from 1 to 2 and then 3 gives 6 times
-			// the original size, not 3.
+			// Multiplies the prefab's scale, which the effect takes when it is made, so changing
+			// Scale from 1 to 2 and then 3 gives 3 times the original size.
 			if (ActiveEffect)
 				ActiveEffect.transform.localScale =
-					AdvancedMonoBehavior.VectorMultiply(ActiveEffect.transform.localScale, new Vector3(Scale, Scale, Scale));
+					AdvancedMonoBehavior.VectorMultiply(EffectPrefab.transform.lossyScale, new Vector3(Scale, Scale, Scale));
 
 		}
 

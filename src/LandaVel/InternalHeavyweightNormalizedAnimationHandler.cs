@@ -41,7 +41,7 @@ namespace LandaVel
 		{
 			// The normalized animation tracks the value instead of playing by itself; its speed is
 			// set to zero in AssureEffect.
-			if (NormalizedEffectActivationState != null) { NormalizedEffectActivationState.normalizedTime = value.Normalized; }
+			if (NormalizedEffectActivationState != null && value != null) { NormalizedEffectActivationState.normalizedTime = value.Normalized; }
 		}
 
 		public bool Active
@@ -64,7 +64,7 @@ namespace LandaVel
 					{
 						// Freezes the "Active" animation at its end; the coroutine then plays it
 						// backwards by hand.
-						if (ActiveEffectActivationState.enabled)
+						if (ActiveEffectActivationState != null && ActiveEffectActivationState.enabled)
 						{
 							ActiveEffectActivationState.normalizedSpeed = 0;
 							ActiveEffectActivationState.normalizedTime = 1;

@@ -283,7 +283,7 @@ public class AutoSerializableGroup : AutoSerializableItem
             UnityEngine.Debug.Log("Data serialized to " + XML);
 			// This byte array is only used for the size log; the compressed array below is what is
 			// returned.
-			data = System.Text.Encoding.ASCII.GetBytes(XML);
+			data = System.Text.Encoding.UTF8.GetBytes(XML);
             UnityEngine.Debug.Log("Binary data size for " + SerializedDataBlock.FieldName + "=" + data.Length);
 			
 			byte[] compressed = LandaVel.Global.CompressFromString(XML, CompressionMode);
@@ -308,12 +308,11 @@ public class AutoSerializableGroup : AutoSerializableItem
 		if (groupData == null || groupData.Length == 0)
 			return false;
 
-		// Deserialize
-		string data = System.Text.Encoding.ASCII.GetString(LandaVel.Global.Decompress(groupData));
-		
 		ItemKeyAndSerializtionList temp;
 		try
 		{
+			// Deserialize
+			string data = System.Text.Encoding.UTF8.GetString(LandaVel.Global.Decompress(groupData));
 			System.Xml.Serialization.XmlSerializer deserializer = new System.Xml.Serialization.XmlSerializer(SerializedItems.GetType());
 			System.IO.StringReader sr = new System.IO.StringReader(data);
 			System.Xml.XmlTextReader reader = new System.Xml.XmlTextReader(sr);

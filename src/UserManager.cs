@@ -405,6 +405,12 @@ public class UserManager : AdvancedMonoBehavior
 		{
 			ReadingDataFailed = false;
 			DataAppearsCorrupt = false;
+			// A failed request leaves the block as it was, not validated, so it is asked for again.
+			if (www.error != null)
+			{
+				ReadingDataFailed = true;
+				return;
+			}
 			try
 			{
 				Debug.Log ("ProcessGetUserDataBlock for user "+User+", Data.length="+www.data.Length+", field="+FieldName+", data="+www.data);
@@ -1326,7 +1332,7 @@ public class UserManager : AdvancedMonoBehavior
 		
 		f.AddField("Table", System.Convert.ToString(table));
 		
-		f.AddField ("OperationInvalidatingAction", Convert.ToInt32 ('1'));
+		f.AddField ("OperationInvalidatingAction", Convert.ToInt32 (invalidatingAction));
 		string data = null;
 		if (modifiedAction != null)
 		{

@@ -36,7 +36,7 @@ namespace Game.Tests
 				GameID = 9,
 				Status = Operation.EStatus.SubmittedToDatabase,
 				MessageTitle = "Wave 5",
-				MessageBody = "Dragons ahead",
+				MessageBody = "Dragons ahead, señor",
 			};
 
 			object received = Global.UnpackFromStringStorageDynamicClass(Global.PackForStringStorageDynamicClass(sent));
@@ -46,7 +46,7 @@ namespace Game.Tests
 			Assert.Equal(9, message.GameID);
 			Assert.Equal(Operation.EStatus.SubmittedToDatabase, message.Status);
 			Assert.Equal("Wave 5", message.MessageTitle);
-			Assert.Equal("Dragons ahead", message.MessageBody);
+			Assert.Equal("Dragons ahead, señor", message.MessageBody);
 		}
 
 		// a is always (0.25, 0.5, 0.75, 1), grayscale 0.45375.

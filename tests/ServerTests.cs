@@ -68,8 +68,11 @@ public class ServerTests : IDisposable
 	public void ACorruptBlockIsDiscardedAndAnUnknownUserIsAskedForOnce()
 	{
 		Post("action", "EN_PutUserDataBlock", "UserIDTarget", "1", "ColumnName", "_core", "Data", Convert.ToBase64String(new byte[] { 1, 2, 3, 4, 5, 6 }));
-		string output = Run(Login + "frames 400\nquit");
-		Assert.Contains("server data is corrupt, which, umm, is bad <SerializedDataBlock Status=LoadedFromServer, User=<User Name: Ann Example, ID=1>, FieldName=_core>", output);
+		string prefs = System.IO.Path.GetTempFileName();
+		File.WriteAllText(prefs, "LocalUserData_achievements\t" + Convert.ToBase64String(new byte[] { 1, 2, 3, 4, 5, 6 }) + "\n");
+		string output = Run(Login + "frames 400\nquit", prefs);
+		Assert.Contains("have no choice but to discard it.<SerializedDataBlock Status=LoadedFromServer, User=<User Name: Ann Example, ID=1>, FieldName=_core>", output);
+		Assert.DoesNotContain("exception:", output);
 		Assert.DoesNotContain("Data successfully deserialized from server<SerializedDataBlock Status=LoadedFromServer, User=<User Name: Ann Example, ID=1>, FieldName=_core>", output);
 		Assert.Single(Regex.Matches(output, "Requesting User info for ID 3"));
 	}

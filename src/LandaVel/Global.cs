@@ -3068,7 +3068,7 @@ namespace LandaVel
         /// <param name="stringIn">String in.</param>
         public static byte[] CompressFromString(string stringIn, ECompressionMode compressionMode)
         {
-            return Compress(Encoding.ASCII.GetBytes(stringIn), compressionMode);
+            return Compress(Encoding.UTF8.GetBytes(stringIn), compressionMode);
         }
         /// <summary>
         /// Decompress and string that was compressed typically with compress from string.
@@ -3077,7 +3077,7 @@ namespace LandaVel
         /// <param name="data">Data.</param>
         public static string DecompressToString(byte[] data)
         {
-            return Encoding.ASCII.GetString(Decompress(data));
+            return Encoding.UTF8.GetString(Decompress(data));
         }
         /// <summary>
         /// Shrink a rect (and return the other copy of it) by the given amount while maintaning center.

@@ -251,8 +251,9 @@ public class MusicManager : AdvancedMonoBehavior
 			case EState.Playing:
 				Volume.DefaultValue = BaseVolume;
 				// The crossfade starts once playback passes the bar boundary chosen in
-				// SetupForCrossFade.
-				if (CrossFadeTime >= 0 && audio.time >= CrossFadeTime)
+				// SetupForCrossFade, within a bar of it, so a boundary of 0 waits for the loop to
+				// restart.
+				if (CrossFadeTime >= 0 && audio.time >= CrossFadeTime && audio.time < CrossFadeTime + PrimarySegment.BarLength)
 				{
 					StartCrossFade();
 				}
@@ -292,8 +293,9 @@ public class MusicManager : AdvancedMonoBehavior
 				break;
 		}
 		float vol = Volume;
-		// The user's music and master volume settings scale the volume on every update.
-		float mult = BaseGameManager.OptionsMusicVolume * BaseGameManager.OptionsMasterVolume * BaseVolume;
+		// The user's music and master volume settings scale the volume, which already fades to
+		// BaseVolume, on every update.
+		float mult = BaseGameManager.OptionsMusicVolume * BaseGameManager.OptionsMasterVolume;
 		vol *= mult;
 		audio.volume = vol;
 	}

@@ -22,12 +22,12 @@ public class MusicTests
 	}
 
 	[Fact]
-	public void VolumeIsFadeTimesMusicTimesMasterTimesBaseVolumeAndFollowsTheSliders()
+	public void VolumeIsTheFadeToBaseVolumeTimesMusicTimesMasterAndFollowsTheSliders()
 	{
 		string output = Host.Run("frames 3;audio;click OptionsButton;frames 2;slider 0 0.5;slider 1 0.25;frames 1;audio;quit");
-		Assert.EndsWith("volume 0.32", Source(output.Substring(0, output.IndexOf("> click")), "Music"));
+		Assert.EndsWith("volume 0.4", Source(output.Substring(0, output.IndexOf("> click")), "Music"));
 		Assert.Contains("audio: listener volume 0.5\n", output);
-		Assert.EndsWith("volume 0.08", Source(output, "Music"));
+		Assert.EndsWith("volume 0.1", Source(output, "Music"));
 	}
 
 	[Fact]
@@ -42,6 +42,16 @@ public class MusicTests
 		Assert.Contains("log: Starting cross fade\nlog: Playing <MusicManager named MusicTense>", output.Substring(from.Index));
 		Assert.StartsWith("Music: Theme stopped", Source(output, "Music"));
 		Assert.StartsWith("MusicTense: ThemeTense playing loop", Source(output, "MusicTense"));
+	}
+
+	[Fact]
+	public void EnergyRisingInTheClipsLastBarCrossFadesWhenTheLoopRestarts()
+	{
+		// 375 more frames before the waves put the switch at 30.6 s of the 32 s clip.
+		string output = Host.Run("frames 3;click BuildPhaseButton;frames 435;" + Wave + "button GoIcon;button TimeFastest;" + string.Concat(Enumerable.Repeat("frames 10;audio;", 12)) + "quit");
+		string waiting = output.Substring(output.IndexOf("log: Setting CrossFadeTime to 0\n"));
+		Assert.Contains("\n  MusicTense: no clip stopped", waiting.Substring(0, waiting.IndexOf("log: Starting cross fade")));
+		Assert.StartsWith("MusicTense: ThemeTense playing loop time 0.167 ", Regex.Match(waiting, "MusicTense: ThemeTense .*").Value);
 	}
 
 	[Fact]

@@ -139,8 +139,9 @@ public class UIElement : AdvancedMonoBehavior {
                 if (animation) {
                     if (value) {
                         foreach (var o in ManagedRootObjects) {
+                            if (!o.animation) continue;
+                            int layer = 2;
                             foreach (AnimationState a in o.animation) {
-                                int layer = 2;
                                 if (a.name.StartsWith("Disabled")) {
                                     a.layer = layer;
                                     layer++;
@@ -150,6 +151,7 @@ public class UIElement : AdvancedMonoBehavior {
                         }
                     } else {
                         foreach (var o in ManagedRootObjects) {
+                            if (!o.animation) continue;
                             int layer = 2;
                             foreach (AnimationState a in o.animation) {
                                 if (a.name.StartsWith("Enabled")) {
@@ -483,23 +485,25 @@ public class UIElement : AdvancedMonoBehavior {
             if (gameObject.layer == LandaVel.Global.LayerHUD) {
                 r = GameManager.Singleton.HUDCamera.camera.ScreenPointToRay(Input.mousePosition);
             }
-            // The hover state is decided by each collider in turn, so the last collider in the
-            // list sets the final state for this frame.
+            // The pointer is inside when any of the colliders is hit.
+            bool hit = false;
             foreach (var c in Colliders) {
 
                 RaycastHit info;
                 if (c.Raycast(r, out info, float.PositiveInfinity)) {
                     var t = info.collider.transform;
-
-                    if (!IsMouseInside) {
-                        InternalOnMouseEnter();
-                    }
-                } else {
-                    if (IsMouseInside) {
-                        InternalOnMouseExit();
-                    }
+                    hit = true;
                 }
 
+            }
+            if (hit) {
+                if (!IsMouseInside) {
+                    InternalOnMouseEnter();
+                }
+            } else {
+                if (IsMouseInside) {
+                    InternalOnMouseExit();
+                }
             }
         }
         if (IsMouseInside) {
@@ -549,6 +553,7 @@ public class UIElement : AdvancedMonoBehavior {
         if (!ReportClickOnDownPress && MouseButtonDownFrame > 0) {
             MouseButtonClickFrame = Time.frameCount;
         }
+        MouseButtonDownFrame = 0;
     }
     internal virtual void ManagerActivate() {
         List<AnimationState> temp = new List<AnimationState>();

@@ -182,8 +182,7 @@ public class UIElementManager : AdvancedMonoBehavior
             c = originalColor * Global.GetColor(EffectPart.renderer.material);
         GUI.color *= c;
 
-        // originalGUIMat already starts m, so the returned matrix applies it twice.
-        return m * originalGUIMat;
+        return m;
     }
 
     void OnPreRender()
@@ -240,9 +239,9 @@ public class UIElementManager : AdvancedMonoBehavior
                 UIElement UI = UIElement.Get<UIElement>( t.gameObject );
                 if (UI != null && UI.Manager == this)
                 {
-                    // A UIElement that is reached but has UseChildrenColliders off ends the climb
-                    // without being recorded as hit.
-                    if (UI.UseChildrenColliders)
+                    // A UIElement that is reached but has UseChildrenColliders off ends the climb,
+                    // recorded as hit only when its own collider was hit.
+                    if (UI.UseChildrenColliders || t == h.collider.transform)
                     {
                         hitUIElems.Add(UI);
                     }
@@ -286,8 +285,8 @@ public class UIElementManager : AdvancedMonoBehavior
                 e.ManagerMouseButtonUp();
             
             // Resets the press frame only after every ButtonUp handler has run, so each handler
-            // still sees the frame the press began on.
-            foreach (UIElement e in hitUIElems)
+            // still sees the frame the press began on; elements the release missed are reset too.
+            foreach (UIElement e in Elements)
                 e.MouseButtonDownFrame = 0;
         }
         // Replaced every test, so exit and enter are always computed against the hits of the

@@ -23,6 +23,13 @@ public class MainMenuTests
 		Assert.Contains("slider 1: 0.75 ", again);
 	}
 
+	[Fact]
+	public void AButtonPressedThenLeftIsNotClickedByALaterPressThatEndsOverIt()
+	{
+		string output = Host.Run("frames 3;rightclick OptionsButton;hold Mouse0;frames 1;mouse 5 5;release Mouse0;frames 1;hold Mouse0;frames 1;click OptionsButton;frames 2;screen;quit");
+		Assert.DoesNotContain("slider", Host.LastScreen(output));
+	}
+
 	[Theory]
 	[InlineData("TutorialButton", "TutorialLevel")]
 	[InlineData("BuildPhaseButton", "Level1")]

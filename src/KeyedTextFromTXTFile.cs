@@ -92,7 +92,8 @@ public class Text
                 }
 
                 string original = nl;
-                for (int i = 0; i < original.Length; i++)
+                // Braces count only inside an entry; a comment or other line outside one is skipped.
+                for (int i = 0; kt != null && i < original.Length; i++)
                 {
                     char c = original[i];
                     if (c == '}')

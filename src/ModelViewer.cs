@@ -249,7 +249,7 @@ public class ModelViewer : MonoBehaviour
 
         // The list is sorted once in Start, which sets the order of the mixer sliders for the
         // whole session.
-        ValueMixerPropertiesToAlter.Sort((a, b) => { return a.SortValue > b.SortValue ? -1 : 0; });
+        ValueMixerPropertiesToAlter.Sort((a, b) => { return a.SortValue > b.SortValue ? -1 : a.SortValue < b.SortValue ? 1 : 0; });
 
         // Only lights present when Start runs are recorded. A light created later is never
         // affected by the intensity sliders.

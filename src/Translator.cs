@@ -132,8 +132,10 @@ public class Translator : LandaVel.AdvancedMonoBehavior
 			set
 			{
 				_DelegatePostProcessTranslation = value;
-                // Cached text already holds the old processing, so it is cleared to be rebuilt.
-                _Text = null;
+                // Cached text already holds the old processing, so it is cleared to be rebuilt
+                // from the key; text set directly has no key to rebuild from and is kept.
+                if (_Key != null)
+                    _Text = null;
             }
 		}
 

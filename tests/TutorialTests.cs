@@ -103,7 +103,7 @@ public class TutorialTests
 	{
 		Text.KeyedTextFromTXTFile file = new Text.KeyedTextFromTXTFile
 		{
-			TextFile = new TextAsset("// Note=not a value\r\nTitle=Hold the Line\r\nno key here\r\nBody={\r\nFirst line\r\nSum=2+2\r\n}\r\nAfter=done\r\n")
+			TextFile = new TextAsset("// Note=not a value\r\n// Values in { and } span lines\r\nTitle=Hold the Line\r\nno key here\r\nBody={\r\nFirst line\r\nSum=2+2\r\n}\r\nAfter=done\r\n")
 		};
 		file.AssureUpdated();
 		Assert.Null(file.Find("// Note"));
@@ -111,5 +111,14 @@ public class TutorialTests
 		Assert.Equal("First line\r\nSum=2+2", file.Find("Body").Text);
 		Assert.Equal("done", file.Find("After").Text);
 		Assert.Equal(3, file.Values.Length);
+	}
+
+	[Fact]
+	public void TextSetDirectlyIsKeptWhenAPostProcessIsSet()
+	{
+		Translator.Translation translation = new Translator.Translation("Title");
+		translation.Text = "Hold the Line";
+		translation.DelegatePostProcessText = (ref string text) => text = text.Trim();
+		Assert.Equal("Hold the Line", translation.Text);
 	}
 }

@@ -103,7 +103,7 @@ public class TutorialTests
 	{
 		Text.KeyedTextFromTXTFile file = new Text.KeyedTextFromTXTFile
 		{
-			TextFile = new TextAsset("// Note=not a value\r\n// Values in { and } span lines\r\nTitle=Hold the Line\r\nno key here\r\nBody={\r\nFirst line\r\nSum=2+2\r\n}\r\nAfter=done\r\n")
+			TextFile = new TextAsset("// Note=not a value\r\n// A value opened with { spans lines\r\nTitle=Hold the Line\r\nno key here\r\nBody={\r\nFirst line\r\nSum=2+2\r\n}\r\nAfter=done\r\n")
 		};
 		file.AssureUpdated();
 		Assert.Null(file.Find("// Note"));

@@ -315,7 +315,7 @@ public class Creep : AdvancedMonoBehavior, Weapon.IWeaponTarget
 				return 0;
 			}
 			// Health can go below 0 because cumulative damage may exceed the maximum; IsAlive
-			// treats exactly 0 as still alive.
+			// treats exactly 0 as dead.
 			return 1 - Damage.CurrentModel.NormalizedMaximumCumulativeDamage;
 		}
 	}
@@ -366,9 +366,8 @@ public class Creep : AdvancedMonoBehavior, Weapon.IWeaponTarget
 	{
 		get
 		{
-			// This is true while NormalizedHealth >= 0, so a creep at exactly full damage still
-			// counts as alive.
-			return NormalizedHealth >= 0;
+			// This is true while NormalizedHealth > 0, so a creep at exactly full damage is dead.
+			return NormalizedHealth > 0;
 		}
 	}
 

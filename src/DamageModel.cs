@@ -113,8 +113,7 @@ public class DamageModel
                 (int)(max),
                 GameManager.FontSizeNormal, percent);
 
-            // The next-level values are shown only if they differ. The callers pass the same
-            // object as both receiver and destination, so that line does not appear from them.
+            // The next-level values are shown only if they differ.
             if (upgradeDest.Minimum != Minimum || upgradeDest.Maximum != Maximum)
             {
                 Global.GUIColorize(Color.white * 1.35f, () =>
@@ -227,11 +226,11 @@ public class DamageModel
 
     public void OnGUIForTooltip(DamageModel upgradeModel)
     {
-        upgradeModel.Impact.OnGUIForTooltip("Impact Damage", upgradeModel.Impact);
-        upgradeModel.Piercing.OnGUIForTooltip("Piercing Damage", upgradeModel.Piercing);
-        upgradeModel.Uncategorized.OnGUIForTooltip("Damage", upgradeModel.Uncategorized);
-        upgradeModel.Stun.OnGUIForTooltip("Stun", upgradeModel.Stun);
-        upgradeModel.Temperature.OnGUIForTooltip(ReverseTemperature ? "Cold" : "Heat", upgradeModel.Temperature);
+        Impact.OnGUIForTooltip("Impact Damage", upgradeModel.Impact);
+        Piercing.OnGUIForTooltip("Piercing Damage", upgradeModel.Piercing);
+        Uncategorized.OnGUIForTooltip("Damage", upgradeModel.Uncategorized);
+        Stun.OnGUIForTooltip("Stun", upgradeModel.Stun);
+        Temperature.OnGUIForTooltip(ReverseTemperature ? "Cold" : "Heat", upgradeModel.Temperature);
 
     }
 

@@ -56,8 +56,8 @@ public class DamageModelComponent : MonoBehaviour {
 		// model.
 		var modelForTooltip = (DamageModel) this;
 		if(forUpgrade) modelForTooltip = NextTierModel;
-		modelForTooltip.DisplayNumbersAsPercentage = DisplayNumbersAsPercentage;
-		// The current model draws the tooltip and is handed the model to show, which is the
+		modelForTooltip.DisplayNumbersAsPercentage = CurrentModel.DisplayNumbersAsPercentage = DisplayNumbersAsPercentage;
+		// The current model draws its values and is handed the model to compare, which is the
 		// next-tier model when forUpgrade is true.
 		CurrentModel.OnGUIForTooltip(modelForTooltip);
 	}

@@ -314,9 +314,10 @@ public class PathWavesManager
 			{
 				WaveFormationIndexToSpawnNext = 0;
 				FormationsInWave = new List<SpawnedObjectInfo>();
-				// The spawn list is gathered and timed before Spawner is assigned. PathWave must
-				// be non-null here or this call throws.
-				this.PathWave.GatherSpawnInfo(spawner, FormationsInWave, false);
+				// The spawn list is gathered and timed before Spawner is assigned; a wave without a
+				// PathWave spawns nothing.
+				if ( this.PathWave )
+					this.PathWave.GatherSpawnInfo(spawner, FormationsInWave, false);
 
 				owner.PrepareForSpawning(FormationsInWave, spawner,false, waveIndex);
 

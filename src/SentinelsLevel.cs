@@ -43,10 +43,9 @@ public class SentinelsLevel : AdvancedMonoBehavior, Structure.IManagement, Tempo
                             Creep creep = go.GetComponent<Creep>();
                             if (creep)
                             {
-                                // Assumes the creep recorded what killed it and that it maps to a
-                                // structure; the result is used without a check.
+                                // A killer that maps to no structure gives no buff.
                                 Structure killStructure = Structure.Get(creep.ThingThatKilledMe);
-                                if (killStructure.BuffOnKill.IsActive)
+                                if (killStructure && killStructure.BuffOnKill.IsActive)
                                 {
                                     // Buff duration grows with the damage the creep could take and
                                     // shrinks with its power; e.g. 200 cumulative damage, scale

@@ -163,19 +163,15 @@ public class StructurePlacementHandler : AdvancedMonoBehavior
     }
 	
 	internal List<Structure> BuildableStructures {get {
-        if (_BuildableStructures.Count == 0 && !BuildingStructureList)
+        if (_BuildableStructures.Count == 0 && _SingleBlockBuildableStructures.Count == 0 && !BuildingStructureList)
         {
             InternalGatherBuildableStructures();
         }
         return _BuildableStructures;
     }}
 	
-	/// <summary>
-	/// The emptiness check looks at the multi-block list, so if only single-block structures exist
-	/// the gather runs again on every access.
-	/// </summary>
 	internal List<Structure> SingleBlockBuildableStructures {get {
-        if (_BuildableStructures.Count == 0 && !BuildingStructureList)
+        if (_BuildableStructures.Count == 0 && _SingleBlockBuildableStructures.Count == 0 && !BuildingStructureList)
         {
             InternalGatherBuildableStructures();
         }

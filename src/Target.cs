@@ -17,8 +17,8 @@ public class Target : AdvancedMonoBehavior {
 		return (position - AimPosition).magnitude < IsHittingRange;
 	}
 	
-	void Awake() {
-		// Removing before adding keeps the shared list free of duplicates if Awake runs again for
+	void OnEnable() {
+		// Removing before adding keeps the shared list free of duplicates if OnEnable runs again for
 		// the same component.
 		TargetAquire.AllPossibleTargets.Remove(this);
 		TargetAquire.AllPossibleTargets.Add(this);

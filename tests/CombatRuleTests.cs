@@ -202,6 +202,9 @@ public class CombatRuleTests
 		Target far = Creep("Far", EUnitSize.Boss, 25);
 		Target flyer = Creep("Flyer", EUnitSize.Large, 2, air: true);
 		small.IsPriorityTarget = true;
+		// A target switched off and on again is registered again.
+		medium.enabled = false;
+		medium.enabled = true;
 
 		aquire.GatherTargets();
 
@@ -269,6 +272,29 @@ public class CombatRuleTests
 		Assert.Equal(1, damage.CurrentTier);
 		Assert.Equal(2 * GameManager.Singleton.DamageTierScaler.Scaler(1), damage.CurrentModel.Piercing.Minimum, 1e-4f);
 		Assert.True(damage.CurrentModel.Piercing.Minimum > 2);
+
+		Player.AddLevel("Empty", () => { });
+		Application.LoadLevel("Empty");
+		Player.Frame();
+	}
+
+	[Fact]
+	public void MicroStructuresAloneAreGatheredOnceAndNotCopiedAgainOnEachRead()
+	{
+		System.Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", System.IO.Path.GetTempFileName());
+		System.Type.GetType("Scenes, example").GetMethod("Register").Invoke(null, null);
+		Application.LoadLevel("Level1");
+		for (int i = 0; i < 3; i++) Player.Frame();
+		// The commanders' turrets and structures come a wave later; only their micro structures are gathered.
+		foreach (Commander c in SentinelsLevel.Running.Commanders) c.Availability.TurretWaveOffset = c.Availability.StructuresWaveOffset = 1;
+		StructurePlacementHandler builder = StructurePlacementHandler.Singleton;
+		builder.RebuildBuildableStructuresList();
+		int gathered = builder.SingleBlockBuildableStructures.Count;
+
+		Assert.Equal(2, gathered);
+		Assert.Equal(gathered, builder.SingleBlockBuildableStructures.Count);
+		Assert.Equal(gathered, builder._SingleBlockBuildableStructuresPrefabs.Count);
+		Assert.Empty(builder.BuildableStructures);
 
 		Player.AddLevel("Empty", () => { });
 		Application.LoadLevel("Empty");

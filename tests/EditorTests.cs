@@ -29,6 +29,14 @@ public class EditorTests
 	}
 
 	[Fact]
+	public void ASpawnerAddedWithoutAWaveSpawnsNothingAndTheOthersWalkAtGo()
+	{
+		string output = Host.Run(Level1 + NewSpawner + "button GoIcon;frames 150;where Crawler;quit");
+		Assert.DoesNotContain("exception", output);
+		Assert.Contains("CrawlerSmall on FN Node1 path GroundPath", After(output, "where"));
+	}
+
+	[Fact]
 	public void AnInternalWaveCreatedForASpawnerTakesTheFormationAdded()
 	{
 		string output = Host.Run(Level1 + NewSpawner + "button Wave 1, Difficulty 0;button Create Internal Wave;button Add Formation Block;button Add Formation;"

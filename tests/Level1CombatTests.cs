@@ -51,8 +51,9 @@ public class Level1CombatTests
 		string output = Host.Run(Start + "button GatlingTurretIcon;point 0.5 0 0.5;frames 2;button ToolUpgradeIcon;mouse 524 401;frames 20;screen;"
 			+ "point 0.5 0 0.5;frames 2;mouse 0 0;frames 2;mouse 524 401;frames 20;screen;quit");
 		string[] screens = Host.Screens(output);
+		// The current damage (2 to 4), then the next level's (2.4 to 4.8).
 		Assert.Contains("label: Gatling Turret\n  label: Targets Air and Ground units\n  label: Bullets Per Magazine:\n  label:  10\n"
-			+ "  label: Piercing Damage:\n  label:  2 - 4\n  label: Upgrade cost:\n  label:  $100\n", screens[0]);
+			+ "  label: Piercing Damage:\n  label:  2 - 4\n  label: , Next Level:\n  label:  2 - 4\n  label: Upgrade cost:\n  label:  $100\n", screens[0]);
 		Assert.Contains("label: Gatling Turret MK 2\n", screens[1]);
 		Assert.DoesNotContain("exception", output);
 	}

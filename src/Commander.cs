@@ -561,11 +561,11 @@ public class Commander : AdvancedMonoBehavior
 				foreach (UIElement element in HUDElementsMousingOver)
 				{
 					// A right-click release over the panel while an action is in progress fires
-					// the energy special.
+					// the energy special once its wave has come.
 					if (Input.GetMouseButtonUp(1))
 						wasClicked = true;
 				}
-				if (wasClicked)
+				if (wasClicked && IsEnergySpecialAvailable)
 				{
 					EnergySpecialAbility.AttemptActivate(this);
 				}

@@ -203,12 +203,15 @@ public class ParticlePhysicsProjectileGun : Weapon
             return false;
         }
 
-        BulletHitSpawner.Emit(hit.point, Vector3.zero,
-                              BulletHitSpawner.maxSize,
-                              BulletHitSpawner.maxEnergy,
-                              Color.white
+        if (BulletHitSpawner)
+        {
+            BulletHitSpawner.Emit(hit.point, Vector3.zero,
+                                  BulletHitSpawner.maxSize,
+                                  BulletHitSpawner.maxEnergy,
+                                  Color.white
 
-            );
+                );
+        }
 
         if (hit.rigidbody)
         {

@@ -115,14 +115,21 @@ public class RobsParticleAnimator : AdvancedMonoBehavior
                 // The ray covers this frame's travel, from the previous position to the current
                 // one.
                 var set_velocity = allParticles[i].velocity * Time.deltaTime;
+                Vector3 position = allParticles[i].position;
+                if (!particleEmitter.useWorldSpace)
+                {
+                    // Local-space particles are cast from where they are in the world.
+                    position = transform.localToWorldMatrix.MultiplyPoint(position);
+                    set_velocity = transform.localToWorldMatrix.MultiplyVector(set_velocity);
+                }
                 RaycastHit[] hit;
                 if (CastSphereSize > 0)
                 {
-                    hit = Physics.SphereCastAll(allParticles[i].position - set_velocity, CastSphereSize, set_velocity, set_velocity.magnitude);
+                    hit = Physics.SphereCastAll(position - set_velocity, CastSphereSize, set_velocity, set_velocity.magnitude);
                 }
                 else
                 {
-                    hit = Physics.RaycastAll(allParticles[i].position - set_velocity, set_velocity, set_velocity.magnitude);
+                    hit = Physics.RaycastAll(position - set_velocity, set_velocity, set_velocity.magnitude);
                 }
                 bool success = false;
 
@@ -143,7 +150,7 @@ public class RobsParticleAnimator : AdvancedMonoBehavior
                     }
                     if (success)
                     {
-                        allParticles[i].position = h.point;
+                        allParticles[i].position = particleEmitter.useWorldSpace ? h.point : transform.worldToLocalMatrix.MultiplyPoint(h.point);
                         // Zero energy makes the emitter drop the particle after snapping it to the
                         // hit point.
                         allParticles[i].energy = 0;

@@ -30,7 +30,7 @@ public class TargetAquireWhackAMoleStyle : TargetAquire
 		base.GatherTargets();
 		
 		// Rebuilt from the current gathered set, so known targets keep their timers and meters and
-		// targets no longer gathered leave the map.
+		// targets no longer gathered leave the map, their meters shut down.
 		Dictionary<Target, TargetInfo> NewTargetInfos = new Dictionary<Target, TargetInfo>();
 		
 		foreach (Target target in GatheredTargets)
@@ -42,6 +42,14 @@ public class TargetAquireWhackAMoleStyle : TargetAquire
 			else
 			{
 				NewTargetInfos.Add(target, TargetInfos[target]);
+			}
+		}
+		
+		foreach (KeyValuePair<Target, TargetInfo> pair in TargetInfos)
+		{
+			if (!NewTargetInfos.ContainsKey(pair.Key))
+			{
+				pair.Value.Shutdown();
 			}
 		}
 		
@@ -59,6 +67,10 @@ public class TargetAquireWhackAMoleStyle : TargetAquire
 				if (TargetInfos[t1].UserAimQuality > TargetInfos[t2].UserAimQuality)
 				{
 					return -1;
+				}
+				if (TargetInfos[t1].UserAimQuality == TargetInfos[t2].UserAimQuality)
+				{
+					return 0;
 				}
 				return 1;
 			}
@@ -192,11 +204,6 @@ public class TargetAquireWhackAMoleStyle : TargetAquire
 		public void Shutdown ()
 		{
 			Destroy(TargetQualityHUDElement);
-		}
-		
-		~TargetInfo ()
-		{
-			Shutdown();
 		}
 	}
 }

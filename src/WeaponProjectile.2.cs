@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 using LandaVel;
@@ -330,7 +331,9 @@ public class WeaponProjectile : LandaVel.AdvancedMonoBehavior
 			// Accelerate in the current direction
 			velocity += projectileDirection * Acceleration * Time.deltaTime;
 
-			// Clamp missile speed
+			// Clamp missile speed, keeping the direction of the new velocity
+			speed = velocity.magnitude;
+			if ( speed != 0 ) NormalizedVelocity = velocity / speed;
 			if ( speed < MinimumVelocity ) 
 			{
 				 velocity =NormalizedVelocity * MinimumVelocity;
@@ -358,6 +361,8 @@ public class WeaponProjectile : LandaVel.AdvancedMonoBehavior
 		// A BlastRadius of zero would divide by zero in the falloff below; Detonate only calls
 		// this when the radius is above zero.
 		colliders = Physics.OverlapSphere( blastPosition, BlastRadius );
+		// A body of several colliders is blasted once
+		List<Rigidbody> blastedBodies = new List<Rigidbody>( );
 
 		foreach ( Collider c in colliders )
 		{
@@ -365,8 +370,9 @@ public class WeaponProjectile : LandaVel.AdvancedMonoBehavior
 			if ( !c ) continue;
 
 			// Apply force and damage to everything with a rigidbody
-			if ( c.rigidbody )
+			if ( c.rigidbody && !blastedBodies.Contains( c.rigidbody ) )
 			{
+				blastedBodies.Add( c.rigidbody );
 				// Apply mover if appropriate
 				if ( MoverToApply )
 				{

@@ -153,13 +153,13 @@ public class WeaponReaction : LandaVel.AdvancedMonoBehavior, Trigger.IPulse
 		float activationTime = 0;
 
 		// Check for a target requirement
-		if ( !target && !IsTargetRequirementMet( target ) ) run = false;
+		if ( !IsTargetRequirementMet( target ) ) run = false;
 
 		// All weapons should fire based on the settings or only specific weapons
 		bool fireAllWeapons = false;
         
 		// If weapons are specified, only specified weapons should fire
-		if ( WeaponsToFire.Count > 0 )
+		if ( run && WeaponsToFire.Count > 0 )
 		{
             // Disable running anywhere unless a weapon is ready 
             run = false;

@@ -178,6 +178,103 @@ public class CombatRuleTests
 	}
 
 	[Fact]
+	public void ParticleGunBulletsHitABodyAheadWithoutAHitSpawnerFromAWorldOrLocalSpaceEmitter()
+	{
+		foreach (bool worldSpace in new[] { true, false })
+		{
+			ParticlePhysicsProjectileGun gun = Instance<ParticlePhysicsProjectileGun>(g =>
+			{
+				g.BulletEmitter = g.GetComponentInChildren<ParticleEmitter>();
+				Player.BuildingAssets = true;
+				g.BulletEmitter.gameObject.AddComponent<RobsParticleAnimator>();
+				Player.BuildingAssets = false;
+				g.BulletEmitter.useWorldSpace = worldSpace;
+				g.FiringEmitters = new ParticleEmitter[0];
+				g.BulletAngleVariation = 0;
+				g.ProjectilesAvailablePerCycle.ValueMax = 3;
+			});
+			// Away from the world's origin, so local positions taken for world ones miss.
+			gun.transform.root.position = new Vector3(20, 0, 0);
+			GameObject body = new GameObject("Body", typeof(Collider), typeof(Rigidbody), typeof(HitRecorder));
+			body.rigidbody.isKinematic = true;
+			body.transform.position = new Vector3(20, 0, 10);
+			Player.Frame();
+
+			gun.Fire();
+			for (int i = 0; i < 60; i++) Player.Frame();
+
+			Assert.Equal(3, body.GetComponent<HitRecorder>().Times.Count);
+			Object.DestroyImmediate(body);
+			Object.DestroyImmediate(gun.transform.root.gameObject);
+		}
+	}
+
+	[Fact]
+	public void ASeekingShellAtItsTopSpeedTurnsEveryStepAndItsBlastHitsABodyOfTwoCollidersOnce()
+	{
+		Player.BuildingAssets = true;
+		GameObject prefab = new GameObject("Shell", typeof(Rigidbody), typeof(WeaponProjectile), typeof(DamageModelComponent));
+		prefab.rigidbody.useGravity = false;
+		WeaponProjectile p = prefab.GetComponent<WeaponProjectile>();
+		p.Audio = new InternalAudioEmitter();
+		p.MinimumVelocity = 8;
+		p.MaximumVelocity = 15;
+		p.Acceleration = 20;
+		p.Deceleration = 0;
+		p.LaunchVelocityMultiplierOfMaximimum = 1;
+		p.BlastRadius = 3;
+		p.DetonationObjects = new GameObject[0];
+		Player.BuildingAssets = false;
+		WeaponProjectile shell = ((GameObject)Object.Instantiate(prefab)).GetComponent<WeaponProjectile>();
+		GameObject target = new GameObject("Target", typeof(Target), typeof(HitRecorder));
+		target.transform.position = new Vector3(10, 0, 10);
+		shell.SeekerTarget = target.GetComponent<Target>();
+		shell.WeaponTargetInterface = target.GetComponent<HitRecorder>();
+		shell.Launch();
+
+		// Launched at 15 along z toward a target 45 degrees aside, it turns 0.4 of its speed a step: past 25 degrees in
+		// 30 steps.
+		for (int i = 0; i < 18; i++) Player.Frame();
+		Vector3 v = shell.rigidbody.velocity;
+		Assert.InRange(Mathf.Atan2(v.x, v.z) * Mathf.Rad2Deg, 25f, 45f);
+		Assert.InRange(v.magnitude, 14.99f, 15.01f);
+
+		GameObject body = new GameObject("Body", typeof(Collider), typeof(MeshCollider), typeof(Rigidbody), typeof(HitRecorder));
+		body.rigidbody.isKinematic = true;
+		body.transform.position = shell.transform.position + new Vector3(1, 0, 0);
+		shell.Detonate();
+		Assert.Single(body.GetComponent<HitRecorder>().Times);
+		foreach (GameObject go in new[] { shell.gameObject, target, body }) Object.DestroyImmediate(go);
+	}
+
+	[Fact]
+	public void AReactionFiresItsIdleWeaponOnlyAtATargetThatMeetsItsRequirement()
+	{
+		Weapon weapon = Instance<Weapon>(w => w.WarmupTime = 1);
+		WeaponReaction reaction = new GameObject("Reaction", typeof(WeaponReaction)).GetComponent<WeaponReaction>();
+		reaction.ActivateOnWeaponKill = true;
+		reaction.WeaponsToFire.Add(weapon);
+		Target creep = new GameObject("Creep", typeof(Target)).GetComponent<Target>();
+		Player.Frame();
+		bool Fires(WeaponReaction.ETargetRequirementForActivation requirement, Target target)
+		{
+			reaction.TargetRequirementForActivation = requirement;
+			((Trigger.IPulse)reaction).Pulse(Weapon.OnWeaponKilledTarget, null, target);
+			bool fired = weapon.State != Weapon.EState.Waiting;
+			weapon.GoToState(Weapon.EState.Waiting);
+			return fired;
+		}
+
+		Assert.True(Fires(WeaponReaction.ETargetRequirementForActivation.RequireLivingTarget, creep));
+		Assert.False(Fires(WeaponReaction.ETargetRequirementForActivation.RequireTarget, null));
+		// A dead creep's target is disabled.
+		creep.enabled = false;
+		Assert.True(Fires(WeaponReaction.ETargetRequirementForActivation.RequireTarget, creep));
+		Assert.False(Fires(WeaponReaction.ETargetRequirementForActivation.RequireLivingTarget, creep));
+		foreach (Component c in new Component[] { weapon.transform.root, reaction, creep }) Object.DestroyImmediate(c.gameObject);
+	}
+
+	[Fact]
 	public void TargetsInRangeOfTheAllowedKindsAreGatheredPriorityFirstThenLargest()
 	{
 		TargetAquire aquire = new GameObject("Sentry", typeof(TargetAquire)).GetComponent<TargetAquire>();

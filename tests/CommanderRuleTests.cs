@@ -6,7 +6,7 @@ using Xunit;
 public class CommanderRuleTests
 {
 	[Fact]
-	public void WhackAMoleShowsAMeterOnEachTargetInRangeAfterItsDelayAndOrdersTheBestAimedFirst()
+	public void WhackAMoleShowsAMeterOnEachTargetInRangeAfterItsDelayAndOrdersTheBestAimedFirstAndDropsTheMeterOutOfRange()
 	{
 		GameObject cam = new GameObject("View", typeof(Camera));
 		cam.tag = "MainCamera";
@@ -41,6 +41,12 @@ public class CommanderRuleTests
 		}
 		Assert.False(early);
 		Assert.True(asideShown && centredShown);
+
+		// A target that leaves range while its meter shows loses the meter.
+		for (int i = 0; i < 25 * 30 && aside.transform.childCount == 0; i++) Player.Frame();
+		aside.transform.position = new Vector3(3, 0, 30);
+		Player.Frame();
+		Assert.Equal(0, aside.transform.childCount);
 		foreach (Component c in new Component[] { aquire, aside, centred, far, cam.transform }) Object.DestroyImmediate(c.gameObject);
 	}
 }

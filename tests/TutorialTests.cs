@@ -25,6 +25,17 @@ public class TutorialTests
 	}
 
 	[Fact]
+	public void AlphasEnergySpecialWaitsForTheWaveTheTutorialGivesIt()
+	{
+		string output = Host.Run(ToTutorial + "button Ok;" + BuildAndGo.Replace("frames 5;", "frames 5;button Ok;")
+			+ "button TimeFastest;frames 400;button TimeNormal;frames 30;rightclick CommanderPanelAnchor1/CommanderPanel(Clone);frames 3;screen;quit");
+		// At wave 2 Alpha holds the energy the special costs, which comes at wave 3: the right click on its panel does nothing.
+		Assert.Contains("text WaveTextDisplay: 2 of 3\n", Screens(output, 1));
+		Assert.Matches(@"bar CommanderPanelAnchor1/CommanderPanel\(Clone\)/EnergyStatusBar: 0\.[5-9]", Screens(output, 1));
+		Assert.DoesNotContain("Applying boost", output);
+	}
+
+	[Fact]
 	public void TutorialWaitsForOkBetweenPopupsAndGoesContinuousAtItsWave()
 	{
 		string output = Host.Run(ToTutorial + "button Ok;" + BuildAndGo.Replace("frames 5;", "frames 5;button Ok;") + "frames 760;screen;button Ok;frames 2;screen;quit");

@@ -194,7 +194,7 @@ public class ParticlePhysicsProjectileGun : Weapon
 
     /// <summary>
     /// Returning false lets the particle pass through excluded colliders. Otherwise a hit effect
-    /// spawns, and rigidbodies are pushed away from the gun and damaged.
+    /// spawns if there is a hit spawner, and rigidbodies are pushed away from the gun and damaged.
     /// </summary>
     private bool WorldCollisionDelegate(RobsParticleAnimator animator, RaycastHit hit, ref Particle particle)
     {

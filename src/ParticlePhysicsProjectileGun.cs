@@ -194,7 +194,7 @@ public class ParticlePhysicsProjectileGun : Weapon
 
     /// <summary>
     /// Returning false lets the particle pass through excluded colliders. Otherwise a hit effect
-    /// spawns, and rigidbodies are pushed away from the gun and damaged.
+    /// spawns if there is a hit spawner, and rigidbodies are pushed away from the gun and damaged.
     /// </summary>
     private bool WorldCollisionDelegate(RobsParticleAnimator animator, RaycastHit hit, ref Particle particle)
     {
@@ -203,12 +203,15 @@ public class ParticlePhysicsProjectileGun : Weapon
             return false;
         }
 
-        BulletHitSpawner.Emit(hit.point, Vector3.zero,
-                              BulletHitSpawner.maxSize,
-                              BulletHitSpawner.maxEnergy,
-                              Color.white
+        if (BulletHitSpawner)
+        {
+            BulletHitSpawner.Emit(hit.point, Vector3.zero,
+                                  BulletHitSpawner.maxSize,
+                                  BulletHitSpawner.maxEnergy,
+                                  Color.white
 
-            );
+                );
+        }
 
         if (hit.rigidbody)
         {

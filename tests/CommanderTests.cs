@@ -38,7 +38,7 @@ public class CommanderTests
 	[Fact]
 	public void RightClickOnAlphasPanelSpendsItsEnergyOnAMoraleBoostThatDoublesDamageUntilItEnds()
 	{
-		string output = Host.Run(Start + Gatling + ToWave2 + "rightclick " + Alpha.TrimEnd('/') + ";frames 3;where MoraleBoost;screen;frames 100;screen;frames 300;where MoraleBoost;quit");
+		string output = Host.Run(Start + Gatling + ToWave2 + "frames 90;rightclick " + Alpha.TrimEnd('/') + ";frames 3;where MoraleBoost;screen;frames 100;screen;frames 300;where MoraleBoost;quit");
 		string[] screens = Host.Screens(output);
 		// A fifth of a second for each point of energy held; the cost of 50 is taken from it.
 		float energy = float.Parse(Regex.Match(output, @"Applying boost for ([\d.]+)").Groups[1].Value, CultureInfo.InvariantCulture) / 0.2f;

@@ -338,10 +338,7 @@ public class CombatRuleTests
 	[Fact]
 	public void TierScaledDamageLowersACreepsHealthBarUntilItDiesForScore()
 	{
-		System.Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", System.IO.Path.GetTempFileName());
-		System.Type.GetType("Scenes, example").GetMethod("Register").Invoke(null, null);
-		Application.LoadLevel("Level1");
-		for (int i = 0; i < 3; i++) Player.Frame();
+		Host.Load("Level1");
 		// At the base health multiplier of 1 (Level1 sets 0.15) one bullet leaves the creep alive.
 		SentinelsLevel.Running.CreepBaseHealthMultiplier = 1;
 		GUI.PendingPress = "GoIcon";
@@ -373,18 +370,13 @@ public class CombatRuleTests
 		Assert.True(SentinelsLevel.Running.BountyToAward > 0);
 		Assert.Equal(1, bar.NormalizedValue);
 
-		Player.AddLevel("Empty", () => { });
-		Application.LoadLevel("Empty");
-		Player.Frame();
+		Host.Unload();
 	}
 
 	[Fact]
 	public void AnUpgradeHandsTheNewTierToTheStructuresDamageModel()
 	{
-		System.Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", System.IO.Path.GetTempFileName());
-		System.Type.GetType("Scenes, example").GetMethod("Register").Invoke(null, null);
-		Application.LoadLevel("Level1");
-		for (int i = 0; i < 3; i++) Player.Frame();
+		Host.Load("Level1");
 		Structure gatling = (Structure)Object.Instantiate(SentinelsLevel.Running.Commanders[0].BuildableTurrets[0]);
 		DamageModelComponent damage = gatling.GetComponentInChildren<DamageModelComponent>();
 		Assert.Equal(2, damage.CurrentModel.Piercing.Minimum);
@@ -395,18 +387,13 @@ public class CombatRuleTests
 		Assert.Equal(2 * GameManager.Singleton.DamageTierScaler.Scaler(1), damage.CurrentModel.Piercing.Minimum, 1e-4f);
 		Assert.True(damage.CurrentModel.Piercing.Minimum > 2);
 
-		Player.AddLevel("Empty", () => { });
-		Application.LoadLevel("Empty");
-		Player.Frame();
+		Host.Unload();
 	}
 
 	[Fact]
 	public void MicroStructuresAloneAreGatheredOnceAndNotCopiedAgainOnEachRead()
 	{
-		System.Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", System.IO.Path.GetTempFileName());
-		System.Type.GetType("Scenes, example").GetMethod("Register").Invoke(null, null);
-		Application.LoadLevel("Level1");
-		for (int i = 0; i < 3; i++) Player.Frame();
+		Host.Load("Level1");
 		// The commanders' turrets and structures come a wave later; only their micro structures are gathered.
 		foreach (Commander c in SentinelsLevel.Running.Commanders) c.Availability.TurretWaveOffset = c.Availability.StructuresWaveOffset = 1;
 		StructurePlacementHandler builder = StructurePlacementHandler.Singleton;
@@ -418,18 +405,13 @@ public class CombatRuleTests
 		Assert.Equal(gathered, builder._SingleBlockBuildableStructuresPrefabs.Count);
 		Assert.Empty(builder.BuildableStructures);
 
-		Player.AddLevel("Empty", () => { });
-		Application.LoadLevel("Empty");
-		Player.Frame();
+		Host.Unload();
 	}
 
 	[Fact]
 	public void KillsCountTheirStatsForThePortalOnlyOnceItIsConnected()
 	{
-		System.Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", System.IO.Path.GetTempFileName());
-		System.Type.GetType("Scenes, example").GetMethod("Register").Invoke(null, null);
-		Application.LoadLevel("Level1");
-		for (int i = 0; i < 3; i++) Player.Frame();
+		Host.Load("Level1");
 		GUI.PendingPress = "GoIcon";
 		for (int i = 0; i < 300 && Object.FindObjectsOfType(typeof(Creep)).Length < 2; i++) Player.Frame();
 		Creep[] creeps = Object.FindObjectsOfType(typeof(Creep)).Cast<Creep>().ToArray();
@@ -459,8 +441,6 @@ public class CombatRuleTests
 			portal.SendMessage("OnKongregateAPILoaded", "0||");
 		}
 
-		Player.AddLevel("Empty", () => { });
-		Application.LoadLevel("Empty");
-		Player.Frame();
+		Host.Unload();
 	}
 }

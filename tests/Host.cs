@@ -27,6 +27,22 @@ static class Host
 		}
 	}
 
+	/// Loads the scene in this process as the host registers it and runs its first three frames; Unload leaves it.
+	public static void Load(string scene)
+	{
+		Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", System.IO.Path.GetTempFileName());
+		Type.GetType("Scenes, example").GetMethod("Register").Invoke(null, null);
+		UnityEngine.Application.LoadLevel(scene);
+		for (int i = 0; i < 3; i++) UnityEngine.Player.Frame();
+	}
+
+	public static void Unload()
+	{
+		UnityEngine.Player.AddLevel("Empty", () => { });
+		UnityEngine.Application.LoadLevel("Empty");
+		UnityEngine.Player.Frame();
+	}
+
 	/// The lines of the last `screen` printout.
 	public static string LastScreen(string output) { return output.Substring(output.LastIndexOf("screen:")); }
 

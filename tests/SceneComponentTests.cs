@@ -137,10 +137,7 @@ public class SceneComponentTests
 	[Fact]
 	public void ALightHitWhileTheVehicleIsOutOfControlLeavesItOutOfControl()
 	{
-		System.Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", System.IO.Path.GetTempFileName());
-		System.Type.GetType("Scenes, example").GetMethod("Register").Invoke(null, null);
-		Application.LoadLevel("Vehicle");
-		for (int i = 0; i < 3; i++) Player.Frame();
+		Host.Load("Vehicle");
 		Vehicle vehicle = (Vehicle)Object.FindObjectOfType(typeof(Vehicle));
 		vehicle.ControlLossTime = 1;
 		// A crate just ahead, met at 5 units a second: an impact too light to take control on its own.
@@ -149,8 +146,6 @@ public class SceneComponentTests
 		for (int i = 0; i < 6; i++) Player.Frame();
 		Assert.False(vehicle.IsInControl);
 
-		Player.AddLevel("Empty", () => { });
-		Application.LoadLevel("Empty");
-		Player.Frame();
+		Host.Unload();
 	}
 }

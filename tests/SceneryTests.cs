@@ -10,22 +10,6 @@ public class SceneryTests
 {
 	const string ToLevel1 = "frames 3;click BuildPhaseButton;frames 5;";
 
-	/// Loads Level1 in this process as the host registers it and runs its first frames; Unload leaves it.
-	static void LoadLevel1()
-	{
-		System.Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", System.IO.Path.GetTempFileName());
-		System.Type.GetType("Scenes, example").GetMethod("Register").Invoke(null, null);
-		Application.LoadLevel("Level1");
-		for (int i = 0; i < 3; i++) Player.Frame();
-	}
-
-	static void Unload()
-	{
-		Player.AddLevel("Empty", () => { });
-		Application.LoadLevel("Empty");
-		Player.Frame();
-	}
-
 	/// A path through the given points, its nodes as children.
 	static Path PathThrough(params Vector3[] points)
 	{
@@ -56,12 +40,12 @@ public class SceneryTests
 	[Fact]
 	public void WallFramesTileAlongTheirLengthAndOnceUpAFloor()
 	{
-		LoadLevel1();
+		Host.Load("Level1");
 		// The frame strips of the walls a floor high tile 8 times along the 8 long sides and once up.
 		Vector2[] uv = GameObject.Find("FoundationWalls").GetComponent<MeshFilter>().sharedMesh.uv;
 		Assert.Equal(8, System.Linq.Enumerable.Max(uv, u => u.x), 3);
 		Assert.Equal(1, System.Linq.Enumerable.Max(uv, u => u.y), 3);
-		Unload();
+		Host.Unload();
 	}
 
 	[Fact]
@@ -148,7 +132,7 @@ public class SceneryTests
 	[Fact]
 	public void LodSwitchBetweenPrefabsWithoutClipsReplacesTheInstance()
 	{
-		LoadLevel1();
+		Host.Load("Level1");
 		Player.BuildingAssets = true;
 		LODObjectSwitcher rock = new LODObjectSwitcher { Objects = new LODObjectSwitcher.LODObject[2] };
 		for (int i = 0; i < 2; i++)
@@ -160,7 +144,7 @@ public class SceneryTests
 		Player.Frame();
 		Assert.False(first);
 		Assert.True(rock.CurrentObjectInstance);
-		Unload();
+		Host.Unload();
 	}
 
 	static Matrix4x4 Matrix(System.Action<ColorCorrectionMatrixHandler> settings)

@@ -88,7 +88,7 @@ static partial class Program
 	static void Pixel(string[] a)
 	{
 		Texture t = Object.FindObjectsOfTypeIncludingAssets(typeof(Value)).Cast<Value>().SelectMany(v => v.MapToTextures).Select(m => m.TargetTexture)
-			.Concat(Object.FindObjectsOfType(typeof(Texture2DProcessor)).Cast<Texture2DProcessor>().Select(p => (Texture)p.TargetImage)).FirstOrDefault(x => x && x.name == a[0]);
+			.Concat(Object.FindObjectsOfType(typeof(Texture2DProcessor)).Cast<Texture2DProcessor>().Select(p => p.TargetImage)).FirstOrDefault(x => x && x.name == a[0]);
 		if (!t) { Console.WriteLine("no texture " + a[0]); return; }
 		int x0 = int.Parse(a[1]), y0 = int.Parse(a[2]);
 		Color c = t is Cubemap ? ((Cubemap)t).GetPixel((CubemapFace)Enum.Parse(typeof(CubemapFace), a[3]), x0, y0) : ((Texture2D)t).GetPixel(x0, y0);

@@ -424,8 +424,7 @@ public class Commander : AdvancedMonoBehavior
 		// This assumes the wave is still in the future. A value of 1 reads as "next wave", and 0
 		// or less gives "in 0 waves" or a negative count.
 		int wavesTilAvailable = waveAvailable - SentinelsLevel.Running.Wave;
-		string availabilityStr = ((wavesTilAvailable == 1) ? "next wave" : "in " + wavesTilAvailable + " waves");
-		return availabilityStr;
+		return (wavesTilAvailable == 1) ? "next wave" : "in " + wavesTilAvailable + " waves";
 	}
 
 	private void TooltipShowCommanderTurretInfo()
@@ -611,7 +610,7 @@ public class Commander : AdvancedMonoBehavior
 					Debug.Log("RClicked on " + structure);
 					GameObject structureObject = InstantiateAsChild(structure.gameObject, CommanderTurret.gameObject);
 					SentinelsLevel.CurrentTurretBeingControlled = structureObject.GetComponent<TurretController>();
-					LandaVelLightTarget mwTarget = structureObject.gameObject.Assure<LandaVelLightTarget>();
+					structureObject.Assure<LandaVelLightTarget>();
 					SentinelsLevel.CurrentTurretBeingControlled.Activate(Camera.main, structure);
 					StructurePlacementHandler.Singleton.ClearTool();
 

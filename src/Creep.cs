@@ -710,8 +710,7 @@ public class Creep : AdvancedMonoBehavior, Weapon.IWeaponTarget
 		float damageScale = attackInfo.DamageScale;
 		damageScale *= TemporaryBuff.GetDamageScale(attackInfo);
 
-		float origNormHealth = NormalizedHealth;
-		int origHealth = (int)Damage.CurrentModel.CumulativeDamage;
+		int origDamage = (int)Damage.CurrentModel.CumulativeDamage;
 
 
 		Damage.CurrentModel.AddToThisAsDamage(damage.CurrentModel, damageScale);
@@ -741,9 +740,9 @@ public class Creep : AdvancedMonoBehavior, Weapon.IWeaponTarget
 
 
 
-		// This is damage dealt by this hit, not health remaining, truncated to an integer.
-		int newHealth = (int)cumuDamage - origHealth;
-		if (newHealth > 0)
+		// This is damage dealt by this hit, truncated to an integer.
+		int damageDealt = (int)cumuDamage - origDamage;
+		if (damageDealt > 0)
 		{
 			float size = Scale * 0.7f;
 			float timeScale = 1.7f;
@@ -751,7 +750,7 @@ public class Creep : AdvancedMonoBehavior, Weapon.IWeaponTarget
 			// Larger hits relative to Power make popups bigger, slower and brighter. For example,
 			// with damage 10 and Power 1, the factor is 100 and the size is multiplied by about
 			// 2.5.
-			float powerSlowDown = newHealth / Power * 10;
+			float powerSlowDown = damageDealt / Power * 10;
 			size *= Mathf.Pow(powerSlowDown, 0.2f);
 			timeScale /= Mathf.Pow(powerSlowDown, 0.16f);
 
@@ -770,7 +769,7 @@ public class Creep : AdvancedMonoBehavior, Weapon.IWeaponTarget
 
 			GameObject o = GameManager.Singleton.DisplayPopupText(transform.position,
 				color,
-				Global.FormatForScore(newHealth),
+				Global.FormatForScore(damageDealt),
 				prefab);
 
 			o.transform.localScale = VectorMultiply(new Vector3(size, size, size), o.transform.localScale);
@@ -930,7 +929,6 @@ public class Creep : AdvancedMonoBehavior, Weapon.IWeaponTarget
 
 		if (TempCheckActive)
 		{
-			float cumulativeDamage = CurrentDamageModel.MaximumCumulativeDamage;
 			NormalizedTemperature = CurrentDamageModel.Temperature.Minimum;
 
 			if (NormalizedTemperature < 0)

@@ -35,7 +35,7 @@ public class Foundation : AdvancedMonoBehavior
     {
         get
         {
-            return new List<Structure>((IEnumerable<Structure>)GetComponentsInChildren<Structure>());
+            return new List<Structure>(GetComponentsInChildren<Structure>());
         }
     }
 
@@ -144,9 +144,7 @@ public class Foundation : AdvancedMonoBehavior
     // ------------------------------------
     internal void UpdateStructureNeighbors()
     {
-        List<Structure> structuresBuiltOnThis = StructuresBuiltOnThis;
-
-        foreach (Structure structure in structuresBuiltOnThis)
+        foreach (Structure structure in StructuresBuiltOnThis)
         {
             structure.UpdateStructureNeighbors();
         }

@@ -1271,9 +1271,9 @@ public class PathWavesManager
 	}
 
 
-	internal void FormationSpawned( Spawner pathWave, UnitFormation formation, SpawnedObjectInfo spawnInfo )
+	internal void FormationSpawned( Spawner spawner, UnitFormation formation, SpawnedObjectInfo spawnInfo )
 	{
-		GameObject prefab = pathWave.GetPrefab( spawnInfo.Size );
+		GameObject prefab = spawner.GetPrefab( spawnInfo.Size );
 		float scale = prefab.GetComponent<Creep>().FormationScale;
 
 		formation.gameObject.transform.localScale = new Vector3( scale, scale, scale );
@@ -1288,7 +1288,7 @@ public class PathWavesManager
 		{
 			GameObject newCritter = ( GameObject ) Instantiate( prefab );
 			newCritter.Get<UnitFormationFollower>().Setup( formation, node );
-			newCritter.name = prefab.name + " on FN " + node.name + " path " + pathWave.PathToSpawnFormations.name;
+			newCritter.name = prefab.name + " on FN " + node.name + " path " + spawner.PathToSpawnFormations.name;
 			Creep Creep = newCritter.Get<Creep>();
 			if ( pathFollower )
 			{

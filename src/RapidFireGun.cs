@@ -90,7 +90,7 @@ public class RapidFireGun : Weapon
         }
 
         // Seconds per bullet. For example, a FiringTime of 1 s with 20 rounds gives 0.05 s.
-        float bulletsPerTimePassed = FiringTime/BulletFiredPerCycle;
+        float secondsPerBullet = FiringTime/BulletFiredPerCycle;
 
         while (timePassed < FiringTime)
         {
@@ -112,7 +112,7 @@ public class RapidFireGun : Weapon
                 }
             }
 
-            while (bulletsFired < bulletsFiredPerCycle && bulletsFired*bulletsPerTimePassed < timePassed)
+            while (bulletsFired < bulletsFiredPerCycle && bulletsFired*secondsPerBullet < timePassed)
             {
                 bulletsFired++;
                 FireBullet();

@@ -36,11 +36,9 @@ public class SentinelsLevel : AdvancedMonoBehavior, Structure.IManagement, Tempo
             {
                 case Structure.EEvent.Kill:
                     {
-                        GameObject go = o as GameObject;
-
-                        if (go.GetComponent<Creep>())
+                        if (o.GetComponent<Creep>())
                         {
-                            Creep creep = go.GetComponent<Creep>();
+                            Creep creep = o.GetComponent<Creep>();
                             if (creep)
                             {
                                 // A killer that maps to no structure gives no buff.
@@ -491,8 +489,7 @@ public class SentinelsLevel : AdvancedMonoBehavior, Structure.IManagement, Tempo
 				value /= CreepPowerMultiplierFromBait;
 				// The 0.75 exponent makes bounty grow slower than enemy power; the bait's own
 				// BountyMultiplier then raises it.
-				float final = Mathf.Pow(value, 0.75f) * BountyMultiplier;
-				return final;
+				return Mathf.Pow(value, 0.75f) * BountyMultiplier;
 			}
 		}
 		public float EnemyPowerLevel

@@ -148,7 +148,6 @@ public class SentinelsLevelInfo : ObjectInfo
 	public void OnGUIListBlock(bool isSelected)
 	{
 		float blockSize = UIScaler.X(0.15f);
-		float imageSize = UIScaler.X(0.12f);
 
 		Color tint = Color.white;
 		if (!isSelected)

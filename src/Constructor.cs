@@ -232,16 +232,16 @@ public abstract class Constructor : AdvancedMonoBehavior
 
     /// <summary>
     /// Tangents come from the triangle edges and UV deltas; the mesh must have normals and UVs for
-    /// every vertex. The count is per vertex despite its name.
+    /// every vertex.
     /// </summary>
     public static void CalculateTangents(Mesh mesh)
     {
-        int triangleCount = mesh.vertices.Length;
+        int vertexCount = mesh.vertices.Length;
 
-        Vector4[] tangents = new Vector4[triangleCount];
+        Vector4[] tangents = new Vector4[vertexCount];
 
-        Vector3[] tan1 = new Vector3[triangleCount];
-        Vector3[] tan2 = new Vector3[triangleCount];
+        Vector3[] tan1 = new Vector3[vertexCount];
+        Vector3[] tan2 = new Vector3[vertexCount];
 
         // ------------------------------------
         // resolve each submesh (often only one)
@@ -298,7 +298,7 @@ public abstract class Constructor : AdvancedMonoBehavior
             }
         }
 
-        for (long a = 0; a < triangleCount; ++a)
+        for (long a = 0; a < vertexCount; ++a)
         {
             Vector3 n = mesh.normals[a];
             Vector3 t = tan1[a];
@@ -369,16 +369,16 @@ public abstract class Constructor : AdvancedMonoBehavior
             }
         }
 
-        for (int worker = 0; worker < meshToChange.subMeshCount; worker++)
+        for (int subMesh = 0; subMesh < meshToChange.subMeshCount; subMesh++)
         {
-            int[] triangleOperate = meshToChange.GetTriangles(worker);
+            int[] triangleOperate = meshToChange.GetTriangles(subMesh);
 
             for (int i = 0; i < triangleOperate.Length; i++)
             {
                 triangleOperate[i] = vertToIndex[triangleOperate[i]];
             }
 
-            meshToChange.SetTriangles(triangleOperate, worker);
+            meshToChange.SetTriangles(triangleOperate, subMesh);
         }
     }
 
@@ -500,7 +500,7 @@ public abstract class Constructor : AdvancedMonoBehavior
         {
             // Each delegate may replace the mesh or return null; a null still goes on to the next
             // delegate, so a later one can restore a mesh.
-            ret = (Mesh)compareDelegate(layout.GetBlock(x, y), new Point2DInt(x, y), floor, ret);
+            ret = compareDelegate(layout.GetBlock(x, y), new Point2DInt(x, y), floor, ret);
 
             if (ret == null)
                 continue;

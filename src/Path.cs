@@ -233,7 +233,6 @@ public class Path : AdvancedMonoBehavior
 
     void AdjustByInfluence(ref Vector3 pos,  Transform t1, float influence)
     {
-        Vector3 localPosition = pos-t1.position;
         Vector3 localized = t1.TransformDirection(pos);
         localized = localized + t1.position;
 
@@ -245,7 +244,7 @@ public class Path : AdvancedMonoBehavior
         Keyframe keyframe;
         keyframe = new Keyframe();
 
-        // Not called by the code shown.
+        // This overload is not called; nodes are keyed by the one below.
         float normalizedLerpedTime = Mathf.Lerp(n1.NormalizedPositionOnPath, n2.NormalizedPositionOnPath, lerp);
         keyframe.time = (normalizedLerpedTime);
 
@@ -367,8 +366,6 @@ public class Path : AdvancedMonoBehavior
                 for (int i = 0; i < Nodes.Count; i++)
                 {
                     PathNode node = Nodes[i];
-
-                    float t = node.NormalizedPositionOnPathForShape;
 
                     for (int k = 0; k < (int)ECurveValues.end; k++)
                     {
@@ -496,8 +493,7 @@ public class Path : AdvancedMonoBehavior
         Vector3 pos = GetVector(normalizedTime, Curves[(int)ECurveValues.posX], Curves[(int)ECurveValues.posY], Curves[(int)ECurveValues.posZ]);
         Vector3 rot = GetVector(normalizedTime, Curves[(int)ECurveValues.rotX], Curves[(int)ECurveValues.rotY], Curves[(int)ECurveValues.rotZ]);
 
-        Matrix4x4 trans = Matrix4x4.TRS(pos, Quaternion.Euler(rot), new Vector3(1, 1, 1));
-        return trans;
+        return Matrix4x4.TRS(pos, Quaternion.Euler(rot), new Vector3(1, 1, 1));
     }
 
     /// <summary>
@@ -518,8 +514,7 @@ public class Path : AdvancedMonoBehavior
         Vector3 posAfter = GetVector(normalizedTime+increment, Curves[0], Curves[1], Curves[2]);
         Vector3 pos = GetVector(normalizedTime, Curves[0], Curves[1], Curves[2]);
         // Direction comes from a central difference across 2 times increment of shape time.
-        Matrix4x4 trans = Matrix4x4.TRS(pos, Quaternion.LookRotation(posAfter - posBefore, Vector3.up), new Vector3(1, 1, 1));
-        return trans;
+        return Matrix4x4.TRS(pos, Quaternion.LookRotation(posAfter - posBefore, Vector3.up), new Vector3(1, 1, 1));
     }
 
     /// <summary>
@@ -551,8 +546,7 @@ public class Path : AdvancedMonoBehavior
     {
         AssureCalculateAutomatedStuff();
         normalizedTime = MapToShapeTime(normalizedTime);
-        Vector3 pos = GetVector(normalizedTime, Curves[0], Curves[1], Curves[2]);
-        return pos;
+        return GetVector(normalizedTime, Curves[0], Curves[1], Curves[2]);
     }
 
     /// <summary>

@@ -133,8 +133,7 @@ public class LayoutSurface : AdvancedMonoBehavior
         {
             // Puts the grid's centre on the transform origin, e.g. size 4 gives an anchor of -2,
             // so cells span -2 to 2.
-            Vector3 ret = new Vector3(-(float)LayoutData.SizeX * 0.5f, 0, -(float)LayoutData.SizeY * 0.5f);
-            return ret;
+            return new Vector3(-(float)LayoutData.SizeX * 0.5f, 0, -(float)LayoutData.SizeY * 0.5f);
         }
     }
 

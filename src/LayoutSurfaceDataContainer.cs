@@ -59,7 +59,7 @@ public class LayoutSurfaceDataContainer
     [SerializeField]
     Byte2DArray BlockIndiciesArray = new Byte2DArray();
     /// <summary>
-    /// Not read anywhere shown; the real size comes from BlockIndiciesArray.
+    /// Not read anywhere; the real size comes from BlockIndiciesArray.
     /// </summary>
     int _SizeX=5, _SizeY = 5;
 

@@ -72,7 +72,7 @@ public class LandaVelLight : MonoBehaviour
 			if( LastFrameUpdateIsEmittingLight != Time.frameCount )
 			{
 				LastFrameUpdateIsEmittingLight = Time.frameCount;
-				_IsEmittingLight = ((Behaviour)light).enabled && light.intensity > 0;
+				_IsEmittingLight = light.enabled && light.intensity > 0;
 			}
 	
 			return _IsEmittingLight;

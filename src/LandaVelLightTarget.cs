@@ -249,7 +249,7 @@ public class LandaVelLightTarget : MonoBehaviour
 		
 				if( thisLightValue.w > 0 )
 				{
-					Vector3 lightVector = (Vector3)thisLightValue;
+					Vector3 lightVector = thisLightValue;
 					lightVector *= thisLightValue.w;
 					
 					if( ml.RadiusSize < RadiusSize )

@@ -3,7 +3,7 @@ using LandaVel;
 
 //Create a separate glow camera for the scene.  It will extract the current scene and place it into a texture
 //which will be passed to the appropriate glow shaders to create a glow.  Put it in a gameObject that has a component
-//that implements "OnPostDetectedEdges"
+//that implements "OnPostDetectEdges"
 
 
 [RequireComponent (typeof(Camera))]

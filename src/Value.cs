@@ -166,16 +166,16 @@ public class Value : ScriptableObject, INotifyPropertyChanged
             // The texture is sized from the current Width and Height; assigning it through
             // TargetTexture can then only raise those values.
             TargetTexture = new Texture2D(Width, Height, TextureFormat.RGB24, false);
-            ((Texture2D)TargetTexture).filterMode = FilterMode.Bilinear;
-            ((Texture2D)TargetTexture).wrapMode = TextureWrapMode.Clamp;
+            TargetTexture.filterMode = FilterMode.Bilinear;
+            TargetTexture.wrapMode = TextureWrapMode.Clamp;
         }
 
         public void CreateTextureCube()
         {
             // A Cubemap has one edge length, so only Width is used and Height is ignored.
             TargetTexture = new Cubemap(Width, TextureFormat.RGB24, false);
-            ((Cubemap)TargetTexture).filterMode = FilterMode.Bilinear;
-            ((Cubemap)TargetTexture).wrapMode = TextureWrapMode.Clamp;
+            TargetTexture.filterMode = FilterMode.Bilinear;
+            TargetTexture.wrapMode = TextureWrapMode.Clamp;
         }
 
         public enum ECubeMappingType

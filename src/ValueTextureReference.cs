@@ -78,7 +78,7 @@ public class ValueTextureReference : Value
 		
 			// Steps run from 0 up to (n-1)/n, so endCoordiante itself is never sampled; with n = 4
 			// the amounts are 0, 0.25, 0.5, 0.75.
-			float inc = 1f / (float)(numValues);
+			float inc = 1f / numValues;
 			int iValue = startIndex;
 
 			for (int step = 0; step < numValues; step++)

@@ -448,8 +448,7 @@ public class AnimationWrapper
                 }
             }
 
-        AnimationStateWrapper newAnimation = new AnimationStateWrapper (clipName, 1.0f, this);
-        return newAnimation;
+        return new AnimationStateWrapper (clipName, 1.0f, this);
         }
 
     internal AnimationStateWrapper Get (AnimationClip clip)
@@ -462,8 +461,7 @@ public class AnimationWrapper
                 }
             }
 
-        AnimationStateWrapper newAnimation = new AnimationStateWrapper (clip.name, 1.0f, this);
-        return newAnimation;
+        return new AnimationStateWrapper (clip.name, 1.0f, this);
         }
 
     /// <summary>

@@ -181,8 +181,7 @@ public class Vehicle : AdvancedMonoBehavior
 	{
 		get
 		{
-			Vector3 localVelocity = LocomotionTransform.worldToLocalMatrix.MultiplyVector(PhysicsBody.velocity);
-			return localVelocity;
+			return LocomotionTransform.worldToLocalMatrix.MultiplyVector(PhysicsBody.velocity);
 		}
 	}
 

@@ -51,8 +51,7 @@ public class PathConstructor : Constructor
 			currentDistance = Mathf.Min(currentDistance+=LengthScaleMultiplier, ConstructionPath.PathPhysicalLength);
 			endSegmentTime = ConstructionPath.GetNormalizedTimeAtPhysicalLength(currentDistance);
 			
-			Mesh mesh = m;
-			if(mesh)
+			if(m)
 			{
 				// Fresh arrays are fetched each section because the loop overwrites them in place.
 				Vector3[] verts = Style.SkywayPath.Mesh.vertices;
@@ -70,7 +69,7 @@ public class PathConstructor : Constructor
 					Matrix4x4 bank = ConstructionPath.GetConstructionTransformAtTime(currentTime);
 					
 					normals[i] = bank.MultiplyVector(normals[i]);
-					tangents[i] = (Vector4)bank.MultiplyVector(new Vector3(tangents[i].x, tangents[i].y, tangents[i].z));
+					tangents[i] = bank.MultiplyVector(new Vector3(tangents[i].x, tangents[i].y, tangents[i].z));
 				
 					candidate.x *= WidthScaleMultiplier;
 				
@@ -89,7 +88,7 @@ public class PathConstructor : Constructor
 					verts[i] = candidate;
 				}
 				
-				AddToMesh(mesh, Style.SkywayPath.Materials, Style.SkywayPath.Mesh, verts, uv, normals, tangents, Matrix4x4.identity);
+				AddToMesh(m, Style.SkywayPath.Materials, Style.SkywayPath.Mesh, verts, uv, normals, tangents, Matrix4x4.identity);
 			}
 			
 			sectionCounter++;

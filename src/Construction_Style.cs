@@ -145,14 +145,10 @@ public class ConstructionStyle : ScriptableObject {
 				{
 					topVertexIndices[0] = Mesh.GetTriangles(0);
 					topVertexIndices[1] = Mesh.GetTriangles(1);					
-					var topVertices2 = Mesh.vertices;
-					var topUV0_2 = Mesh.uv;
-					var topUV1_2 = Mesh.uv2;
-					var topMats_2 = new Material[] { FrameOuterMaterial, FrameInnerMaterial };
-					topVertices = topVertices2;
-					topUV0 = topUV0_2;
-					topUV1 = topUV1_2;
-					topMats = topMats_2;
+					topVertices = Mesh.vertices;
+					topUV0 = Mesh.uv;
+					topUV1 = Mesh.uv2;
+					topMats = new Material[] { FrameOuterMaterial, FrameInnerMaterial };
 					
 				}
 				

@@ -114,22 +114,22 @@ public class RobsParticleAnimator : AdvancedMonoBehavior
             {
                 // The ray covers this frame's travel, from the previous position to the current
                 // one.
-                var set_velocity = allParticles[i].velocity * Time.deltaTime;
+                var frameTravel = allParticles[i].velocity * Time.deltaTime;
                 Vector3 position = allParticles[i].position;
                 if (!particleEmitter.useWorldSpace)
                 {
                     // Local-space particles are cast from where they are in the world.
                     position = transform.localToWorldMatrix.MultiplyPoint(position);
-                    set_velocity = transform.localToWorldMatrix.MultiplyVector(set_velocity);
+                    frameTravel = transform.localToWorldMatrix.MultiplyVector(frameTravel);
                 }
                 RaycastHit[] hit;
                 if (CastSphereSize > 0)
                 {
-                    hit = Physics.SphereCastAll(position - set_velocity, CastSphereSize, set_velocity, set_velocity.magnitude);
+                    hit = Physics.SphereCastAll(position - frameTravel, CastSphereSize, frameTravel, frameTravel.magnitude);
                 }
                 else
                 {
-                    hit = Physics.RaycastAll(position - set_velocity, set_velocity, set_velocity.magnitude);
+                    hit = Physics.RaycastAll(position - frameTravel, frameTravel, frameTravel.magnitude);
                 }
                 bool success = false;
 

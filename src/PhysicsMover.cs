@@ -173,8 +173,7 @@ public class PhysicsMover : AdvancedMonoBehavior
 			
 			//drive position
 			Vector3 forces;
-				Transform orbitandTransform = BodyToMove.transform;
-				forces = DriveToPosition - orbitandTransform.position; //distance to ship
+				forces = DriveToPosition - bodyTransform.position; //distance to ship
 				// The current velocity is subtracted over the look-ahead time so the body brakes
 				// before it reaches the target and does not overshoot.
 				forces = forces - bodyToMove.velocity * PositionDriveLookAheadTime; //slow down due to speed
@@ -184,7 +183,7 @@ public class PhysicsMover : AdvancedMonoBehavior
 			// drive rotation
 			Quaternion targetRotation = DriveTarget.rotation;
 			
-			Quaternion inverseCurrentRotation = Quaternion.Inverse( orbitandTransform.rotation );
+			Quaternion inverseCurrentRotation = Quaternion.Inverse( bodyTransform.rotation );
 			
 			// The target is moved back by the spin expected over the look-ahead time, which damps
 			// rotation the same way.
@@ -193,13 +192,13 @@ public class PhysicsMover : AdvancedMonoBehavior
 			{
 				// RotateTowards with a step of 1 gives the local direction of a one-degree step
 				// toward the target.
-				Quaternion relativeTargetRotation = inverseCurrentRotation * Quaternion.RotateTowards( orbitandTransform.rotation, targetRotation, 1 );
+				Quaternion relativeTargetRotation = inverseCurrentRotation * Quaternion.RotateTowards( bodyTransform.rotation, targetRotation, 1 );
 				
 				forces = relativeTargetRotation.eulerAngles;
 				
 				// This maps the remaining angle into 0 to 1, reaching 1 at RotationDriveMaxAngle;
 				// for example 22.5 of 45 degrees gives 0.5.
-				RotationDriveCurrentNormalizedAngleDifference = Mathf.Min(Mathf.Abs(Quaternion.Angle( targetRotation, orbitandTransform.rotation )), RotationDriveMaxAngle ) / RotationDriveMaxAngle;
+				RotationDriveCurrentNormalizedAngleDifference = Mathf.Min(Mathf.Abs(Quaternion.Angle( targetRotation, bodyTransform.rotation )), RotationDriveMaxAngle ) / RotationDriveMaxAngle;
 				
 				Vector3 relativeCurrentRotationRate = inverseCurrentRotation * bodyToMove.angularVelocity;
 
@@ -225,9 +224,9 @@ public class PhysicsMover : AdvancedMonoBehavior
 				
 				forces = Global.Multiply( forces, RotationDrivePower * DriveMultiplier * RotationDriveCurrentNormalizedAngleDifference * 2 * forceMultiplierBasedOnTime );
 							
-				TargetRotatingTowards = targetRotation * orbitandTransform.rotation;
+				TargetRotatingTowards = targetRotation * bodyTransform.rotation;
 				
-				TorqueDirection = orbitandTransform.rotation * relativeCurrentRotationRate;
+				TorqueDirection = bodyTransform.rotation * relativeCurrentRotationRate;
 				TorqueDirection = targetRotation.eulerAngles;
 				
 				// Each axis is clamped so that a large error cannot add an unbounded angular
@@ -238,7 +237,7 @@ public class PhysicsMover : AdvancedMonoBehavior
 				relativeCurrentRotationRate.y += Mathf.Clamp( forces.y, -clampValue, clampValue ) * powerMultiplier;
 				relativeCurrentRotationRate.z += Mathf.Clamp( forces.z, -clampValue, clampValue ) * powerMultiplier;
 	
-				bodyToMove.angularVelocity = orbitandTransform.rotation * relativeCurrentRotationRate;
+				bodyToMove.angularVelocity = bodyTransform.rotation * relativeCurrentRotationRate;
 			}
 			
 		}			

@@ -285,9 +285,9 @@ public class Weapon : AdvancedMonoBehavior, Trigger.IPulse
 	{
 		// Refunds unused projectiles to the shared pool so disabling a weapon never loses the
 		// resources spent on them: 3 left at cost 5 returns 15.
-		if((AdvancedInt)ProjectilesAvailablePerCycle > 0 && ResourceToDrawFrom != null)
+		if(ProjectilesAvailablePerCycle > 0 && ResourceToDrawFrom != null)
 		{
-			ResourceToDrawFrom.Value += ProjectileResourceCost * (AdvancedInt)ProjectilesAvailablePerCycle;
+			ResourceToDrawFrom.Value += ProjectileResourceCost * ProjectilesAvailablePerCycle;
 			ProjectilesAvailablePerCycle.Value = 0;
 		}
 		ProjectilesAvailableThisCycleDisplay.Disable();
@@ -649,8 +649,7 @@ public class Weapon : AdvancedMonoBehavior, Trigger.IPulse
 		case ECycleDisplayMethod.CombineToShowCycleTime:
 		case ECycleDisplayMethod.CombineToShowCycleTimeAsCooldown:
 			{
-				float time = 0;
-				time = TotalCycleTime;
+				float time = TotalCycleTime;
 				
 				GUILayout.BeginHorizontal();
 				

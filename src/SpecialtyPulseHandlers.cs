@@ -75,7 +75,7 @@ public class SpecialtyPulseHandlers : AdvancedMonoBehavior, IPulse
 			return;
 
 		// Moves from Waiting to Firing so further pulses are ignored until the cooldown finishes.
-		State = (EState)(State + 1);
+		State = State + 1;
 
 		string flyText = null;
 		float textScale = TextToDisplayScale;
@@ -115,7 +115,7 @@ public class SpecialtyPulseHandlers : AdvancedMonoBehavior, IPulse
 				state.normalizedSpeed /= TextOverlayTimeMultiplier;
 		}
 		// Enters Cooldown; AdvanceState wraps back to Waiting after Cooldown seconds.
-		State = (EState)(State + 1);
+		State = State + 1;
 		Invoke("AdvanceState", Cooldown);
 	}
 
@@ -143,8 +143,7 @@ public class SpecialtyPulseHandlers : AdvancedMonoBehavior, IPulse
 	{
 		// Picks a value between EffectMultiplier reduced by the random fraction and the full
 		// EffectMultiplier.
-		float computed = Random.RandomRange(EffectMultiplier * (1f - NormalizedEffectRadom), EffectMultiplier);
-		return computed;
+		return Random.RandomRange(EffectMultiplier * (1f - NormalizedEffectRadom), EffectMultiplier);
 	}
 
 	internal enum EState
@@ -176,7 +175,7 @@ public class SpecialtyPulseHandlers : AdvancedMonoBehavior, IPulse
 
 	void AdvanceState()
 	{
-		State = (EState)(State + 1);
+		State = State + 1;
 	}
 
     public void OnGUIForPurchaseEvent()

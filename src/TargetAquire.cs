@@ -41,15 +41,15 @@ public class TargetAquire : AdvancedMonoBehavior {
 	public virtual void GatherTargets() {
 		GatheredTargets.Clear();
 		
-		bool SelfInvincible = false;
+		bool targetAll = false;
 		// With the TargetAll buff present, the ground and air filters are skipped and every
 		// registered target in range is gathered.
 		if(TemporaryBuff.Find(gameObject, TemporaryBuff.EType.TargetAll) != null) {
-			SelfInvincible = true;
+			targetAll = true;
 		}
 		
 		foreach(Target target in AllPossibleTargets) {
-			if(!SelfInvincible && !(AquireGroundTargets && target.IsOnGround) && !(AquireAirTargets && target.IsAirborne)) {
+			if(!targetAll && !(AquireGroundTargets && target.IsOnGround) && !(AquireAirTargets && target.IsAirborne)) {
 				continue;
 			}
 			

@@ -232,7 +232,7 @@ public class Structure : AdvancedMonoBehavior
 	{
 		get
 		{
-			string name = (string)GetComponent<ObjectInfo>().Name;
+			string name = GetComponent<ObjectInfo>().Name;
 			// Tier 0 shows the plain name; tier 1 shows "MK 2", so the mark is one above the tier.
 			if(CurrentUpgradeTier > 0)
 				name += " MK " + (CurrentUpgradeTier + 1);
@@ -302,8 +302,7 @@ public class Structure : AdvancedMonoBehavior
 		// requires the structure to have a Foundation.
 		Point2DInt unsnappedPos = new Point2DInt();
 		// Since the structure is snapped to the mouse pos, we need to re-unsnap, so we convert back to the real world position
-		Point2DInt realPos = Foundation.Layout.GetMouseGridPosition(Layout.GetSnappedWorldPosition(unsnappedPos));
-		return realPos;
+		return Foundation.Layout.GetMouseGridPosition(Layout.GetSnappedWorldPosition(unsnappedPos));
 	} }
 
 	void UpdateMouseHoverVisuals()
@@ -547,7 +546,6 @@ public class Structure : AdvancedMonoBehavior
             	// AIM TOWARDS BUILD HINT
 				if(StructurePlacementHandler.Singleton.StructureBeingPlaced == this)
 				if(Sentry)
-				if(Sentry.TargetAquirer)
 				if(Sentry.TargetAquirer)
 				{
 					Sentry.TargetAquirer.ActivateRangeVisualizationAnimation("Build", 2f);

@@ -437,9 +437,9 @@ public class StructurePlacementHandler : AdvancedMonoBehavior
             {
                 CurrentRadialMenu = new GameObject();
                 // The last selected structure sets where the menu appears.
-                Structure prefabForStats = SelectedStructures[SelectedStructures.Count - 1];
+                Structure lastSelected = SelectedStructures[SelectedStructures.Count - 1];
                 CurrentRadialMenu.name = "RadialMenu";
-                Vector3 pos = prefabForStats.transform.position;
+                Vector3 pos = lastSelected.transform.position;
                 ObjectInfo.OnClickDelegate selectedStructureClicked = delegate(ObjectInfo objectClicked, UIElement sender)
                 {
                     Debug.Log("Clicked " + objectClicked);
@@ -754,7 +754,7 @@ public class StructurePlacementHandler : AdvancedMonoBehavior
 	/// </summary>
 	void OnGUISelectedStructureUpgrades(bool getPositions)
 	{
-        List<Structure> removeAll = new List<Structure>();
+        List<Structure> structuresToUpgrade = new List<Structure>();
         GUILayout.BeginHorizontal();
         GUILayout.BeginVertical();
 
@@ -767,7 +767,7 @@ public class StructurePlacementHandler : AdvancedMonoBehavior
             {
                 if (GUI.Button(StructurePositions[structure], ""))
                 {
-                    removeAll.Add(structure);
+                    structuresToUpgrade.Add(structure);
                 }
             }
             GUILayout.BeginVertical();
@@ -800,7 +800,7 @@ public class StructurePlacementHandler : AdvancedMonoBehavior
         GUILayout.FlexibleSpace();
         GUILayout.EndHorizontal();
         // Upgrades run after the loop so the selection list is not changed while being iterated.
-        foreach (Structure structure in removeAll)
+        foreach (Structure structure in structuresToUpgrade)
         {
             structure.AttemptUpgrade();
         }

@@ -211,11 +211,11 @@ public class WeaponReaction : LandaVel.AdvancedMonoBehavior, Trigger.IPulse
 			    if ( activationTime > 0 ) yield return new WaitForSeconds( activationTime );
 			    
                 // Fire all the weapons, regardless of this condition
-                if ( ActivateOnWeaponRapidFireCycleComplete && eventName == "OnWeaponRapidFireCycleComplete" )
+                if ( ActivateOnWeaponRapidFireCycleComplete && eventName == RapidFireGun.OnWeaponRapidFireCycleComplete )
                     fireAllWeapons = true;
 
 			    // Fire all the weapons, regardless of this condition
-			    if ( ActivateOnWeaponKill && eventName == "OnWeaponKilledTarget" )
+			    if ( ActivateOnWeaponKill && eventName == Weapon.OnWeaponKilledTarget )
 				    fireAllWeapons = true;
 
 			}
@@ -225,7 +225,7 @@ public class WeaponReaction : LandaVel.AdvancedMonoBehavior, Trigger.IPulse
                 foreach ( Weapon w in WeaponsToFire )
                     if ( w )
                 {
-                        ( (Trigger.IPulse)w ).Pulse( "AttemptFireAtGameObjects", target );
+                        ( (Trigger.IPulse)w ).Pulse( Weapon.PulseAttemptFireAtTarget, target );
 
                         // See if we have a weapon that's firing us 
                         if ( weapon )

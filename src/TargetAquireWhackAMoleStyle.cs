@@ -86,8 +86,7 @@ public class TargetAquireWhackAMoleStyle : TargetAquire
 	{
 		// Valid only for targets from the latest GatherTargets. Any other target throws
 		// KeyNotFoundException.
-		TargetInfo info = TargetInfos[target];
-		return info.UserAimQuality;
+		return TargetInfos[target].UserAimQuality;
 	}
 
 	class TargetInfo

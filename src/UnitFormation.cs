@@ -107,8 +107,7 @@ public class UnitFormation : AdvancedMonoBehavior {
 			Vector3 P2;
 			Quaternion Q2;
 			PathFollower.PositionAndRotationAtNormalizedPosition(PathFollower.NormalizedPathProgressPerSecond*time + PathFollower.NormalizedPathPosition, out P2, out Q2);
-			Matrix4x4 M2 = Matrix4x4.TRS(P2, Q2, transform.lossyScale);
-			return M2;
+			return Matrix4x4.TRS(P2, Q2, transform.lossyScale);
 		}
 		
 		return transform.localToWorldMatrix;

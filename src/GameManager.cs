@@ -45,7 +45,7 @@ public class GameManager : BaseGameManager {
 				DifficultyPref.Value = (int) value; 
 				// Values at or past MaxIndex wrap to 0 (Easy) after being stored, so an
 				// out-of-range value never persists.
-				if(DifficultyPref.Value >= (int)EDifficulty.MaxIndex) DifficultyPref.Value = (int) 0;
+				if(DifficultyPref.Value >= (int)EDifficulty.MaxIndex) DifficultyPref.Value = 0;
 				// Iterates a copy so a listener can add or remove delegates without breaking the
 				// loop.
 				foreach(var it in DelegatesDifficultyLevelChanged.ToArray()) it();

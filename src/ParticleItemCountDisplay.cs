@@ -137,7 +137,7 @@ public class ParticleItemCountDisplay : AdvancedMonoBehavior
 				
 				curCol++;
 				
-				ParticlePosiitons[i] = new Vector3(         curCol - rows * 0.5f, (float)rows, 0 );				
+				ParticlePosiitons[i] = new Vector3(         curCol - rows * 0.5f, rows, 0 );				
 			}
 			
 			// The last row can be partly filled; its items shift right by half of each missing
@@ -174,7 +174,7 @@ public class ParticleItemCountDisplay : AdvancedMonoBehavior
 				ParticlePosiitons = new Vector3[MaxItemCount];
 				// The column count rounds the square root, for example 10 items give 3 columns and
 				// 4 rows.
-				int across = (int)( Mathf.Sqrt( (float)MaxItemCount  ) + 0.5f );
+				int across = (int)( Mathf.Sqrt( MaxItemCount ) + 0.5f );
 				int down = (MaxItemCount + across - 1) / across;
 
 				int i = 0;

@@ -103,7 +103,7 @@ public class UIElementManager : AdvancedMonoBehavior
         // Rebuilt every call so the projection follows the current UIScaler ratio even when the
         // texture is kept.
         camera.projectionMatrix = Matrix4x4.Perspective(camera.fieldOfView, UIScaler.CurrentXtoYRatio(), 0.5f, 1000f);
-        if ((bool)TargetTexture && (bool)LoadTransitionOverlay.Singleton)
+        if (TargetTexture && LoadTransitionOverlay.Singleton)
             LoadTransitionOverlay.Singleton.UpdateCamera(camera);
     }
 
@@ -316,7 +316,7 @@ public class UIElementManager : AdvancedMonoBehavior
         // deactivation.
         if (TransitionPrefab && !Transition )
 			Transition = (GameObject)Instantiate(TransitionPrefab);
-        if ((bool)Transition)
+        if (Transition)
 			foreach(AnimationState a in Global.PlayIfContains(Transition.animation, "_In_", 0.2f))
 				a.normalizedSpeed *= TransitionSpeedMultiplier;
 

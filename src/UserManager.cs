@@ -1117,7 +1117,7 @@ public class UserManager : AdvancedMonoBehavior
 				Global.GUILayoutCenterHorizontal (delegate {
 					// The image is scaled to the screen-scaled height and keeps its aspect ratio.
 					// A 200x100 image is twice as wide as it is tall.
-					GUILayout.Label (Global.FixForGUI (texture.ImageRef), GUILayout.Width (UIScaler.X (kScaleWidthOfAnnounceTexture)*((float)texture.ImageRef.width / (float)texture.ImageRef.height)), GUILayout.Height ((float)UIScaler.Y (kScaleWidthOfAnnounceTexture)));});
+					GUILayout.Label (Global.FixForGUI (texture.ImageRef), GUILayout.Width (UIScaler.X (kScaleWidthOfAnnounceTexture)*((float)texture.ImageRef.width / (float)texture.ImageRef.height)), GUILayout.Height (UIScaler.Y (kScaleWidthOfAnnounceTexture)));});
 			}
 			
 			GUILayout.Label (body);

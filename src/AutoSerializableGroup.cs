@@ -308,7 +308,6 @@ public class AutoSerializableGroup : AutoSerializableItem
 		if (groupData == null || groupData.Length == 0)
 			return false;
 
-		ItemKeyAndSerializtionList temp;
 		try
 		{
 			// Deserialize
@@ -318,11 +317,9 @@ public class AutoSerializableGroup : AutoSerializableItem
 			System.Xml.XmlTextReader reader = new System.Xml.XmlTextReader(sr);
 			// Turns off resolving of outside resources while the stored XML is read.
 			reader.XmlResolver = null;
-			temp = (ItemKeyAndSerializtionList)deserializer.Deserialize(reader);
-			
 			// The current items are replaced only after the whole parse worked; on failure they
 			// are kept as they were.
-			SerializedItems = temp;
+			SerializedItems = (ItemKeyAndSerializtionList)deserializer.Deserialize(reader);
 			DeserializeComplete();
 		}
 		catch (System.Exception exception)

@@ -491,7 +491,6 @@ public class UIElement : AdvancedMonoBehavior {
 
                 RaycastHit info;
                 if (c.Raycast(r, out info, float.PositiveInfinity)) {
-                    var t = info.collider.transform;
                     hit = true;
                 }
 

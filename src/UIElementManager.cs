@@ -189,8 +189,7 @@ public class UIElementManager : AdvancedMonoBehavior
     {
         if (!Application.isEditor)
         {
-            var pCamera = camera;
-            pCamera.targetTexture = TargetTexture;
+            camera.targetTexture = TargetTexture;
         }
     }
     

@@ -1509,8 +1509,6 @@ public class UserManager : AdvancedMonoBehavior
 			
 			if (useUser.FacebookPicURL.Length > 1)
 			{
-				WWWForm form = new WWWForm ();
-				
 				Log.Add ("Requesting User Image: "+useUser.ID);
 				kDirector.PHP.RequestTexture (useUser.FacebookPicURL, PutUserPic);
 			}

@@ -84,7 +84,7 @@ public class LoadTransitionOverlay : AdvancedMonoBehavior
 		if ( cameraToUse.orthographic ) {
 			this.transform.parent = cameraToUse.transform;
 			// The quad is sized to fill the orthographic view: height 2·size, width 2·size·aspect.
-			this.transform.localScale = new Vector3( cameraToUse.orthographicSize * 2 * cameraToUse.camera.aspect, cameraToUse.orthographicSize * 2, 1 );
+			this.transform.localScale = new Vector3( cameraToUse.orthographicSize * 2 * cameraToUse.aspect, cameraToUse.orthographicSize * 2, 1 );
 			this.transform.localPosition = LandaVel.Global.Multiply( new Vector3( -0.5f / Screen.width, 0.5f / Screen.height, 10 ), this.transform.localScale );
 		} else {
 			float zPlane = 10;

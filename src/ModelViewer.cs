@@ -241,7 +241,7 @@ public class ModelViewer : MonoBehaviour
     {
         ModelSpinSpeed = 0.2f;
         LightSpinSpeed = 0.2f;
-        CameraFOVTarget = Camera.main.camera.fov;
+        CameraFOVTarget = Camera.main.fov;
 
         DynamicLightIntensityMultiplier = 1;
         StaticLightIntensityMultiplier = 1;

@@ -302,7 +302,7 @@ public class UIElement : AdvancedMonoBehavior {
                     c.mesh = filter.mesh;
                     // As a trigger the collider still takes raycasts but causes no physics
                     // contact.
-                    c.collider.isTrigger = true;
+                    c.isTrigger = true;
                 }
             }
         }

@@ -1053,20 +1053,20 @@ public class UserManager : AdvancedMonoBehavior
 			FullscreenBeforePublish = Screen.fullScreen;
 			Screen.fullScreen = false;
 			
-			string data4 = 
+			string attachmentAndLinks = 
 			
 			"\t\t\tattachment = {\t\t\t\t'name': '_ItemTitle_',\t\t\t\t'href': '_FacebookAppURL_',\t\t\t\t'caption': '_ItemDescription_',\t\t\t\t'media': [{\t\t\t\t\t'type': 'image',\t\t\t\t\t'src': baseApplicationURL + '/Library/_ImageName_',\t\t\t\t\t'href': '_FacebookAppURL_'\t\t\t\t}]\t\t\t};\t\t\taction_links = [{ 'text': '_ApplicationTitle_', 'href': '_FacebookAppURL_'}];";
 			
 			// The template placeholders are filled in after ReplaceStrings runs. Because of that,
 			// user text containing _FacebookAppURL_ or _ApplicationTitle_ is not expanded a second
 			// time.
-			data4 = ReplaceStrings (data4);
+			attachmentAndLinks = ReplaceStrings (attachmentAndLinks);
 			
-			data4 = data4.Replace ("_ItemTitle_", title);
-			data4 = data4.Replace ("_ItemDescription_", description);
-			data4 = data4.Replace ("_ImageName_", imageLibraryPath);
+			attachmentAndLinks = attachmentAndLinks.Replace ("_ItemTitle_", title);
+			attachmentAndLinks = attachmentAndLinks.Replace ("_ItemDescription_", description);
+			attachmentAndLinks = attachmentAndLinks.Replace ("_ImageName_", imageLibraryPath);
 			
-			Application.ExternalCall ("FromUnityEvaluateForFacebookStreamPublishAttachmentAndLinks", data4);
+			Application.ExternalCall ("FromUnityEvaluateForFacebookStreamPublishAttachmentAndLinks", attachmentAndLinks);
 			
 			if (_PublishDialog)
 				_PublishDialog.ForceComplete ();

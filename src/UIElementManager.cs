@@ -168,7 +168,6 @@ public class UIElementManager : AdvancedMonoBehavior
 		Vector3 center = Camera.main.WorldToScreenPoint(t.transform.position);
 		// Overwrites the projected point, so the transition always pivots on the screen centre.
 		center = new Vector3(Screen.width/2,Screen.height/2,0);
-		Vector3 screenScale = new Vector3(1.0f / Screen.width, 1.0f / Screen.height, 1.0f);
 		
 		// Moving to the centre, applying the transform, then moving back makes it scale and rotate
 		// about the centre.

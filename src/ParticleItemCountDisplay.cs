@@ -151,13 +151,13 @@ public class ParticleItemCountDisplay : AdvancedMonoBehavior
 			// One is added to the row count so that Size is split over rows plus one and the
 			// layout fits inside Size.
 			rows++;
-			float temp = Size/rows;
-			Vector3 offset = new Vector3( 0.5f * temp, 0.5f * Size, 0 );
+			float cellSize = Size/rows;
+			Vector3 offset = new Vector3( 0.5f * cellSize, 0.5f * Size, 0 );
 
 			for( int i = 0; i < MaxItemCount; ++i )
 			{
-				ParticlePosiitons[i].x *= temp;
-				ParticlePosiitons[i].y *= temp;
+				ParticlePosiitons[i].x *= cellSize;
+				ParticlePosiitons[i].y *= cellSize;
 				ParticlePosiitons[i] -= offset;
 				// Offsets are turned by this transform's rotation and scale but not moved by its
 				// position, so the emitter space is assumed to be local.
@@ -165,7 +165,7 @@ public class ParticleItemCountDisplay : AdvancedMonoBehavior
 				
 			}
 			
-			ParticleSize = temp * 0.95f;
+			ParticleSize = cellSize * 0.95f;
 			}
 			break;
 

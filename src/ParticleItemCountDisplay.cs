@@ -137,7 +137,7 @@ public class ParticleItemCountDisplay : AdvancedMonoBehavior
 				
 				curCol++;
 				
-				ParticlePosiitons[i] = new Vector3(         curCol - rows * 0.5f, (float)rows, 0 );				
+				ParticlePosiitons[i] = new Vector3(         curCol - rows * 0.5f, rows, 0 );				
 			}
 			
 			// The last row can be partly filled; its items shift right by half of each missing
@@ -151,13 +151,13 @@ public class ParticleItemCountDisplay : AdvancedMonoBehavior
 			// One is added to the row count so that Size is split over rows plus one and the
 			// layout fits inside Size.
 			rows++;
-			float temp = Size/rows;
-			Vector3 offset = new Vector3( 0.5f * temp, 0.5f * Size, 0 );
+			float cellSize = Size/rows;
+			Vector3 offset = new Vector3( 0.5f * cellSize, 0.5f * Size, 0 );
 
 			for( int i = 0; i < MaxItemCount; ++i )
 			{
-				ParticlePosiitons[i].x *= temp;
-				ParticlePosiitons[i].y *= temp;
+				ParticlePosiitons[i].x *= cellSize;
+				ParticlePosiitons[i].y *= cellSize;
 				ParticlePosiitons[i] -= offset;
 				// Offsets are turned by this transform's rotation and scale but not moved by its
 				// position, so the emitter space is assumed to be local.
@@ -165,7 +165,7 @@ public class ParticleItemCountDisplay : AdvancedMonoBehavior
 				
 			}
 			
-			ParticleSize = temp * 0.95f;
+			ParticleSize = cellSize * 0.95f;
 			}
 			break;
 
@@ -174,7 +174,7 @@ public class ParticleItemCountDisplay : AdvancedMonoBehavior
 				ParticlePosiitons = new Vector3[MaxItemCount];
 				// The column count rounds the square root, for example 10 items give 3 columns and
 				// 4 rows.
-				int across = (int)( Mathf.Sqrt( (float)MaxItemCount  ) + 0.5f );
+				int across = (int)( Mathf.Sqrt( MaxItemCount ) + 0.5f );
 				int down = (MaxItemCount + across - 1) / across;
 
 				int i = 0;

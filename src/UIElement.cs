@@ -302,7 +302,7 @@ public class UIElement : AdvancedMonoBehavior {
                     c.mesh = filter.mesh;
                     // As a trigger the collider still takes raycasts but causes no physics
                     // contact.
-                    c.collider.isTrigger = true;
+                    c.isTrigger = true;
                 }
             }
         }
@@ -491,7 +491,6 @@ public class UIElement : AdvancedMonoBehavior {
 
                 RaycastHit info;
                 if (c.Raycast(r, out info, float.PositiveInfinity)) {
-                    var t = info.collider.transform;
                     hit = true;
                 }
 

@@ -103,7 +103,7 @@ public class UIElementManager : AdvancedMonoBehavior
         // Rebuilt every call so the projection follows the current UIScaler ratio even when the
         // texture is kept.
         camera.projectionMatrix = Matrix4x4.Perspective(camera.fieldOfView, UIScaler.CurrentXtoYRatio(), 0.5f, 1000f);
-        if ((bool)TargetTexture && (bool)LoadTransitionOverlay.Singleton)
+        if (TargetTexture && LoadTransitionOverlay.Singleton)
             LoadTransitionOverlay.Singleton.UpdateCamera(camera);
     }
 
@@ -168,7 +168,6 @@ public class UIElementManager : AdvancedMonoBehavior
 		Vector3 center = Camera.main.WorldToScreenPoint(t.transform.position);
 		// Overwrites the projected point, so the transition always pivots on the screen centre.
 		center = new Vector3(Screen.width/2,Screen.height/2,0);
-		Vector3 screenScale = new Vector3(1.0f / Screen.width, 1.0f / Screen.height, 1.0f);
 		
 		// Moving to the centre, applying the transform, then moving back makes it scale and rotate
 		// about the centre.
@@ -189,8 +188,7 @@ public class UIElementManager : AdvancedMonoBehavior
     {
         if (!Application.isEditor)
         {
-            var pCamera = camera;
-            pCamera.targetTexture = TargetTexture;
+            camera.targetTexture = TargetTexture;
         }
     }
     
@@ -316,7 +314,7 @@ public class UIElementManager : AdvancedMonoBehavior
         // deactivation.
         if (TransitionPrefab && !Transition )
 			Transition = (GameObject)Instantiate(TransitionPrefab);
-        if ((bool)Transition)
+        if (Transition)
 			foreach(AnimationState a in Global.PlayIfContains(Transition.animation, "_In_", 0.2f))
 				a.normalizedSpeed *= TransitionSpeedMultiplier;
 

@@ -15,7 +15,7 @@ namespace LandaVel
         protected virtual T Instantiate()
         {
             Debug.LogError("This must be overriden");
-            return (T)(object)null;
+            return null;
         }
         protected T GetCopy(T source)
         {
@@ -25,7 +25,7 @@ namespace LandaVel
                 return TexturesRemapped[index];
             }
 
-            return (T)(object)null;
+            return null;
         }
         protected T AssureCopy(T source)
         {
@@ -35,7 +35,7 @@ namespace LandaVel
             // stays in the lists; GetCopy finds the first match, the stale one.
             if (!Destination)
             {
-                Destination = ((UnityEngine.Object)UnityEngine.Object.Instantiate((UnityEngine.Object)source)) as T;
+                Destination = UnityEngine.Object.Instantiate(source) as T;
                 TexturesRemappedSource.Add(source);
                 TexturesRemapped.Add(Destination);
             }
@@ -78,7 +78,7 @@ namespace LandaVel
 
 
 
-            return Destination as Texture2D;
+            return Destination;
         }
     }
 }

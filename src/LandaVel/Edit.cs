@@ -56,7 +56,7 @@ namespace LandaVel
         {
             if (_ObjectFieldDelegate == null)
                 return o;
-            return (T)(_ObjectFieldDelegate((UnityEngine.Object)o, typeof(T), label));
+            return (T)_ObjectFieldDelegate(o, typeof(T), label);
         }
 
         public static Enum ENumPopup(Enum selected, string label)

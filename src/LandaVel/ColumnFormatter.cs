@@ -25,7 +25,7 @@ namespace LandaVel
 
         internal Column NewColumn()
         {
-            Column col = new ColumnFormatter<T>.Column();
+            Column col = new Column();
             Columns.Add(col);
             return col;
         }
@@ -52,8 +52,8 @@ namespace LandaVel
         delegate void DrawColumnItem(Column c, T item);
 
         /// <summary>
-        /// Runs before every header draw, so any Alignment set by hand is overwritten; line 214
-        /// then sets every column to MiddleLeft whatever the branches chose.
+        /// Runs before every header draw, so any Alignment set by hand is overwritten; the last
+        /// line of the loop then sets every column to MiddleLeft whatever the branches chose.
         /// </summary>
         void AutoSetWidths()
         {
@@ -192,7 +192,7 @@ namespace LandaVel
         /// </summary>
         internal GUIListHandler.OnGUICreateControlForList GUIListHandlerDelegate(List<T> list, string emptyText)
         {
-            GUIListHandler.OnGUICreateControlForList GUIOnGUICreateControlForList = delegate(int index, GUIListHandler handler)
+            return delegate(int index, GUIListHandler handler)
             {
                 Width = handler.ScrollViewDimensions.x;
                 if (list.Count == 0 && index == 0)
@@ -222,8 +222,6 @@ namespace LandaVel
                     }
                 }
             };
-
-            return GUIOnGUICreateControlForList;
         }
     }
 } 

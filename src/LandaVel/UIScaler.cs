@@ -69,8 +69,7 @@ public class UIScaler {
 			// Screen points have a bottom-left origin and GUI a top-left one, so y is flipped.
 			// Half the minimum height is subtracted to centre the rect on the point.
 			float top = Screen.height-pointScreenPoint.y-Y(normalizedMinimumHeight*.5f);
-			Rect	r = new Rect(XFromScreen((int)pointScreenPoint.x), YFromScreen((int)top), XFromScreen(Screen.width - (int)pointScreenPoint.x), Y(normalizedMinimumHeight));
-			return r;
+			return new Rect(XFromScreen((int)pointScreenPoint.x), YFromScreen((int)top), XFromScreen(Screen.width - (int)pointScreenPoint.x), Y(normalizedMinimumHeight));
 		}
 		
 		#endregion
@@ -103,24 +102,24 @@ public class UIScaler {
 			AssureEnabled();		
 
 			// Truncates toward zero: X(0.25) on a 1600-wide screen gives 400.
-			return (int)((float)SourceResolutionX*(normalizesPos));
+			return (int)(SourceResolutionX*(normalizesPos));
 		}
 		
 		public static int Y(float normalizesPos) {
 			AssureEnabled();
-			return (int)((float)SourceResolutionY*(normalizesPos));
+			return (int)(SourceResolutionY*(normalizesPos));
 		}
 		
 		//takes a value from 0-1 in the screen res	
 		public static int ScreenX(float normalizesPos) {
 			AssureEnabled();
 
-			return (int)((float)Screen.width*(normalizesPos));
+			return (int)(Screen.width*(normalizesPos));
 		}
 
 		public static int ScreenY(float normalizesPos) {
 			AssureEnabled();
-			return (int)((float)Screen.height*(normalizesPos));
+			return (int)(Screen.height*(normalizesPos));
 		}
 		
 		public static int VirtualScreenWidth () {
@@ -268,14 +267,14 @@ public class UIScaler {
 			GUILayout.FlexibleSpace();
 			// The image is scaled by virtual width over 1600; at scale 1 on an 800-wide screen it
 			// is halved.
-			Global.GUILayoutLabel(scale*(VirtualScreenWidth()/(float)1600),sourceImage);	
+			Global.GUILayoutLabel(scale*(VirtualScreenWidth()/(float)OriginalSourceResX),sourceImage);	
 			GUILayout.FlexibleSpace();
 			
 			GUILayout.EndHorizontal();
 			}
 
 		public static void GUILayoutLabel (Texture2D sourceImage, float scale) {
-			Global.GUILayoutLabel(scale*(VirtualScreenWidth()/(float)1600),sourceImage);
+			Global.GUILayoutLabel(scale*(VirtualScreenWidth()/(float)OriginalSourceResX),sourceImage);
 		}
 			
 		//normalized 0-1, 1 is the width of the screen

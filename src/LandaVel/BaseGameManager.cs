@@ -232,8 +232,7 @@ public class BaseGameManager : LandaVel.AdvancedMonoBehavior {
 	internal float Framerate { get {
 		// This is the average frames per second over the decaying window kept in Update. Before
 		// the first Update, TimeSinceStart is 0, which gives NaN or infinity.
-		float fRet = FrameSinceStart/TimeSinceStart;
-		return fRet;
+		return FrameSinceStart/TimeSinceStart;
 	}}
 	
 	internal static bool ShowCursorThisFrame;

@@ -548,14 +548,14 @@ namespace LandaVel
 			if (property.Contains (ChangeNotifier.PropertyMajorChange)) {
 				ForceMajorChange();
 			} else {
-			base.Changed((object)PropertyChangeBlend);
+			base.Changed(PropertyChangeBlend);
 			}
 			};
 		}
 
 		private void IntensityChanged ()
 		{
-			base.Changed ((object)null);
+			base.Changed (null);
 		}
 
 		public void UpdateTargetImage (Texture2D TargetImage)

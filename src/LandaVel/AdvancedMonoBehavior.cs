@@ -436,7 +436,7 @@ namespace LandaVel {
 	internal static Vector3 VectorRotate(Vector3 vector, Vector3 axis, float angle)
 	{
 	    // angle is in radians and is converted to degrees for AngleAxis.
-	    Quaternion q = Quaternion.AngleAxis((float)(angle * Mathf.Rad2Deg), axis);
+	    Quaternion q = Quaternion.AngleAxis(angle * Mathf.Rad2Deg, axis);
 	    vector = q * vector;
 		
 		return vector;

@@ -170,7 +170,7 @@ namespace LandaVel
                 ListChanged();
             // After per-item calls, modify gets one ListChanged call with a null item.
             if (changed && modify != null)
-                modify(null, LandaVel.GUIInlineListSelectionHandler<T>.EModifications.ListChanged);
+                modify(null, EModifications.ListChanged);
         }
 
 

@@ -193,7 +193,7 @@ public class SpecialtyColorFunction : SpecialtyFunction
 		// With a blend function set, the extended result goes to a copy and is then blended with
 		// the input into the output. Without one, the extended result writes straight into the
 		// output.
-		bool processNormalizeCompleted = (Function != EValueBlendMath.None)? true : false;
+		bool processNormalizeCompleted = Function != EValueBlendMath.None;
 		if (processNormalizeCompleted)
 			processNormalzeTarget = (Color[])outputStream.Clone();
 		

@@ -60,23 +60,23 @@ namespace LandaVel
 
         public T ResetValue;
         /// <summary>
-        /// Despite the name this is in real-time seconds, not frames.
+        /// In real-time seconds, not frames.
         /// </summary>
-        public float ResetFrameDifference;
+        public float ResetTimeDifference;
         // Variables
 
         // Methods
         public AutoTimeResetValue(T resetValue, float resetTime)
         {
             ResetValue = resetValue;
-            ResetFrameDifference = resetTime;
+            ResetTimeDifference = resetTime;
         }
         public T Value
         {
             get
             {
                 // Uses unscaled real time, so pausing via timeScale does not stop the reset.
-                if ((Time.realtimeSinceStartup - LastTimeSet >= ResetFrameDifference))
+                if ((Time.realtimeSinceStartup - LastTimeSet >= ResetTimeDifference))
                     return ResetValue;
                 else
                     return _Value;

@@ -129,7 +129,7 @@ namespace LandaVel
                 return null;
             }
             T component = o.GetComponent<T>();
-            if (!(UnityEngine.Object)component)
+            if (!component)
             {
                 component = o.AddComponent<T>();
             }
@@ -291,16 +291,16 @@ namespace LandaVel
         {
             return delegate(T o)
             {
-                if ((object)o as UnityEngine.Object)
+                if (o as UnityEngine.Object)
                 {
-                    if (((object)o as UnityEngine.Object).name.Contains(nameFragment))
+                    if ((o as UnityEngine.Object).name.Contains(nameFragment))
                     {
                         return true;
                     }
                 }
-                else if ((object)o as AnimationState)
+                else if (o as AnimationState)
                 {
-                    if (((object)o as AnimationState).name.Contains(nameFragment))
+                    if ((o as AnimationState).name.Contains(nameFragment))
                     {
                         return true;
                     }
@@ -321,7 +321,7 @@ namespace LandaVel
             List<T> result = new List<T>();
             foreach (T o in list)
             {
-                if ((UnityEngine.Object)o && d(o))
+                if (o && d(o))
                 {
                     result.Add(o);
                 }
@@ -581,7 +581,7 @@ namespace LandaVel
             for (Transform t = source.transform; t; t = t.parent)
             {
                 T c = t.gameObject.GetComponent<T>();
-                if ((UnityEngine.Object)c)
+                if (c)
                 {
                     return c;
                 }
@@ -752,7 +752,7 @@ namespace LandaVel
 
         public static string AddTooltip(GameObject owner, DOnGUIForToolTip ongui)
         {
-            return AddTooltip((object)owner, string.Empty, ongui);
+            return AddTooltip(owner, string.Empty, ongui);
         }
 
         /// <summary>
@@ -1061,7 +1061,7 @@ namespace LandaVel
                             // Candidate widths step by a twentieth of the screen plus 25. For
                             // example, on a 1920-wide screen they are 25, 121, 217 and so on up to
                             // 1849.
-                            int width = (int)(i * Screen.width / 20) + 25;
+                            int width = (i * Screen.width / 20) + 25;
                             GUILayout.BeginVertical(GUILayout.MinWidth(width));
                             DelegateHolderToDraw.OnGUI();
                             GUILayout.EndVertical();
@@ -1088,7 +1088,7 @@ namespace LandaVel
                         // passes.
                         for (int i = 0; i < 20; i++)
                         {
-                            int width = (int)(i * Screen.width / 20) + 25;
+                            int width = (i * Screen.width / 20) + 25;
                             GUILayout.BeginVertical(GUILayout.Width(width));
                             DelegateHolderToDraw.OnGUI();
                             GUILayout.EndVertical();
@@ -2480,7 +2480,7 @@ namespace LandaVel
         /// </summary>
         internal static int MultiplierToIntPercentage(float val)
         {
-            return (int)((float)(val * 100) + 0.5f);
+            return (int)(val * 100 + 0.5f);
         }
         internal static int MultiplierToIntBoostPercentage(float val)
         {
@@ -2501,7 +2501,7 @@ namespace LandaVel
             // multiplier 1 ends at 1000.
             for (int v = 1, secondaryV = 1; v < 100; number = ((int)(((float)input) / ((float)v))) * v)
             {
-                if (number / v / granularityMultiplier > 10 || (Mathf.Abs(((int)input) - (((int)input) / secondaryV) * secondaryV) < Mathf.Abs(((int)input) - (((int)input) / v) * v)))
+                if (number / v / granularityMultiplier > 10 || (Mathf.Abs(input - (input / secondaryV) * secondaryV) < Mathf.Abs(input - (input / v) * v)))
                 {
                     // The branches run from largest to smallest, so each pass moves up exactly one
                     // step.
@@ -2545,7 +2545,7 @@ namespace LandaVel
             float number = input;
             for (int v = 1, secondaryV = 1; v < 100; number = ((int)(((float)input) / ((float)v))) * v)
             {
-                if (number / v / granularityMultiplier > 10 || (Mathf.Abs(((int)input) - (((int)input) / secondaryV) * secondaryV) < Mathf.Abs(((int)input) - (((int)input) / v) * v)))
+                if (number / v / granularityMultiplier > 10 || (Mathf.Abs(input - (input / secondaryV) * secondaryV) < Mathf.Abs(input - (input / v) * v)))
                 {
                     if (v == 30)
                     {

@@ -1803,9 +1803,7 @@ namespace LandaVel
             {
                 return a[a.Length - 1];
             }
-			float v = Mathf.Lerp(a[i1], a[i1+1], index - i1);
-			
-			return v;
+			return Mathf.Lerp(a[i1], a[i1+1], index - i1);
         }
         /// <summary>
         /// Empty images are cached by size, and destroyed textures are purged before the lookup, so
@@ -2335,8 +2333,7 @@ namespace LandaVel
             // The angle is in radians and converted to degrees for AngleAxis. For example, π/2
             // about Z turns (1,0,0) into (0,1,0).
             Quaternion rot = Quaternion.AngleAxis(angle * Mathf.Rad2Deg, axis);
-            vector = (rot * vector);
-            return vector;
+            return rot * vector;
         }
         public static Vector3 RotateX(Vector3 vector, float angle)
         {
@@ -2732,9 +2729,7 @@ namespace LandaVel
 
                 xmlSerializer.Serialize(stringWriter, objectToSerialize);
 
-                string resultantXml = stringWriter.ToString();
-
-                return resultantXml.ToString();
+                return stringWriter.ToString();
 
             }
             catch (Exception e)
@@ -2817,7 +2812,6 @@ namespace LandaVel
 
             string decompressedString = DecompressToString(data);
 
-            object deserializedObject;
             if (dynamicType)
             {
                 // The type name is everything before the first '<', the start of the XML.
@@ -2832,8 +2826,7 @@ namespace LandaVel
             }
 
             Debug.Log("Deserializing from " + decompressedString);
-            deserializedObject = DeserializeFromString(decompressedString, type);
-            return deserializedObject;
+            return DeserializeFromString(decompressedString, type);
         }
         public static T UnpackFromStringStorage<T>(string storedSerializedObject)
         {
@@ -3131,8 +3124,7 @@ namespace LandaVel
             // Sorts in place by squared distance, nearest first.
             Array.Sort(a, delegate(RaycastHit h1, RaycastHit h2)
             {
-                Vector3 v = (h1.point - position);
-                float distance1 = v.sqrMagnitude;
+                float distance1 = (h1.point - position).sqrMagnitude;
                 float distance2 = (h2.point - position).sqrMagnitude;
                 return distance1.CompareTo(distance2);
             }

@@ -2310,22 +2310,22 @@ namespace LandaVel
         }
         public static void GUISkin(GUISkin val, GUILayoutAddControls d)
         {
-            GUISkin prevColor = GUI.skin;
+            GUISkin prevSkin = GUI.skin;
             GUI.skin = val;
             d();
-            GUI.skin = prevColor;
+            GUI.skin = prevSkin;
         }
         public static void GUIColorAndFontChange(Color color, Font font, GUILayoutAddControls d)
         {
-            Color color1 = GUI.color;
-            Font font1 = GUI.skin.font;
-            GUI.color = new Color(color.r, color.g, color.b, color1.a * color.a);
+            Color prevColor = GUI.color;
+            Font prevFont = GUI.skin.font;
+            GUI.color = new Color(color.r, color.g, color.b, prevColor.a * color.a);
             // The font is changed on the active skin itself and restored after the delegate
             // returns.
             GUI.skin.font = font;
             d();
-            GUI.color = color1;
-            GUI.skin.font = font1;
+            GUI.color = prevColor;
+            GUI.skin.font = prevFont;
 
         }
         public static Vector3 Rotate(Vector3 vector, Vector3 axis, float angle)

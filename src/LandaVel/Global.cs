@@ -2592,7 +2592,7 @@ namespace LandaVel
                 }
                 else
                 {
-                    return "More than a Day"; ;
+                    return "More than a Day";
                 }
 
             }
@@ -2604,7 +2604,7 @@ namespace LandaVel
                 }
                 else
                 {
-                    return "1 Hour, " + (d.Minutes > 1 ? d.Minutes + " Minutes" : "1 Minute"); ;
+                    return "1 Hour, " + (d.Minutes > 1 ? d.Minutes + " Minutes" : "1 Minute");
                 }
 
 

@@ -12,7 +12,7 @@ using ICSharpCode.SharpZipLib.BZip2;
 
 namespace LandaVel
 {
-    public partial class Global
+    public class Global
     {
         public static List<UnityEngine.Object> ObjectsToDestroyOnLevelLoad = new List<UnityEngine.Object>();
         internal static List<object> AllSingletons = new List<object>();

@@ -132,10 +132,9 @@ namespace LandaVel
                                       {
                                           if (m.HasProperty("_Color"))
                                           {
-                                              var c = m.color;
                                               // Each material is added once; a material seen twice
                                               // on the branch would make Add throw.
-                                              originalColors.Add(m, c);
+                                              originalColors.Add(m, m.color);
                                           }
                                       });
             else if (o.renderer && o.renderer.material)
@@ -143,8 +142,7 @@ namespace LandaVel
                 var m = o.renderer.material;
                 if (m.HasProperty("_Color"))
                 {
-                    var c = m.color;
-                    originalColors.Add(m, c);
+                    originalColors.Add(m, m.color);
                 }
             }
             // Kept as the divisor for the alpha ratio; a time of zero or less never enters the

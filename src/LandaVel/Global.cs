@@ -972,7 +972,7 @@ namespace LandaVel
             }
 
             //Account for gui style border
-            int unnecessaryWidth = 28;
+            int styleBorder = 28;
 
             if (TooltipDelegates != null)
             {
@@ -1035,7 +1035,7 @@ namespace LandaVel
                 {
                     // Below the cursor, the window moves down by its height plus 28 units, which
                     // covers the style border.
-                    TooltipWindowRect.y += TooltipCalculatedHeight + unnecessaryWidth;
+                    TooltipWindowRect.y += TooltipCalculatedHeight + styleBorder;
                 }
                 else
                 {

@@ -2779,8 +2779,7 @@ namespace LandaVel
 
         /// <summary>
         /// Stored format: base64 of [compression mode byte][payload]. The payload is the optional
-        /// type name followed directly by the XML, as ASCII. Any character outside ASCII is changed
-        /// by the encoding and does not come back on unpack.
+        /// type name followed directly by the XML, as UTF-8.
         /// </summary>
         private static string PackForStringStorage(object serializedObject, bool dynamicUnpackType)
         {

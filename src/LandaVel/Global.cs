@@ -12,7 +12,7 @@ using ICSharpCode.SharpZipLib.BZip2;
 
 namespace LandaVel
 {
-    public partial class Global
+    public class Global
     {
         public static List<UnityEngine.Object> ObjectsToDestroyOnLevelLoad = new List<UnityEngine.Object>();
         internal static List<object> AllSingletons = new List<object>();
@@ -129,7 +129,7 @@ namespace LandaVel
                 return null;
             }
             T component = o.GetComponent<T>();
-            if (!(UnityEngine.Object)component)
+            if (!component)
             {
                 component = o.AddComponent<T>();
             }
@@ -291,16 +291,16 @@ namespace LandaVel
         {
             return delegate(T o)
             {
-                if ((object)o as UnityEngine.Object)
+                if (o as UnityEngine.Object)
                 {
-                    if (((object)o as UnityEngine.Object).name.Contains(nameFragment))
+                    if ((o as UnityEngine.Object).name.Contains(nameFragment))
                     {
                         return true;
                     }
                 }
-                else if ((object)o as AnimationState)
+                else if (o as AnimationState)
                 {
-                    if (((object)o as AnimationState).name.Contains(nameFragment))
+                    if ((o as AnimationState).name.Contains(nameFragment))
                     {
                         return true;
                     }
@@ -321,7 +321,7 @@ namespace LandaVel
             List<T> result = new List<T>();
             foreach (T o in list)
             {
-                if ((UnityEngine.Object)o && d(o))
+                if (o && d(o))
                 {
                     result.Add(o);
                 }
@@ -581,7 +581,7 @@ namespace LandaVel
             for (Transform t = source.transform; t; t = t.parent)
             {
                 T c = t.gameObject.GetComponent<T>();
-                if ((UnityEngine.Object)c)
+                if (c)
                 {
                     return c;
                 }
@@ -752,7 +752,7 @@ namespace LandaVel
 
         public static string AddTooltip(GameObject owner, DOnGUIForToolTip ongui)
         {
-            return AddTooltip((object)owner, string.Empty, ongui);
+            return AddTooltip(owner, string.Empty, ongui);
         }
 
         /// <summary>
@@ -972,7 +972,7 @@ namespace LandaVel
             }
 
             //Account for gui style border
-            int unnecessaryWidth = 28;
+            int styleBorder = 28;
 
             if (TooltipDelegates != null)
             {
@@ -1035,7 +1035,7 @@ namespace LandaVel
                 {
                     // Below the cursor, the window moves down by its height plus 28 units, which
                     // covers the style border.
-                    TooltipWindowRect.y += TooltipCalculatedHeight + unnecessaryWidth;
+                    TooltipWindowRect.y += TooltipCalculatedHeight + styleBorder;
                 }
                 else
                 {
@@ -1061,7 +1061,7 @@ namespace LandaVel
                             // Candidate widths step by a twentieth of the screen plus 25. For
                             // example, on a 1920-wide screen they are 25, 121, 217 and so on up to
                             // 1849.
-                            int width = (int)(i * Screen.width / 20) + 25;
+                            int width = (i * Screen.width / 20) + 25;
                             GUILayout.BeginVertical(GUILayout.MinWidth(width));
                             DelegateHolderToDraw.OnGUI();
                             GUILayout.EndVertical();
@@ -1088,7 +1088,7 @@ namespace LandaVel
                         // passes.
                         for (int i = 0; i < 20; i++)
                         {
-                            int width = (int)(i * Screen.width / 20) + 25;
+                            int width = (i * Screen.width / 20) + 25;
                             GUILayout.BeginVertical(GUILayout.Width(width));
                             DelegateHolderToDraw.OnGUI();
                             GUILayout.EndVertical();
@@ -1803,9 +1803,7 @@ namespace LandaVel
             {
                 return a[a.Length - 1];
             }
-			float v = Mathf.Lerp(a[i1], a[i1+1], index - i1);
-			
-			return v;
+			return Mathf.Lerp(a[i1], a[i1+1], index - i1);
         }
         /// <summary>
         /// Empty images are cached by size, and destroyed textures are purged before the lookup, so
@@ -2312,22 +2310,22 @@ namespace LandaVel
         }
         public static void GUISkin(GUISkin val, GUILayoutAddControls d)
         {
-            GUISkin prevColor = GUI.skin;
+            GUISkin prevSkin = GUI.skin;
             GUI.skin = val;
             d();
-            GUI.skin = prevColor;
+            GUI.skin = prevSkin;
         }
         public static void GUIColorAndFontChange(Color color, Font font, GUILayoutAddControls d)
         {
-            Color color1 = GUI.color;
-            Font font1 = GUI.skin.font;
-            GUI.color = new Color(color.r, color.g, color.b, color1.a * color.a);
+            Color prevColor = GUI.color;
+            Font prevFont = GUI.skin.font;
+            GUI.color = new Color(color.r, color.g, color.b, prevColor.a * color.a);
             // The font is changed on the active skin itself and restored after the delegate
             // returns.
             GUI.skin.font = font;
             d();
-            GUI.color = color1;
-            GUI.skin.font = font1;
+            GUI.color = prevColor;
+            GUI.skin.font = prevFont;
 
         }
         public static Vector3 Rotate(Vector3 vector, Vector3 axis, float angle)
@@ -2335,8 +2333,7 @@ namespace LandaVel
             // The angle is in radians and converted to degrees for AngleAxis. For example, π/2
             // about Z turns (1,0,0) into (0,1,0).
             Quaternion rot = Quaternion.AngleAxis(angle * Mathf.Rad2Deg, axis);
-            vector = (rot * vector);
-            return vector;
+            return rot * vector;
         }
         public static Vector3 RotateX(Vector3 vector, float angle)
         {
@@ -2480,7 +2477,7 @@ namespace LandaVel
         /// </summary>
         internal static int MultiplierToIntPercentage(float val)
         {
-            return (int)((float)(val * 100) + 0.5f);
+            return (int)(val * 100 + 0.5f);
         }
         internal static int MultiplierToIntBoostPercentage(float val)
         {
@@ -2501,7 +2498,7 @@ namespace LandaVel
             // multiplier 1 ends at 1000.
             for (int v = 1, secondaryV = 1; v < 100; number = ((int)(((float)input) / ((float)v))) * v)
             {
-                if (number / v / granularityMultiplier > 10 || (Mathf.Abs(((int)input) - (((int)input) / secondaryV) * secondaryV) < Mathf.Abs(((int)input) - (((int)input) / v) * v)))
+                if (number / v / granularityMultiplier > 10 || (Mathf.Abs(input - (input / secondaryV) * secondaryV) < Mathf.Abs(input - (input / v) * v)))
                 {
                     // The branches run from largest to smallest, so each pass moves up exactly one
                     // step.
@@ -2545,7 +2542,7 @@ namespace LandaVel
             float number = input;
             for (int v = 1, secondaryV = 1; v < 100; number = ((int)(((float)input) / ((float)v))) * v)
             {
-                if (number / v / granularityMultiplier > 10 || (Mathf.Abs(((int)input) - (((int)input) / secondaryV) * secondaryV) < Mathf.Abs(((int)input) - (((int)input) / v) * v)))
+                if (number / v / granularityMultiplier > 10 || (Mathf.Abs(input - (input / secondaryV) * secondaryV) < Mathf.Abs(input - (input / v) * v)))
                 {
                     if (v == 30)
                     {
@@ -2595,7 +2592,7 @@ namespace LandaVel
                 }
                 else
                 {
-                    return "More than a Day"; ;
+                    return "More than a Day";
                 }
 
             }
@@ -2607,7 +2604,7 @@ namespace LandaVel
                 }
                 else
                 {
-                    return "1 Hour, " + (d.Minutes > 1 ? d.Minutes + " Minutes" : "1 Minute"); ;
+                    return "1 Hour, " + (d.Minutes > 1 ? d.Minutes + " Minutes" : "1 Minute");
                 }
 
 
@@ -2732,9 +2729,7 @@ namespace LandaVel
 
                 xmlSerializer.Serialize(stringWriter, objectToSerialize);
 
-                string resultantXml = stringWriter.ToString();
-
-                return resultantXml.ToString();
+                return stringWriter.ToString();
 
             }
             catch (Exception e)
@@ -2784,8 +2779,7 @@ namespace LandaVel
 
         /// <summary>
         /// Stored format: base64 of [compression mode byte][payload]. The payload is the optional
-        /// type name followed directly by the XML, as ASCII. Any character outside ASCII is changed
-        /// by the encoding and does not come back on unpack.
+        /// type name followed directly by the XML, as UTF-8.
         /// </summary>
         private static string PackForStringStorage(object serializedObject, bool dynamicUnpackType)
         {
@@ -2817,7 +2811,6 @@ namespace LandaVel
 
             string decompressedString = DecompressToString(data);
 
-            object deserializedObject;
             if (dynamicType)
             {
                 // The type name is everything before the first '<', the start of the XML.
@@ -2832,8 +2825,7 @@ namespace LandaVel
             }
 
             Debug.Log("Deserializing from " + decompressedString);
-            deserializedObject = DeserializeFromString(decompressedString, type);
-            return deserializedObject;
+            return DeserializeFromString(decompressedString, type);
         }
         public static T UnpackFromStringStorage<T>(string storedSerializedObject)
         {
@@ -3131,8 +3123,7 @@ namespace LandaVel
             // Sorts in place by squared distance, nearest first.
             Array.Sort(a, delegate(RaycastHit h1, RaycastHit h2)
             {
-                Vector3 v = (h1.point - position);
-                float distance1 = v.sqrMagnitude;
+                float distance1 = (h1.point - position).sqrMagnitude;
                 float distance2 = (h2.point - position).sqrMagnitude;
                 return distance1.CompareTo(distance2);
             }

@@ -1083,7 +1083,7 @@ public class SentinelsLevel : AdvancedMonoBehavior, Structure.IManagement, Tempo
 			if(UpdateMusicMood)
 			{
 				float mood = 0;
-                float maxProgress = 0;;
+                float maxProgress = 0;
 				foreach(Creep c in WaveManager.CreepsInPlay)
 				{
 					if(c.NormalizedPathProgress > maxProgress)

@@ -113,7 +113,7 @@ namespace LandaVel
 				// only then.
 				if ((SelectedIndex == currentIndex) && (Event.current.type == EventType.Repaint))
 				{
-					SelectionRect = GUILayoutUtility.GetLastRect(); ;
+					SelectionRect = GUILayoutUtility.GetLastRect();
 				}
 			}
 

@@ -440,13 +440,10 @@ public class Path : AdvancedMonoBehavior
                 // entry sits at the time the table below reads it at.
                 for (float f = 0; index < stepsForMeasurement; f = (float)index / (stepsForMeasurement-1))
                 {
-                    if (index < stepsForMeasurement)
-                    {
-                        var v = GetPositionAtTime(f);
-                        _PathPhysicalLength += (v - lastM).magnitude;
-                        positionAtTime[index] = _PathPhysicalLength;
-                        lastM = v;
-                    }
+                    var v = GetPositionAtTime(f);
+                    _PathPhysicalLength += (v - lastM).magnitude;
+                    positionAtTime[index] = _PathPhysicalLength;
+                    lastM = v;
                     index++;
                 }
                 positionAtTime[positionAtTime.Length - 1] = _PathPhysicalLength;
